@@ -1,0 +1,10 @@
+namespace Assets.Farm.Scripts.Data
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class UserHabit
+    {
+        
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Farm.Scripts.Config
+{
+	public class BarrierConfig
+	{
+		/// <summary>
+		/// Footprint in map cells.
+		/// </summary>
+		public Point Size;
+		public int ToolID;
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using Assets.Farm.Scripts.Audio;
+using JallaRio.Framework.Manager;
+using JallaRio.Framework.ObjectPool;
+using JallaRio.Framework.Utils;
+using JallaRio.Components;
+using Language;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// Has no behaviour; Start and Update are empty.
+/// </summary>
+public class BuildingController : MonoBehaviour
+{
+
+    void Start()
+    {
+    }
+
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace JallaRio.Framework.Models
+{
+    public class FocusEventArgs
+    {
+        public bool Cancel;
+    }
+}
