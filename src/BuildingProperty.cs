@@ -341,7 +341,7 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
     /// or bought, and with false when it is rejected. A new building is first moved to
     /// initPosition.
     /// </summary>
-    public void StartMove(ProgressBar confirmBar, bool newBuilding, Action<bool> callback, Vector2 initPosition)
+    public void StartMove(ProgressBar confirmBar, bool newBuilding, Action<bool> callback, Vector2 initPosition = default(Vector2))
     {
         if (callback == null)
         {
@@ -1122,7 +1122,7 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
                         {
                             if (m != null)
                             {
-                                if (m.State == MineState.Locked)
+                                if (m.State == MineState.Idle)
                                 {
                                     if (m.TipUi.activeInHierarchy)
                                     {

@@ -146,7 +146,7 @@ public class BuySthSceneController : BaseSceneController
         }
         else
         {
-            if (_currencyType == CurrencyType.Coin)
+            if (_currencyType == CurrencyType.Money)
             {
                 Title.text = Language.LanguageService.GetFromFile("UI", "NotEnoughCoinsTitle", "Need More Coins");
                 IapTips.GetComponent<Language.LanguageText>().SetText("UI", "IAPTipsWhenNotEnoughCoins", "You need {0} coins more, do you want buy them from store?", string.Format("<color=red>{0}</color>", _currencyAmount));

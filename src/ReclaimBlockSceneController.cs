@@ -6,7 +6,7 @@ using JallaRio.Manager;
 using UnityEngine;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Controller;
-using Assets.Farm.Scripts.Config.ConfigModel;
+using static Assets.Farm.Scripts.Config.ConfigModel;
 using Assets.Farm.Scripts;
 
 public class ReclaimBlockSceneController : BaseSceneController

@@ -11,8 +11,6 @@ using UnityEngine;
 using Application = UnityEngine.Application;
 using Debug = UUNI.Utilities.Debugger;
 using Gateway = JallaRio.ServiceClient.Gateway;
-using Factory = UUNI.Utilities.Factory;
-using HttpUtility = UUNI.Utilities.HttpUtility;
 using PackageManager = UUNI.Utilities.PackageManager;
 
 namespace JallaRio.AssetFrameWork
@@ -57,7 +55,7 @@ namespace JallaRio.AssetFrameWork
         {
             _requiredDownloadCompletion = false;
             // The packaged file list is read only when resources come from the package.
-            if (Game.Current.ResourcesFile == InstalledFile.FromPackage)
+            if (Game.Current.ResourcesFile == Game.ResourcesFiles.StreamingAsset)
             {
                 LoadFileListFromStreamAssets();  
             }

@@ -360,7 +360,7 @@ namespace JallaRio.Controllers
         /// isShortId selects the short-ID endpoint; otherwise the strings are sent to the regular
         /// add endpoint.
         /// </summary>
-        public static void AddFriend(string[] shortId, bool isShortId, Action<bool> callback = null)
+        public static void AddFriend(string[] shortId, bool isShortId = false, Action<bool> callback = null)
         {
             if (isShortId)
             {

@@ -135,7 +135,7 @@ namespace JallaRio.Controllers
             AssetsDownloader.Instance.ProgressChanged += OnProgressChanged;
 
             // With built-in Resources there is nothing to download.
-            if (Game.Current.ResourcesFile != Game.ResourcesFiles.Resources) 
+            if (Game.Current.ResourcesFile != Game.ResourcesFiles.Primary) 
                 AssetsDownloader.Instance.PrepareDownload();
 
             BarnStoryLogin();
@@ -534,7 +534,7 @@ namespace JallaRio.Controllers
         {
             UUNI.Utilities.Debugger.Debug("OnDownLoadFinish");
             // Resources mode has no bundles or scene preload, so it is marked finished right away.
-            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Resources)
+            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
                 _assetBundleDownloadFinish = true;
                 return;
@@ -618,13 +618,13 @@ namespace JallaRio.Controllers
                                     else
                                     {
                                         GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                                        GameDataManager.SaveData(downloadedFromServer: true);
+                                        GameDataManager.SaveData(false, null, true);
                                     }
                                 }
                                 else
                                 {
                                     GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                                    GameDataManager.SaveData(downloadedFromServer: true);
+                                    GameDataManager.SaveData(false, null, true);
                                 }
                             }
                         }
@@ -640,13 +640,13 @@ namespace JallaRio.Controllers
                                 else
                                 {
                                     GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                                    GameDataManager.SaveData(downloadedFromServer: true);
+                                    GameDataManager.SaveData(false, null, true);
                                 }
                             }
                             else
                             {
                                 GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                                GameDataManager.SaveData(downloadedFromServer: true);
+                                GameDataManager.SaveData(false, null, true);
                             }
                         }
                     }
@@ -662,13 +662,13 @@ namespace JallaRio.Controllers
                             if (GameDataManager.MyPlayerData.DeviceId == "00000000000000000000000000000000")
                             {
                                 GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                                GameDataManager.SaveData(downloadedFromServer: true);
+                                GameDataManager.SaveData(false, null, true);
                             }
                         }
                         else
                         {
                             GameDataManager.SetGameData(GameDataManager.FilterGameData(data));
-                            GameDataManager.SaveData(downloadedFromServer: true);
+                            GameDataManager.SaveData(false, null, true);
                         }
                     }
                 }
@@ -704,7 +704,7 @@ namespace JallaRio.Controllers
 
         IEnumerator NavigateToPlayScene()
         {
-            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Resources)
+            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
                 GameDataManager.GameMode = GameMode.Normal;
                 NavigateTo("PlayScene", new Dictionary<string, object>() {{"Navigate", true}});

@@ -14,7 +14,7 @@ namespace JallaRio.Controllers
     using JallaRio.Components;
     using JallaRio.Framework;
     using JallaRio.Framework.Controller;
-    using JallaRio.Framework.Game;
+    using Notice = Assets.Farm.Scripts.Notice;
     using JallaRio.Framework.Manager;
     using JallaRio.Manager;
     using System.Collections;

@@ -507,7 +507,7 @@ namespace JallaRio.Controllers
             }
             UpdateLanguageSelected(button.name);
             // Game data is saved locally before the language content is reloaded.
-            GameDataManager.SaveData(localOnly: true);
+            GameDataManager.SaveData(false);
             string key = Cryptography.Md5("__language");
             CryptoPrefs.SetString(key, button.name);
             CryptoPrefs.Save();
@@ -611,7 +611,7 @@ namespace JallaRio.Controllers
                 Action = () =>
                 {
                     // Saves locally before logging out, because logging out restarts the game.
-                    GameDataManager.SaveData(localOnly:true);
+                    GameDataManager.SaveData(false);
                     FacebookController.Instance.FacebookLogout();
                     ContactController.GetInstance().Clear();
                 }

@@ -9,6 +9,7 @@ using JallaRio.Components;
 using UnityEngine;
 using UnityEngine.UI;
 using JallaRio.Framework.Controller;
+using JallaRio.Framework.Manager;
 using JallaRio.ServiceClient.StallService;
 using JallaRio.Manager;
 using Language;

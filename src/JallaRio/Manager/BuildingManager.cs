@@ -439,7 +439,7 @@ namespace JallaRio.Manager
 		{
 			// The prompt is shown only in the game scene for the owner, never to visitors, and
 			// only when a building failed to fit on the tiles.
-			if (TollBreakdownList != null && TollBreakdownList.Count > 0 && GameDataManager.GameMode == GameMode.GameScene && !GameDataManager.VisitorMode)
+			if (TollBreakdownList != null && TollBreakdownList.Count > 0 && GameDataManager.GameMode == GameMode.Normal && !GameDataManager.VisitorMode)
 			{
 				MessageBox.Show(LanguageService.GetFromFile("UI", "TollBreakdown", "你的房子已经被强拆了，请重新布置你的农场"), new MessageBox.MessageBoxOption
 				{

@@ -11,6 +11,7 @@ using JallaRio.Components;
 using JallaRio.Framework;
 using JallaRio.ServiceClient.ChatService;
 using JallaRio.ServiceClient.Models;
+using JallaRio.ServiceClient.StallService;
 using JetBrains.Annotations;
 using Language;
 using Newtonsoft.Json;
@@ -598,7 +599,7 @@ namespace JallaRio.ServiceClient
             }
 
             if (GameDataManager.MyPlayerData == null || string.IsNullOrEmpty(socialId) ||
-                socialPlatform == SocialPlatform.Unknown)
+                socialPlatform == SocialPlatform.Guest)
             {
                 callback(OperationResult.Failed(10001, null));
                 return;
@@ -1322,7 +1323,7 @@ namespace JallaRio.ServiceClient
                 });
         }
 
-        public static void UpdateFriends(List<FriendData> friendDatas, Action<OperationResult> callback)
+        public static void UpdateFriends(List<FriendData> friendDatas, Action<OperationResult> callback = null)
         {
             if (GameDataManager.MyPlayerData == null)
             {

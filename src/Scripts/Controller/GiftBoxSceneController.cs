@@ -79,15 +79,16 @@ namespace Assets.Farm.Scripts.Controller
                             switch (orderedRewards[j].Type)
                             {
                                 case (int)RewardType.Currency:
-                                    if (orderedRewards[j].Id == (int)CurrencyType.Diamond)
+                                    // Currency ids as ExchangeScene credits them: 1 coins, 2 diamonds, 3 exp.
+                                    if (orderedRewards[j].Id == 2)
                                     {
                                         go.GetComponent<Image>().sprite = PrefabManager.AbInstantiate<Sprite>("GeneralIcon", "Diamond", "Icons/GeneralIcon/Diamond");
                                     }
-                                    if (orderedRewards[j].Id == (int)CurrencyType.Gold && orderedRewards[j].MaxAmount > 0)
+                                    if (orderedRewards[j].Id == 1 && orderedRewards[j].MaxAmount > 0)
                                     {
                                         go.GetComponent<Image>().sprite = PrefabManager.AbInstantiate<Sprite>("GeneralIcon", "Coin", "Icons/GeneralIcon/Coin");
                                     }
-                                    if (orderedRewards[j].Id == (int)CurrencyType.Exp && orderedRewards[j].MaxAmount > 0)
+                                    if (orderedRewards[j].Id == 3 && orderedRewards[j].MaxAmount > 0)
                                     {
                                         go.GetComponent<Image>().sprite = PrefabManager.AbInstantiate<Sprite>("GeneralIcon", "Exp", "Icons/GeneralIcon/Exp");
                                     }

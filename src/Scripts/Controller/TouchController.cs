@@ -265,7 +265,7 @@ namespace Assets.Farm.Scripts.Controller
         /// <param name="id">Crop types</param>
         /// <param name="amount">The number of possession crops</param>
         /// <param name="type">The clicked button type</param>
-        public void Sweep(Collider building, int id, int amount, ButtonType type, Action refresh)
+        public void Sweep(Collider building, int id, int amount, ButtonType type, Action refresh = null)
         {
             // Using a tool on any object, or a seed on the selected field, starts the swipe; after
             // that, seeds can be sown on any field the finger crosses while _isSelectedFarmLand
@@ -553,7 +553,7 @@ namespace Assets.Farm.Scripts.Controller
 
             SectorMenuController.HideContent(false);
 
-            if (mineController.State == MineController.MineState.None && mineController.ProductCompletedList.Count == 0)
+            if (mineController.State == MineState.Idle && mineController.ProductCompletedList.Count == 0)
             {
                 // ChangeInventory is tried first; if it refuses, the purchase flow runs and
                 // retries the same spend afterward.

@@ -46,7 +46,7 @@ namespace JallaRio.Framework.Controller
         /// Returns defaultValue when any level of the scene parameter lookup is missing. A stored
         /// value of another type throws on the cast.
         /// </summary>
-        public T GetParam<T>(string key, T defaultValue)
+        public T GetParam<T>(string key, T defaultValue = default(T))
         {
             if (Game==null || Game.SceneManager==null || Game.SceneManager.SceneParams == null || !Game.SceneManager.SceneParams.ContainsKey(Name) || Game.SceneManager.SceneParams[Name] == null ||
                 !Game.SceneManager.SceneParams[Name].ContainsKey(key))

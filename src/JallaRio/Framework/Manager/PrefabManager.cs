@@ -16,7 +16,7 @@ namespace JallaRio.Framework.Manager
         {
             // With no current game, or with internal resources, the bundle path and asset name are
             // ignored and only resourcesPath is used; nothing is cached on this branch.
-            if (Game.Current == null || Game.Current.ResourcesFile == Game.ResourcesFiles.Internal)
+            if (Game.Current == null || Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
                 var go = Resources.Load<T>(resourcesPath);
                 if (typeof(T) == typeof(GameObject))
@@ -99,7 +99,7 @@ namespace JallaRio.Framework.Manager
         public static T[] LoadAll<T>(string path, string resourcesPath) where T : Object
         {
             // Unlike AbInstantiate, this reads Game.Current with no null check.
-            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Internal)
+            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
                 var list = Resources.LoadAll<T>(resourcesPath);
                 return list;

@@ -420,7 +420,7 @@ namespace JallaRio.Framework.Manager
         {
             // Returns without invoking the callback, so callers waiting on it never hear back in
             // Internal mode.
-            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Internal)
+            if (Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
                 return;
             }
@@ -471,7 +471,7 @@ namespace JallaRio.Framework.Manager
                             _loadingSceneArg = nv.Value;
 	                        switch (Game.Current.ResourcesFile)
 	                        {
-		                        case Game.ResourcesFiles.Internal:
+		                        case Game.ResourcesFiles.Primary:
 			                        _loadingSceneArg.Async =
 				                        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(_loadingSceneArg.Name, LoadSceneMode.Additive);
 			                        _loadingSceneArg.Async.allowSceneActivation = _loadingSceneArg.AutoActivation;

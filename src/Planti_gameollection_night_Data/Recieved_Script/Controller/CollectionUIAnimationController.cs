@@ -490,7 +490,7 @@ namespace Assets.Farm.Scripts.Controller
             return 2.7f;
         }
 
-        public static float PlayAddDiamondAnimation(Vector3 pos, int amount, bool offset)
+        public static float PlayAddDiamondAnimation(Vector3 pos, int amount, bool offset = false)
         {
             if (_instance == null)
             {

@@ -1,7 +1,6 @@
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Utilities;
-using JallaRio.Framework.Game;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using System.Collections.Generic;

@@ -64,9 +64,9 @@ namespace Assets.Farm.Scripts.Controller
                 rt.localScale= Vector3.one;
                 Image image = _wait.AddComponent<Image>();
                 image.color = new Color(0,0,0,0.4f);
-                // The spinner is built only outside PbFile resources, since it loads its sprite
+                // The spinner is built only outside Primary (packaged) resources, since it loads its sprite
                 // from the "texture/share" asset bundle.
-                if (Game.ResourcesFile != ResourcesFileName.PbFile)
+                if (Game.ResourcesFile != Game.ResourcesFiles.Primary)
                 {
                     GameObject rotate= new GameObject();
                     rotate.name = "rotate";

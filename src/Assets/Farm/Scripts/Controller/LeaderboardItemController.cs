@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.LeaderBoards;
-using JallaRio.Framework.Game;
+using JallaRio.Framework;
 using JallaRio.ServiceClient.Models;
 using UnityEngine;
 using UnityEngine.UI;

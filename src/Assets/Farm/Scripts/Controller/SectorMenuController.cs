@@ -1462,7 +1462,7 @@ namespace Assets.Farm.Scripts.Controller
         /// State 2 starts the countdown in Update; when not producing, the recipe ring is hidden
         /// and the bar replaces the queue.
         /// </summary>
-        public static void ShowProgressBar(float time, float elapsedTime, int buildingId, int gooodsId, SpeedUpType speedUpType, bool isProducing, bool isBuilding = false)
+        public static void ShowProgressBar(float time, float elapsedTime, int buildingId, int gooodsId, SpeedUpType speedUpType, bool isProducing = false, bool isBuilding = false)
         {
             if (!isProducing)
                 Instance.FormulaBg.SetActive(false);

@@ -7,7 +7,6 @@ using JallaRio;
 using JallaRio.Components;
 using JallaRio.Data;
 using JallaRio.Framework;
-using JallaRio.Framework.Game;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using JallaRio.ServiceClient;

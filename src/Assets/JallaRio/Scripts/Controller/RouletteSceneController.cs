@@ -95,7 +95,7 @@ namespace Assets.Farm.Scripts.Controller {
         
         protected override void OnActivated() {
             if ((Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData == null)) {
-                Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new Assets.Farm.Scripts.Data.RouletteData();
+                Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new RouletteData();
             }
             this._award = -1;
             this._idle = true;
@@ -120,7 +120,7 @@ namespace Assets.Farm.Scripts.Controller {
                 else {
                     // 重新获取随机免费奖品
                     this._spinTime = 0;
-                    Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new Assets.Farm.Scripts.Data.RouletteData();
+                    Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new RouletteData();
                     this.SetFreeReward();
                 }
                 this.Cost.FindChild("free").gameObject.SetActive(true);
@@ -219,30 +219,30 @@ namespace Assets.Farm.Scripts.Controller {
             for (int i = 0; (i < Assets.Farm.Scripts.Config.ConfigModel.RouletteConfigs.Count); i++) {
                 switch (Assets.Farm.Scripts.Config.ConfigModel.RouletteConfigs[i].TypeId) {
                     // 原材料
-                    case Assets.Farm.Scripts.Config.TypeId.Barry:
+                    case TypeId.Barry:
                         this._reward.Add(randomRawGoodsList[0]);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(randomRawGoodsList[0]);
                         randomRawGoodsList.RemoveAt(0);
                         break;
                     // 加工品
-                    case Assets.Farm.Scripts.Config.TypeId.Product:
+                    case TypeId.Product:
                         this._reward.Add(randomProductGoodsList[0]);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(randomProductGoodsList[0]);
                         randomProductGoodsList.RemoveAt(0);
                         break;
                     // 中古工具
-                    case Assets.Farm.Scripts.Config.TypeId.ReclaimTool:
+                    case TypeId.ReclaimTool:
                         this._reward.Add(randomToolGoodsIdList[0]);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(randomToolGoodsIdList[0]);
                         randomToolGoodsIdList.RemoveAt(0);
                         break;
                     // 金币
-                    case Assets.Farm.Scripts.Config.TypeId.Coin:
+                    case TypeId.Coin:
                         this._reward.Add(-1);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(-1);
                         break;
                     // 钻石
-                    case Assets.Farm.Scripts.Config.TypeId.Diamond:
+                    case TypeId.Diamond:
                         this._reward.Add(-2);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(-2);
                         break;
@@ -402,7 +402,7 @@ namespace Assets.Farm.Scripts.Controller {
             for (int i = 0; (i < Assets.Farm.Scripts.Config.ConfigModel.RouletteConfigs.Count); i++) {
                 switch (Assets.Farm.Scripts.Config.ConfigModel.RouletteConfigs[i].PayTypeId) {
                     // item
-                    case Assets.Farm.Scripts.Config.TypeId.Default:
+                    case TypeId.Default:
                         if ((productIdList.Count > 0)) {
                             this._reward.Add(productIdList[0]);
                             Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(productIdList[0]);
@@ -415,12 +415,12 @@ namespace Assets.Farm.Scripts.Controller {
                         }
                         break;
                     // 金币
-                    case Assets.Farm.Scripts.Config.TypeId.Coin:
+                    case TypeId.Coin:
                         this._reward.Add(-1);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(-1);
                         break;
                     // 钻石
-                    case Assets.Farm.Scripts.Config.TypeId.Diamond:
+                    case TypeId.Diamond:
                         this._reward.Add(-2);
                         Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.Ids.Add(-2);
                         break;
@@ -518,7 +518,7 @@ namespace Assets.Farm.Scripts.Controller {
             }
             // The refresh is charged in coins. Its count and total cost are kept for the analytics
             // of the next spin and reset in GetReward.
-            if (Assets.Farm.Scripts.Data.GameDataManager.Consume(Assets.Farm.Scripts.Data.CurrencyType.Money, RefreshCoinCost, ExchangeType.RefreshRoulette, 0)) {
+            if (Assets.Farm.Scripts.Data.GameDataManager.Consume(CurrencyType.Money, RefreshCoinCost, ExchangeType.RefreshRoulette, 0)) {
                 Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.CoinRefreshCount++;
                 Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.CoinCost = (Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.CoinCost + RefreshCoinCost);
                 CollectionUIAnimationController.PlayConsumeGoodsAnimation(this.RefreshButton.transform, new Vector3(0, 80, 0), Vector3.zero, -1, RefreshCoinCost);
@@ -580,7 +580,7 @@ namespace Assets.Farm.Scripts.Controller {
                 // Diamonds are charged only after a prize is drawn. If the charge fails, the
                 // stored RewardIndex has already changed, but _idle stays true, so the player can
                 // try again.
-                if (Assets.Farm.Scripts.Data.GameDataManager.Consume(Assets.Farm.Scripts.Data.CurrencyType.Diamond, SpinDiamondCost, ExchangeType.RouletteCost, 0)) {
+                if (Assets.Farm.Scripts.Data.GameDataManager.Consume(CurrencyType.Diamond, SpinDiamondCost, ExchangeType.RouletteCost, 0)) {
                     spinDiamondCost = SpinDiamondCost;
                     CollectionUIAnimationController.PlayConsumeDiamondsAnimation(this.Cost, new Vector3(0, 80, 0), Vector3.zero, SpinDiamondCost);
                 }
@@ -689,11 +689,11 @@ namespace Assets.Farm.Scripts.Controller {
             }
             else if ((this._reward[this._award] == -1)) {
                 float delay = CollectionUIAnimationController.PlayAddCoinsAnimationOnPopPage(this.Cost.parent, Vector3.zero, new Vector3(0, 80, 0), this._rewardAmount[this._award]);
-                Assets.Farm.Scripts.Data.GameDataManager.Income(Assets.Farm.Scripts.Data.CurrencyType.Money, this._rewardAmount[this._award], Assets.Farm.Scripts.Data.IncomeReason.Roulette, null, delay);
+                Assets.Farm.Scripts.Data.GameDataManager.Income(CurrencyType.Money, this._rewardAmount[this._award], IncomeReason.Roulette, null, delay);
             }
             else {
                 float delay = CollectionUIAnimationController.PlayAddDiamondAnimationOnPopPage(this.Cost.parent, Vector3.zero, new Vector3(0, 80, 0), this._rewardAmount[this._award]);
-                Assets.Farm.Scripts.Data.GameDataManager.Income(Assets.Farm.Scripts.Data.CurrencyType.Diamond, this._rewardAmount[this._award], Assets.Farm.Scripts.Data.IncomeReason.Roulette, null, delay);
+                Assets.Farm.Scripts.Data.GameDataManager.Income(CurrencyType.Diamond, this._rewardAmount[this._award], IncomeReason.Roulette, null, delay);
             }
             // 免费转盘
             if ((this._spinTime == 0)) {
@@ -781,7 +781,7 @@ namespace Assets.Farm.Scripts.Controller {
                 else {
                     this._isCountDown = false;
                     this._spinTime = 0;
-                    Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new Assets.Farm.Scripts.Data.RouletteData();
+                    Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new RouletteData();
                     this.SetFreeReward();
                     this.Cost.FindChild("free").gameObject.SetActive(true);
                     this.Cost.FindChild("cost").gameObject.SetActive(false);

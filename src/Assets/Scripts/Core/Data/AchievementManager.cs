@@ -6,7 +6,7 @@ using Assets.Farm.Scripts.Config;
 using JallaRio.Data;
 using UnityEngine;
 using static Assets.Farm.Scripts.Config.ConfigModel;
-using static JallaRio.Data.GameDataManager;
+using static Assets.Farm.Scripts.Data.GameDataManager;
 
 namespace Assets.Farm.Scripts.Data
 {

@@ -41,7 +41,7 @@ namespace Assets.Farm.Scripts.Effects
         /// <param name="origNumber">Origin Number</param>
         /// <param name="targetNumber">Target Number</param>
         /// <param name="duration">Delay to Complete</param>
-        public void SetNumber(int origNumber,Color origColor ,int targetNumber,Color targetColor,float delay,float duration , bool isTime = false)
+        public void SetNumber(int origNumber,Color origColor ,int targetNumber,Color targetColor,float delay = 0,float duration = 0, bool isTime = false)
         {
             // Both fields start at origNumber, so the tween eases away from the value just shown
             // on screen.

@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Assets.Farm.Scripts.Controller
 {
 	using JallaRio.Framework.Controller;
-	using JallaRio.Framework.Game;
 
 	public class FriendsSceneController : BaseSceneController
 	{
