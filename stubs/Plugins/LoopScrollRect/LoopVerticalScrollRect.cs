@@ -1,0 +1,12 @@
+// Stand-in for the LoopScrollRect plug-in's LoopVerticalScrollRect (replaced by a small working copy).
+namespace UnityEngine.UI
+{
+    /// <summary>A LoopScrollRect whose rows stack from top to bottom.</summary>
+    public class LoopVerticalScrollRect : LoopScrollRect
+    {
+        protected override float GetSize(RectTransform item)
+        {
+            return item != null ? item.rect.height : 0f;
+        }
+    }
+}

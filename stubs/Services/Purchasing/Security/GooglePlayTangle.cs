@@ -1,0 +1,14 @@
+// Stand-in for Unity IAP's receipt validation: the game's generated GooglePlayTangle key data (billing service replaced by a local store that answers unpaid).
+namespace UnityEngine.Purchasing.Security
+{
+    public class GooglePlayTangle
+    {
+        /// <summary>
+        /// The stand-in store signs nothing, so there is no key: an empty array.
+        /// </summary>
+        public static byte[] Data()
+        {
+            return new byte[0];
+        }
+    }
+}

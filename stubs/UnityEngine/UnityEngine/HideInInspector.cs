@@ -1,0 +1,10 @@
+// Stand-in for Unity's HideInInspector attribute (engine replaced by a plain .NET stand-in).
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute
+    {
+    }
+}

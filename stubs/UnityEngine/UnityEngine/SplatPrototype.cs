@@ -1,0 +1,10 @@
+// Stand-in for Unity's SplatPrototype (engine replaced by a plain .NET stand-in): a terrain texture layer.
+namespace UnityEngine
+{
+    public sealed class SplatPrototype
+    {
+        public Texture2D texture { get; set; }
+        public Vector2 tileSize { get; set; } = new Vector2(15f, 15f);
+        public Vector2 tileOffset { get; set; }
+    }
+}
