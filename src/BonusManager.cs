@@ -1,6 +1,5 @@
 using BarnStory.ProtoData;
 using BarnStory.ProtoData.Serializers;
-using CielaSpike;
 using Facebook.Unity;
 using JallaRio.AssetFrameWork;
 using JallaRio.ServiceClient;

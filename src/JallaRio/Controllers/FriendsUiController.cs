@@ -11,7 +11,6 @@ using JallaRio.ServiceClient;
 using JallaRio.ServiceClient.Models;
 using Language;
 using SimpleJSON;
-using TouchScript.Gestures.Base;
 using UnityEngine;
 using UnityEngine.UI;
 using UUNI.Net35;

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
-using Coffee.UIExtensions;
 using JallaRio.Controllers;
 
 namespace Assets.Farm.Scripts.Controller

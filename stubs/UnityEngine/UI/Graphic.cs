@@ -26,6 +26,8 @@ namespace UnityEngine.UI
             set { _raycastTarget = value; }
         }
 
+        public virtual Material material { get; set; }
+
         public RectTransform rectTransform
         {
             get { return transform as RectTransform; }
