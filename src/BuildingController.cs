@@ -1,8 +1,5 @@
 using UnityEngine;
-using Assets.Farm.Scripts.Audio;
 using JallaRio.Framework.Manager;
-using JallaRio.Framework.ObjectPool;
-using JallaRio.Framework.Utils;
 using JallaRio.Components;
 using Language;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Controller;
-using Assets.Farm.Scripts.Utilities;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using System;

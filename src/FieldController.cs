@@ -8,8 +8,6 @@ using Assets.Farm.Scripts;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Data;
-using Assets.Farm.Scripts.Framework.ProtocolHandler;
-using Assets.Farm.Scripts.Framework.Utils;
 using JallaRio.Framework.Controller;
 using JallaRio.Framework.Manager;
 using UUNI.Utilities;

@@ -6,7 +6,6 @@ using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Helper;
 using Assets.Farm.Scripts.Manager;
 using JallaRio.ServiceClient.Models;
-using FarmDay.Statistic;
 using UnityEngine;
 using UnityEngine.UI;
 using UUNI.Utilities;

@@ -8,7 +8,6 @@ using Assets.Farm.Scripts.Helper;
 using DG.Tweening;
 using JallaRio.Components;
 using JallaRio.Framework.Controller;
-using JallaRio.Framework.Data;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using Language;

@@ -12,14 +12,11 @@ using Language;
 using BarnStory.ProtoData;
 using System.Linq;
 using UnityEngine.SceneManagement;
-using Scene = Assets.Farm.Scripts.Scene;
 using System.Collections.Generic;
 using JallaRio.Framework;
 using Assets.Farm.Scripts;
 using JallaRio.Manager;
-using FarmDay.Extensions;
 using DG.Tweening;
-using FarmDay.Tween;
 
 /// <summary>
 /// Static front end for the player market stall. State is static, so one stall is entered at a

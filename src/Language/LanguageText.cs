@@ -124,7 +124,7 @@ namespace Language
             me.SetText(file, key, fallback, args);
         }
 
-        public string SetText(string file, string key, string fallback, params object[] args)
+        public string SetText(string file, string key, string fallback = null, params object[] args)
         {
             // Init runs first because this may be called before Start.
             this.Init();

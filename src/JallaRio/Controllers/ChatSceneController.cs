@@ -25,7 +25,6 @@ namespace JallaRio.Controllers
     using UnityEngine;
     using UnityEngine.UI;
 
-    using global::Helper.UUNITY.Services;
 
     using UUNI.Utilities;
 

@@ -13,7 +13,6 @@ using Language;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
-using UUNI.Net35;
 using UUNI.Utilities;
 
 namespace JallaRio.Controllers

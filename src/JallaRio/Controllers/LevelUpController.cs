@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Assets.Farm.Scripts.Data;
 using JallaRio;
 using JallaRio.Framework.Controller;
-using Assets.Farm.Scripts.Dialog;
 using Assets.Farm.Scripts.LeaderBoards;
 
 namespace JallaRio.Controllers {

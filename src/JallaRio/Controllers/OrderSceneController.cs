@@ -12,8 +12,6 @@ using Language;
 using JallaRio.Framework.Controller;
 using UnityEngine.Events;
 using JallaRio.Components;
-using JallaRio.Levels;
-using JallaRio.Pools;
 
 namespace JallaRio.Controllers
 {

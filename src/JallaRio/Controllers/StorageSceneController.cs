@@ -6,14 +6,11 @@ using System.Linq;
 using System;
 using Assets.Farm.Scripts.Config;
 using JallaRio.Framework.Controller;
-using JallaRio.Framework.Entity;
 using JallaRio.Manager;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Language;
-using BarnStory.Protobuf.SocketModel;
-using FarmDayGameProto;
 
 namespace JallaRio.Controllers
 {

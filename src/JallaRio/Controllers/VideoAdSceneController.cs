@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
-using Assets.Farm.Scripts.Connection.Requset;
 using JallaRio.Controllers;
 using JallaRio.Framework;
 using JallaRio.Framework.Controller;
@@ -14,7 +13,6 @@ using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Helper;
 using System.Collections;
 using Language;
-using Assets.Farm.Scripts.Connection;
 
 namespace JallaRio.Controllers
 {

@@ -11,7 +11,6 @@ using JallaRio.ServiceClient;
 using JallaRio.ServiceClient.Models;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using TORDANO.Utilities;
 
 namespace JallaRio.Manager
 {

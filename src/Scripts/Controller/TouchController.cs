@@ -1,6 +1,5 @@
 namespace Assets.Farm.Scripts.Controller
 {
-    using Assets.Farm.Scripts.Client.Event;
     using Assets.Farm.Scripts.Config;
     using Assets.Farm.Scripts.Data;
     using Assets.Farm.Scripts.Helper;
@@ -12,7 +11,6 @@ namespace Assets.Farm.Scripts.Controller
     using JallaRio.Manager;
     using HedgehogTeam.EasyTouch;
     using Language;
-    using Map;
     using System;
     using System.Collections.Generic;
     using System.Linq;

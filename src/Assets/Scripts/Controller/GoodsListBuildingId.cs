@@ -4,7 +4,6 @@ using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Helper;
 using DG.Tweening;
 using JallaRio.Framework.Controller;
-using JallaRio.Framework.Data;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using Language;

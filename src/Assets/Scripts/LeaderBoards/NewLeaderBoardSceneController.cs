@@ -11,7 +11,6 @@ using JallaRio.Framework.Controller;
 using JallaRio.Manager;
 using JallaRio.ServiceClient;
 using JallaRio.ServiceClient.Models;
-using Tools;
 using UnityEngine;
 using UnityEngine.UI;
 

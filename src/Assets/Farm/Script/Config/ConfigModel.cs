@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Assets.Farm.Scripts.Data.AchievementManager;
+using static Assets.Farm.Scripts.Data.AchievementManager;
 using Assets.Farm.Scripts.Helper;
 using JallaRio.Framework.Manager;
 using Newtonsoft.Json;
@@ -597,7 +597,7 @@ namespace Assets.Farm.Scripts.Config
 				foreach (var row in mineSheet.Rows) 
 				{
 					var id = row.GetInt ("ID");
-					var config = new MineralConfig
+					var config2 = new MineralConfig
 					{
 						Id = id,
                         GoodsId=row.GetInt("GoodsID")
@@ -608,11 +608,11 @@ namespace Assets.Farm.Scripts.Config
                     {
                         if (!string.IsNullOrEmpty(row.GetString("Pro_" + i.ToString(CultureInfo.InvariantCulture)).Trim()))
                         {
-                            config.Probability.Add(row.GetInt("Pro_" + i.ToString(CultureInfo.InvariantCulture)));
+                            config2.Probability.Add(row.GetInt("Pro_" + i.ToString(CultureInfo.InvariantCulture)));
                         }
                     }
 
-					MinerialsConfigs[id] = config;
+					MinerialsConfigs[id] = config2;
 				}
 			}
 
@@ -701,14 +701,14 @@ namespace Assets.Farm.Scripts.Config
             var shipDifficultyDegreeSheet = book.Sheets["ShipDifficulty"];
 		    for (int i = 0; i < shipDifficultyDegreeSheet.Rows.Count; i++)
 		    {
-                var config = new ShipDifficultyConfig
+                var config2 = new ShipDifficultyConfig
                 {
                     Probability1 = shipDifficultyDegreeSheet.Rows[i].GetInt("Probability1"),
                     Probability2 = shipDifficultyDegreeSheet.Rows[i].GetInt("Probability2"),
                     Probability3 = shipDifficultyDegreeSheet.Rows[i].GetInt("Probability3"),
                     Probability4 = shipDifficultyDegreeSheet.Rows[i].GetInt("Probability4"),
                 };
-                ShipDifficultyConfigs.Add(config);
+                ShipDifficultyConfigs.Add(config2);
             }
 
 
@@ -717,24 +717,24 @@ namespace Assets.Farm.Scripts.Config
             var shipOrderRewardSheet = book.Sheets["ShipOrderReward"];
             for (int i = 0; i < shipOrderRewardSheet.Rows.Count; i++)
             {
-                var config = new ShipOrderRewardConfig()
+                var config2 = new ShipOrderRewardConfig()
                 {
                     LowProbability = shipOrderRewardSheet.Rows[i].GetInt("LowProbability"),
                     MiddleProbability = shipOrderRewardSheet.Rows[i].GetInt("MiddleProbability"),
                     HighProbability = shipOrderRewardSheet.Rows[i].GetInt("HighProbability"),
                 };
-                ShipOrderRewardConfigs.Add(config);
+                ShipOrderRewardConfigs.Add(config2);
             }
 
             ShipDifficultyDegreeConfigs = new List<ShipDifficultyDegreeConfig>();
             var shipDifficultyReward = book.Sheets["DifficultyDegree"];
             for (int i = 0; i < shipDifficultyReward.Rows.Count; i++)
             {
-                ShipDifficultyDegreeConfig config = new ShipDifficultyDegreeConfig()
+                ShipDifficultyDegreeConfig config2 = new ShipDifficultyDegreeConfig()
                 {
                     Coefficient = shipDifficultyReward.Rows[i].GetFloat("Ship"),
                 };
-                ShipDifficultyDegreeConfigs.Add(config);
+                ShipDifficultyDegreeConfigs.Add(config2);
             }
 
 

@@ -6,7 +6,6 @@ using Assets.Farm.Scripts.Helper;
 using Assets.Farm.Scripts.Manager;
 using JallaRio.Components;
 using JallaRio.Framework;
-using JallaRio.Framework.EventSystem;
 using JallaRio.Framework.Manager;
 using JallaRio.Manager;
 using JetBrains.Annotations;

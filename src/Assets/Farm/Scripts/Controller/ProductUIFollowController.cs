@@ -1,6 +1,5 @@
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
-using Assets.Farm.Scripts.UI;
 using JallaRio.Components;
 using Language;
 

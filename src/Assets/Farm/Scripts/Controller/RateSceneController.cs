@@ -1,6 +1,5 @@
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
-using FarmDay.Controller;
 using JallaRio.Framework;
 using JallaRio.Framework.Controller;
 using JallaRio.Framework.Manager;

@@ -1,8 +1,5 @@
 using Assets.Farm.Scripts.Data;
 using DG.Tweening;
-using FarmDay.Protocol.Buffer;
-using FarmDay.Protocol.Clients;
-using FarmDay.Protocol.Enums;
 using JallaRio.ServiceClient;
 using UnityEngine;
 

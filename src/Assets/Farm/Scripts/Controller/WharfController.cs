@@ -5,7 +5,6 @@ using JallaRio.Components;
 using JallaRio.Framework;
 using Language;
 using UnityEngine;
-using Assets.Farm.Scripts.Common;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 

@@ -2,7 +2,6 @@ using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Helper;
 using Assets.Farm.Scripts.Notice;
-using Assets.Farm.Scripts.UI;
 using JallaRio;
 using JallaRio.Components;
 using JallaRio.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Farm.Scripts.Audio;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Helper;

@@ -2,7 +2,6 @@ using JallaRio.Manager;
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.Farm.Scripts.Data;
-using JallaRio.Framework.Story;
 using UUNI.Utilities;
 
 namespace Assets.Farm.Scripts.Controller

@@ -3,7 +3,6 @@ namespace Assets.Farm.Scripts.Controller
     using Assets.Farm.Scripts.Data;
     using Assets.Farm.Scripts.Helper;
     using JallaRio.Controllers;
-    using JallaRio.Framework.Helpers;
 
     using UnityEngine;
     using UnityEngine.UI;

@@ -8,7 +8,6 @@ namespace Assets.Farm.Scripts.Controller
 
     using JallaRio.Components;
     using JallaRio.Controllers;
-    using JallaRio.Framework.Helpers;
     using JallaRio.Framework.Manager;
     using JallaRio.Framework.Models;
 
