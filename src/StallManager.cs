@@ -9,7 +9,6 @@ using UUNI.Utilities;
 using JallaRio.ServiceClient.StallService.Responses;
 using JallaRio.Components;
 using Language;
-using BarnStory.ProtoData;
 using System.Linq;
 using UnityEngine.SceneManagement;
 using System.Collections.Generic;

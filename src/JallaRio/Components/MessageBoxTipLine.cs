@@ -54,17 +54,17 @@ namespace JallaRio.Components
 		/// </summary>
 		public void DoAnimation()
 		{
-			_outline.DoFade(1, InDuration);
-			_shadow.DoFade(1, InDuration);
+			_outline.DOFade(1, InDuration);
+			_shadow.DOFade(1, InDuration);
 			_textComponent.DOFade(1, InDuration)
 						  .OnComplete(() =>
 						  {
 						  _textComponent.DOFade(0, OutDuration)
 										.SetDelay(StayDuration)
 										.OnComplete(() => { Completed(this); });
-						  _outline.DoFade(0, OutDuration*0.25f)
+						  _outline.DOFade(0, OutDuration*0.25f)
 								  .SetDelay(StayDuration);
-						  _shadow.DoFade(0, OutDuration*0.25f)
+						  _shadow.DOFade(0, OutDuration*0.25f)
 								 .SetDelay(StayDuration);
 						  });
 		}

@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using JallaRio.ServiceClient.ChatService;
+using ProtoCoder.Protodata;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Config;
 using JallaRio.AssetFrameWork;

@@ -11,6 +11,7 @@ using JallaRio.ServiceClient;
 using JallaRio.ServiceClient.Models;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UUNI.Utilities;
 
 namespace JallaRio.Manager
 {

@@ -11,7 +11,6 @@ using JallaRio.Components;
 using JallaRio.Framework;
 using JallaRio.ServiceClient.ChatService;
 using JallaRio.ServiceClient.Models;
-using JallaRio.ServiceClient.StallService;
 using JetBrains.Annotations;
 using Language;
 using Newtonsoft.Json;
@@ -130,8 +129,8 @@ namespace JallaRio.ServiceClient
                 lData.Add("UtmCampaign", utmCampaign);
             }
             _loginRootUrl = development
-                              ? "https://login-dev.example/api"
-                              : "https://login.example/api";
+                              ? ServiceConfig.LoginServerDevelopmentRootUrl
+                              : ServiceConfig.LoginServerRootUrl;
             var param = Newtonsoft.Json.JsonConvert.SerializeObject(lData).Encrypt();
 
             Http.Get(

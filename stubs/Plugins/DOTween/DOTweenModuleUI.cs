@@ -45,6 +45,19 @@ namespace DG.Tweening
                 }));
         }
 
+        // Fades the effect colour of an Outline or Shadow.
+        public static Tweener DOFade(this Shadow target, float endValue, float duration)
+        {
+            float start = 0f;
+            return ShortcutExtensions.Play(new Tweener(target, duration,
+                () => start = target.effectColor.a,
+                t =>
+                {
+                    Color c = target.effectColor;
+                    target.effectColor = new Color(c.r, c.g, c.b, ShortcutExtensions.Lerp(start, endValue, t));
+                }));
+        }
+
         public static Tweener DOColor(this Graphic target, Color endValue, float duration)
         {
             Color start = default(Color);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
@@ -129,7 +128,8 @@ namespace Assets.Farm.Scripts
             {
                 owned = 0;
             }
-            return CopyCharm(ConfigModel.DecorationsConfigs[id], owned);
+            var decoration = ConfigModel.DecorationsConfigs[id];
+            return CopyCharm(decoration.BasicCharm, decoration.AscendingCharm, decoration.MaxCharm, owned);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Assets.Farm.Scripts
                     }
                     for (int k = 0; k < pair.Value; k++)
                     {
-                        total += CopyCharm(decoration, k);
+                        total += CopyCharm(decoration.BasicCharm, decoration.AscendingCharm, decoration.MaxCharm, k);
                     }
                 }
             }
@@ -238,10 +238,10 @@ namespace Assets.Farm.Scripts
         /// AscendingCharm per copy before it, capped by MaxCharm when that is above 0; e.g. base 2,
         /// step 1, cap 3 gives 2, 3, 3.
         /// </summary>
-        private static int CopyCharm(DecorationsConfig decoration, int k)
+        private static int CopyCharm(int basicCharm, int ascendingCharm, int maxCharm, int k)
         {
-            int charm = decoration.BasicCharm + k * decoration.AscendingCharm;
-            return decoration.MaxCharm > 0 ? Math.Min(decoration.MaxCharm, charm) : charm;
+            int charm = basicCharm + k * ascendingCharm;
+            return maxCharm > 0 ? Math.Min(maxCharm, charm) : charm;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Assets.Farm.Scripts.Controller
                 image.color = new Color(0,0,0,0.4f);
                 // The spinner is built only outside Primary (packaged) resources, since it loads its sprite
                 // from the "texture/share" asset bundle.
-                if (Game.ResourcesFile != Game.ResourcesFiles.Primary)
+                if (Game.ResourcesFile != JallaRio.Framework.Game.ResourcesFiles.Primary)
                 {
                     GameObject rotate= new GameObject();
                     rotate.name = "rotate";
