@@ -54,8 +54,9 @@ namespace JallaRio.AssetFrameWork
         public void PrepareDownload()
         {
             _requiredDownloadCompletion = false;
-            // The packaged file list is read only when resources come from the package.
-            if (Game.Current.ResourcesFile == Game.ResourcesFiles.StreamingAsset)
+            // The packaged file list is read whenever bundles are used, so that packaged files are not
+            // downloaded again; CreateDownloadTask waits for it.
+            if (Game.Current.ResourcesFile != Game.ResourcesFiles.Primary)
             {
                 LoadFileListFromStreamAssets();  
             }

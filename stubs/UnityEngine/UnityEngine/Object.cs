@@ -140,9 +140,15 @@ namespace UnityEngine
             {
                 go = ((Component)target).gameObject;
             }
+            if (go != null && go.transform.parent != null)
+            {
+                // As in Unity, only a root object can be kept across loads.
+                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                return;
+            }
             if (go != null)
             {
-                SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go.transform.root.gameObject);
+                SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go);
             }
         }
 

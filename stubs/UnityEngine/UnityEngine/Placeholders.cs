@@ -66,6 +66,11 @@ namespace UnityEngine
                 }
                 GameObject child = NewChild(name, owner, false);
                 Component component = child.AddComponent(type);
+                if (component is UI.Button)
+                {
+                    // A button as Unity's editor makes one: with its label as a child Text.
+                    NewChild("Text", child, true).AddComponent<UI.Text>();
+                }
                 if (component != null && type.Assembly != typeof(Object).Assembly && !filling.Contains(type))
                 {
                     Fill(component, filling);

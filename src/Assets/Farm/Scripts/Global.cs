@@ -66,6 +66,8 @@ namespace Assets.Farm.Scripts
 
             LoadAvatar();
             LoadDirtyWords();
+            LoadIgnoreList();
+            LoadContacts();
         }
 
         public static bool IsIgnoredMessageFrom(string guid)

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Controller;
+using Assets.Farm.Scripts.LeaderBoards;
+using Assets.Farm.PrivateChat;
+using JallaRio.Controllers;
+using JallaRio.Framework;
+using JallaRio.Framework.Controller;
+using JallaRio.ServiceClient.StallService;
+using UnityEngine;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
+
+namespace Host
+{
+    /// <summary>
+    /// Unity's part of the start: the build scenes by name with their controllers, the few prefabs
+    /// the start path instantiates, and the boot camera carrying Game.
+    /// </summary>
+    public static class GameStart
+    {
+        public static readonly Dictionary<string, Type> Scenes = new Dictionary<string, Type>
+        {
+            {"LoadingSence", typeof(LoadingSceneController)},
+            {"PlayScene", typeof(PlaySceneController)},
+            {"VisitorScene", typeof(VisitorLoadingSceneController)},
+            {"IAPScene", typeof(IAPSceneController)},
+            {"RateUs", typeof(RateSceneController)},
+            {"ChangeNameTipScene", typeof(ChangeNameSceneController)},
+            {"NoticeScene", typeof(NoticeSceneController)},
+            {"StallScene", typeof(StallSceneController)},
+            {"PaperScene", typeof(PaperSceneController)},
+            {"OrderScene", typeof(OrderSceneController)},
+            {"GiftBoxScene", typeof(GiftBoxSceneController)},
+            {"ExchangeScene", typeof(ExchangeSceneController)},
+            {"EditScene", typeof(EditSceneController)},
+            {"BuySomethingScene", typeof(BuySthSceneController)},
+            {"WharfOrder", typeof(WharfOrderSceneController)},
+            {"VideoScene", typeof(VideoAdSceneController)},
+            {"UnlockNewModScene", typeof(UnlockNewModSceneController)},
+            {"StorageScene", typeof(StorageSceneController)},
+            {"StallModifyScene", typeof(StallModifySceneController)},
+            {"SettingsScene", typeof(SettingsSceneController)},
+            {"SellScene", typeof(SellSceneController)},
+            {"ReclaimBlockScene", typeof(ReclaimBlockSceneController)},
+            {"RouletteScene", typeof(RouletteSceneController)},
+            {"LevelUpScene", typeof(LevelUpController)},
+            {"GiftBoxHelpScene", typeof(GiftBoxHelpSceneController)},
+            {"FriendScene", typeof(FriendsSceneController)},
+            {"ChatScene", typeof(ChatSceneController)},
+            {"BonusScene", typeof(BonusSceneController)},
+            {"AddFriendScene", typeof(AddFriendSceneController)},
+            {"AchievemenetScene", typeof(AchievementSceneController)},
+            {"DebugScene", typeof(DebugSceneController)},
+            {"LeaderBoards_new", typeof(NewLeaderBoardSceneController)},
+            {"PrivateChat", typeof(PrivateChatSceneController)},
+        };
+
+        /// <summary>
+        /// Registers the scenes and prefabs with the engine stand-in.
+        /// </summary>
+        public static void Register()
+        {
+            foreach (KeyValuePair<string, Type> scene in Scenes)
+            {
+                string name = scene.Key;
+                Type controller = scene.Value;
+                SceneManager.Register(name, root =>
+                {
+                    var c = (BaseSceneController)root.AddComponent(controller);
+                    c.Name = name;
+                });
+            }
+        }
+
+        /// <summary>
+        /// Creates the boot object, as the first scene of the build holds it.
+        /// </summary>
+        public static Game Boot()
+        {
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            return camera.AddComponent<Game>();
+        }
+    }
+}
