@@ -1109,7 +1109,7 @@ namespace JallaRio.ServiceClient
         private static void ParseAnalyticsUri(string uri, out string root, out string sas)
         {
             var uriBuilder = new UriBuilder(uri);
-            root = string.Format("{0}://{1}/", uriBuilder.Scheme, uriBuilder.Host);
+            root = string.Format("{0}://{1}/", uriBuilder.Scheme, uriBuilder.Uri.Authority);
             if (!string.IsNullOrEmpty(uriBuilder.Query) && uriBuilder.Query.StartsWith("?"))
             {
                 sas = uriBuilder.Query.Remove(0, 1);
