@@ -1,0 +1,79 @@
+extern alias ServerSide;
+using System;
+using System.IO;
+using System.Reflection;
+using Assets.Farm.Scripts.Config;
+using JallaRio.Framework;
+using UnityEngine;
+using Xunit;
+using StandInServer = ServerSide::GameServer.StandInServer;
+
+// The engine stand-in and the game keep static state, as one Unity player does: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Starts the game as the host does, on a fresh data folder and a fresh game-server stand-in.
+    /// </summary>
+    public static class TestGame
+    {
+        public static readonly string ConfigPath = Path.Combine(AppContext.BaseDirectory, "Resources", "Config.txt");
+
+        public static StandInServer Server { get; private set; }
+
+        /// <summary>
+        /// A new engine with a new data folder: what a fresh install sees.
+        /// </summary>
+        public static string FreshEngine(string dataRoot = null)
+        {
+            StopServer();
+            Player.Reset();
+            // A Unity player has one Game for its life; a test that starts again begins a new player.
+            typeof(JallaRio.Framework.Game).GetProperty("Current").SetValue(null, null);
+            typeof(ConfigModel).GetField("_isLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Application.SetDataRoot(dataRoot);
+            return dataRoot;
+        }
+
+        public static void StartServer(string dataDir = null)
+        {
+            Server = StandInServer.Start(dataDir, 0, ConfigPath);
+            Environment.SetEnvironmentVariable("LOGIN_SERVER_URL", Server.LoginUrl);
+        }
+
+        public static void StopServer()
+        {
+            if (Server != null)
+            {
+                Server.Stop();
+                Server = null;
+            }
+        }
+
+        /// <summary>
+        /// Another player, known to the servers as if it had logged in from its own device.
+        /// </summary>
+        public static string NewPlayer(string deviceId)
+        {
+            lock (Server.State.SyncRoot)
+            {
+                return Server.State.CreatePlayer(deviceId).Data.Guid;
+            }
+        }
+
+        public static bool LoadConfig()
+        {
+            return ConfigModel.LoadConfig(File.ReadAllText(ConfigPath));
+        }
+
+        /// <summary>
+        /// Runs frames until done holds, failing the test after the given seconds of game time.
+        /// </summary>
+        public static void RunUntil(Func<bool> done, float seconds = 30f, string what = "the condition")
+        {
+            Assert.True(Player.RunUntil(done, seconds, 1f / 30f), "timed out waiting for " + what);
+        }
+    }
+}
