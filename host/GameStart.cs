@@ -14,8 +14,9 @@ using SceneManager = UnityEngine.SceneManagement.SceneManager;
 namespace Host
 {
     /// <summary>
-    /// Unity's part of the start: the build scenes by name with their controllers, the few prefabs
-    /// the start path instantiates, and the boot camera carrying Game.
+    /// Unity's part of the start: the build scenes by name with their controllers (and what
+    /// Scenes.Content says they hold), the prefabs of Prefabs, and the boot camera carrying Game.
+    /// Tests: Register(), start the server and set LOGIN_SERVER_URL, Boot(), then run frames.
     /// </summary>
     public static class GameStart
     {
@@ -57,10 +58,11 @@ namespace Host
         };
 
         /// <summary>
-        /// Registers the scenes and prefabs with the engine stand-in.
+        /// Registers the scenes and prefabs with the engine stand-in (again after Player.Reset).
         /// </summary>
         public static void Register()
         {
+            Prefabs.Register();
             foreach (KeyValuePair<string, Type> scene in Scenes)
             {
                 string name = scene.Key;
@@ -69,6 +71,11 @@ namespace Host
                 {
                     var c = (BaseSceneController)root.AddComponent(controller);
                     c.Name = name;
+                    Action<GameObject> content;
+                    if (Host.Scenes.Content.TryGetValue(name, out content))
+                    {
+                        content(root);
+                    }
                 });
             }
         }

@@ -1,15 +1,22 @@
 // Stand-in for Unity's Color (engine replaced by a plain .NET stand-in).
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
+    // Serialized as its fields only, as Unity does (JSON writers skip the derived properties).
     [Serializable]
+    [DataContract]
     public struct Color : IEquatable<Color>
     {
+        [DataMember]
         public float r;
+        [DataMember]
         public float g;
+        [DataMember]
         public float b;
+        [DataMember]
         public float a;
 
         public Color(float r, float g, float b, float a)

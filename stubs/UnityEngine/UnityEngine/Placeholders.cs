@@ -41,7 +41,8 @@ namespace UnityEngine
 
         private static bool IsSerialized(FieldInfo field)
         {
-            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false))
+            // A field hidden from the inspector cannot be set in the editor, so it stays null.
+            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsDefined(typeof(HideInInspector), true))
             {
                 return false;
             }

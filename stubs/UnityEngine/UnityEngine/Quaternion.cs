@@ -1,17 +1,24 @@
 // Stand-in for Unity's Quaternion (engine replaced by a plain .NET stand-in).
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
+    // Serialized as its fields only, as Unity does (JSON writers skip the derived properties).
     [Serializable]
+    [DataContract]
     public struct Quaternion : IEquatable<Quaternion>
     {
         public const float kEpsilon = 1E-06f;
 
+        [DataMember]
         public float x;
+        [DataMember]
         public float y;
+        [DataMember]
         public float z;
+        [DataMember]
         public float w;
 
         public Quaternion(float x, float y, float z, float w)

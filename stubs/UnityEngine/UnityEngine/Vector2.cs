@@ -1,13 +1,18 @@
 // Stand-in for Unity's Vector2 (engine replaced by a plain .NET stand-in).
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
+    // Serialized as its fields only, as Unity does (JSON writers skip the derived properties).
     [Serializable]
+    [DataContract]
     public struct Vector2 : IEquatable<Vector2>
     {
+        [DataMember]
         public float x;
+        [DataMember]
         public float y;
 
         public Vector2(float x, float y)

@@ -1,16 +1,22 @@
 // Stand-in for Unity's Vector3 (engine replaced by a plain .NET stand-in).
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
+    // Serialized as its fields only, as Unity does (JSON writers skip the derived properties).
     [Serializable]
+    [DataContract]
     public struct Vector3 : IEquatable<Vector3>
     {
         public const float kEpsilon = 1E-05f;
 
+        [DataMember]
         public float x;
+        [DataMember]
         public float y;
+        [DataMember]
         public float z;
 
         public Vector3(float x, float y, float z)

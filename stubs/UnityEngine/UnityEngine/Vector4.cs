@@ -1,15 +1,22 @@
 // Stand-in for Unity's Vector4 (engine replaced by a plain .NET stand-in).
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
+    // Serialized as its fields only, as Unity does (JSON writers skip the derived properties).
     [Serializable]
+    [DataContract]
     public struct Vector4 : IEquatable<Vector4>
     {
+        [DataMember]
         public float x;
+        [DataMember]
         public float y;
+        [DataMember]
         public float z;
+        [DataMember]
         public float w;
 
         public Vector4(float x, float y, float z, float w)

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using Assets.Farm.Scripts.Effects;
+using JallaRio.Components;
+using JallaRio.Controllers;
+using Language;
+using Assets.Farm.Scripts.Controller;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Hierarchy;
+
+namespace Host
+{
+    /// <summary>
+    /// What each build scene holds besides its controller: the named objects the game's code looks
+    /// up by path or name, with the components it expects on them, and the serialized fields a
+    /// blank placeholder would not stand for.
+    /// </summary>
+    public static partial class Scenes
+    {
+        public static readonly Dictionary<string, Action<GameObject>> Content = new Dictionary<string, Action<GameObject>>
+        {
+            {"LoadingSence", LoadingSence},
+            {"PlayScene", PlayScene},
+            {"FriendScene", FriendScene},
+            {"ChatScene", ChatScene},
+        };
+
+        private static void FriendScene(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            Children(root,
+                "FriendsUi", typeof(FriendsUiController),
+                "FriendsUi/Panel/RefreshText", typeof(Text), typeof(LanguageText),
+                "FriendsUi/Panel/RefreshText/Button", typeof(Button),
+                "FriendsUi/Panel/RefreshText/Button/Text", typeof(Text), typeof(LanguageText),
+                "FriendsUi/Panel/FacebookFriendsButtonOn", typeof(Button),
+                "FriendsUi/Panel/FacebookFriendsButtonOff", typeof(Button),
+                "FriendsUi/Panel/InGameFriendsButtonOn", typeof(Button),
+                "FriendsUi/Panel/InGameFriendsButtonOff", typeof(Button));
+        }
+
+        private static void ChatScene(GameObject root)
+        {
+            Children(root,
+                "ChatCanvas", typeof(Canvas),
+                "ChatCanvas/ChatPanel/Background/queren", typeof(Button),
+                "ChatCanvas/ChatPanel/Background/queren/gou");
+        }
+
+        private static void LoadingSence(GameObject root)
+        {
+            root.GetComponent<LoadingSceneController>().MessageBoxGo = Resources.Load<MessageBox>("Prefabs/MessageBox");
+        }
+
+        private static void PlayScene(GameObject root)
+        {
+            var c = root.GetComponent<PlaySceneController>();
+            Children(root,
+                "MainCamera", typeof(Camera),
+                "WorldCamera", typeof(Camera), typeof(TouchController),
+                "WorldCamera/DynamicWateWithDetailsCamera", typeof(Camera),
+                "TerrainHigh", typeof(Terrain),
+                "TerrainLow",
+                "StaticWater",
+                "DynamicWaterWithDetails",
+                "StaticBuildings/FireBalloonBox",
+                "StaticBuildings/Wharfs",
+                "StaticBuildings/Ships",
+                "lubiantan/wuping",
+                "PlaySceneUi", typeof(Canvas),
+                "PlaySceneUi/FPS",
+                "PlaySceneUi/BtnEdit", typeof(Button),
+                "PlaySceneUi/ChatSwitch", typeof(Button),
+                "PlaySceneUi/BtnStore", typeof(Button),
+                "PlaySceneUi/BtnFriends", typeof(Button),
+                "PlaySceneUi/ButtonContent/btn_videoAd", typeof(Button),
+                "PlaySceneUi/ButtonContent/btn_notice", typeof(Button),
+                "PlaySceneUi/ButtonContent/btn_roulette", typeof(Button),
+                "PlaySceneUi/ButtonContent/TreasureCollector",
+                "PlaySceneUi/OwnerUi/CollectionUI",
+                "PlaySceneUi/VisitUi/FollowUi",
+                "PlaySceneUi/VisitUi/Top/Level_bg/text_level", typeof(Text),
+                "PlaySceneUi/VisitUi/Top/AvatarGroup/Avatar", typeof(Image),
+                "PlaySceneUi/VisitUi/Top/Name", typeof(Text));
+            Animated(Child(root, "PlaySceneUi/ButtonContent/btn_videoAd"), "btn_videoAd");
+            c.PlaySceneUi = Child<Canvas>(root, "PlaySceneUi");
+            c.MainCamera = Child<Camera>(root, "MainCamera");
+
+            // The HUD: level and exp, coins and diamonds, each following the game data.
+            var hud = Child<TopUIEffects>(root, "PlaySceneUi/OwnerUi/Top");
+            c.TopUiEffects = hud;
+            hud.ExpUi = Child<RectTransform>(root, "PlaySceneUi/OwnerUi/Top/ExpUi");
+            var exp = Child<ExpPanel>(root, "PlaySceneUi/OwnerUi/Top/ExpUi");
+            exp.text_Level = Child<Text>(root, "PlaySceneUi/OwnerUi/Top/ExpUi/text_Level");
+            exp.text_Exp = Child<Text>(root, "PlaySceneUi/OwnerUi/Top/ExpUi/text_Exp");
+            exp.Bar = Child<Image>(root, "PlaySceneUi/OwnerUi/Top/ExpUi/Bar");
+            exp.BlueStar = Child<Image>(root, "PlaySceneUi/OwnerUi/Top/ExpUi/BlueStar");
+            hud.MoneyUi = Child<RectTransform>(root, "PlaySceneUi/OwnerUi/Top/MoneyUi");
+            Child<MoneyDigital>(root, "PlaySceneUi/OwnerUi/Top/MoneyUi/Text", typeof(Text)).currency = CurrencyType.Money;
+            hud.DiamondUi = Child<RectTransform>(root, "PlaySceneUi/OwnerUi/Top/DiamondUi");
+            Child<MoneyDigital>(root, "PlaySceneUi/OwnerUi/Top/DiamondUi/Text", typeof(Text)).currency = CurrencyType.Diamond;
+
+            // One slot per order the level table allows at most, each showing one of its states.
+            c.Orders = new Transform[9];
+            for (int i = 0; i < c.Orders.Length; i++)
+            {
+                string order = "PlaySceneUi/OwnerUi/Orders/Order" + i;
+                Children(root, order + "/Normal", order + "/Discard", order + "/Ok");
+                c.Orders[i] = Child(root, order).transform;
+            }
+            Children(root, "PlaySceneUi/AchievementTip", typeof(Animator), "PlaySceneUi/AchievementTip/trophy1", "PlaySceneUi/AchievementTip/trophy2");
+            c.AchievementTip = Child(root, "PlaySceneUi/AchievementTip");
+        }
+    }
+}
