@@ -63,6 +63,29 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// The start as the host does it: scenes and prefabs registered, the server up (its state
+        /// kept under the data folder), the boot camera with Game, frames until the farm is open.
+        /// </summary>
+        public static void StartToFarm(string dataRoot = null)
+        {
+            dataRoot = FreshEngine(dataRoot);
+            // Cached prefabs belong to the previous player's engine.
+            ((System.Collections.IDictionary)typeof(JallaRio.Framework.Manager.PrefabManager)
+                .GetField("CachedPrefab", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            Host.GameStart.Register();
+            StartServer(Path.Combine(dataRoot, "server"));
+            Host.GameStart.Boot();
+            RunUntil(FarmOpen, 60, "the farm to open");
+        }
+
+        public static bool FarmOpen()
+        {
+            var game = JallaRio.Framework.Game.Current;
+            return game != null && game.SceneManager != null && game.SceneManager.IsActivate("PlayScene")
+                && Assets.Farm.Scripts.Data.GameDataManager.Initialized && JallaRio.Controllers.PlaySceneController.Instance != null;
+        }
+
         public static bool LoadConfig()
         {
             return ConfigModel.LoadConfig(File.ReadAllText(ConfigPath));
