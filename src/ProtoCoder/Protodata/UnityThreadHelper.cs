@@ -57,7 +57,10 @@ namespace ProtoCoder.Protodata
             return thread;
         }
 
-        private static void Post(Action callback)
+        /// <summary>
+        /// Queues the callback for the helper's next Update; safe from any thread.
+        /// </summary>
+        public static void Post(Action callback)
         {
             lock (_lock)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using ProtoCoder.Protodata;
 
 namespace JallaRio.ServiceClient.ChatService
 {
@@ -25,7 +26,7 @@ namespace JallaRio.ServiceClient.ChatService
         {
             if (callback != null)
             {
-                MainLoopDispatcher.EnsureCreated();
+                UnityThreadHelper.EnsureHelper();
             }
             Task.Run(async () =>
             {
@@ -52,7 +53,7 @@ namespace JallaRio.ServiceClient.ChatService
                 }
                 if (callback != null)
                 {
-                    MainLoopDispatcher.Post(() => callback(error, data, statusCode));
+                    UnityThreadHelper.Post(() => callback(error, data, statusCode));
                 }
             });
         }
