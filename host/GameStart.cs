@@ -81,12 +81,13 @@ namespace Host
         }
 
         /// <summary>
-        /// Creates the boot object, as the first scene of the build holds it.
+        /// Creates the boot object, as the first scene of the build holds it. It is the UI camera
+        /// (SceneManager copies each scene's UICamera onto it); Camera.main is the farm's world
+        /// camera (PlayScene's WorldCamera), where TouchController casts its rays.
         /// </summary>
         public static Game Boot()
         {
             var camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
             return camera.AddComponent<Game>();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Farm.Scripts;
 using Assets.Farm.Scripts.Controller;
+using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Manager;
 using JallaRio.Components;
 using JallaRio.Controllers;
@@ -21,10 +22,22 @@ namespace Host
         public static readonly Dictionary<string, Action<GameObject>> Content = new Dictionary<string, Action<GameObject>>
         {
             // The shared state object PlayScene makes once and keeps across scenes.
-            {"Prefabs/Global", go => Components(go, typeof(Global), typeof(TrackingManager), typeof(AudioSource), typeof(AudioManager), typeof(FacebookController))},
+            {"Prefabs/Global", go => Components(go, typeof(Global), typeof(TrackingManager), typeof(AudioSource), typeof(AudioManager), typeof(FacebookController), typeof(AchievementManager), typeof(AppsFlyerController), typeof(GameDataManager), typeof(StallManager))},
             {"Prefabs/IAPManager", go => Components(go, typeof(MyIAPManager))},
+            // The social screens' rows (Prefabs.Social.cs).
+            {LeaderboardItemPath, LeaderboardItem}, {RecentContactPath, RecentContact}, {RecentContactPath + "/Recent", RecentContact},
+            // The scene manager Game keeps for its life; the phone's low-memory message goes to its object.
+            {"Framework/SceneManager", go => Components(go, typeof(JallaRio.Framework.Manager.SceneManager), typeof(JallaRio.Framework.Manager.MemoryManager))},
             // The message box the loading scene instantiates once (LoadingSceneController.MessageBoxGo).
-            {"Prefabs/MessageBox", go => Components(go, typeof(MessageBox))},
+            {"Prefabs/MessageBox", MessageBoxPrefab}, {"Prefabs/MessageBoxTipLine", MessageBoxTipLinePrefab}, {"Prefabs/AvatarItem/AvatarItem", AvatarItem},
+            // The trade screens' cells and cards (Prefabs.Trade.cs).
+            {OrderSynopsisPath, OrderSynopsisPrefab}, {GoodsItemPath, GoodsItemPrefab}, {FlyCoinPath, FlyCoinPrefab}, {PaperPath, PaperPrefab},
+            {StallItemPath, go => Components(go, typeof(JallaRio.ServiceClient.StallService.StallItemController))},
+            {PaperItemPath, go => Components(go, typeof(JallaRio.ServiceClient.StallService.PaperItemController))},
+            // The shop's rows and the placement grid's cell (Prefabs.Buildings.cs).
+            {StoreButtonPath, StoreButtonPrefab}, {AnimalRowPath, AnimalRowPrefab}, {ClipboardButtonPath, ClipboardButtonPrefab}, {TilePath + "/Tile", go => Components(go, typeof(MeshRenderer))},
+            // The reward screens' rows and cards (Prefabs.Rewards.cs).
+            {AchieveItemPath, AchieveItem}, {AchieveItemPath + "/AchieveItem", AchieveItem}, {GiftBoxPath, GiftBox}, {GiftBoxItemPath, GiftBoxItem}, {BonusItemPath, BonusItem}, {BonusGiftItemPath, BonusGiftItem},
         };
 
         /// <summary>
@@ -78,6 +91,7 @@ namespace Host
                 Action<GameObject> build = go =>
                 {
                     Components(go, typeof(BuildingProperty), typeof(BoxCollider), typeof(Animator));
+                    Body(go, "building", 11, row);
                     Child(go, "HighlightObject");
                     Fill(go, content);
                 };
@@ -95,7 +109,7 @@ namespace Host
                 foreach (string level in new[] {"level1", "level20"})
                 {
                     Resources.Register(level + "/animalsprefabs/animal_" + id + "/animal_" + id,
-                        go => Components(go, typeof(AnimalController), typeof(Animator), typeof(BoxCollider)));
+                        go => { Components(go, typeof(AnimalController), typeof(Animator), typeof(BoxCollider)); Body(go, "animal", 0, null); });
                 }
             }
             foreach (ExcelRow row in book.Sheets["Barrier"].Rows)
@@ -109,6 +123,7 @@ namespace Host
                         Resources.Register("Barrier/" + name, go =>
                         {
                             Components(go, typeof(BarrierController), typeof(BoxCollider));
+                            Body(go, "barrier", 13, row);
                             Fill(go, parts);
                         });
                         break;
@@ -120,6 +135,7 @@ namespace Host
                 Resources.Register("Barrier/" + row.GetString("Prefab"), go =>
                 {
                     Components(go, typeof(BlockController), typeof(BoxCollider));
+                    Body(go, "block", 0, row);
                     Children(go, "HighlightObject", "BarrierList");
                 });
             }

@@ -23,6 +23,7 @@ namespace Host
             {
                 server = StandInServer.Start(Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "server"));
                 Environment.SetEnvironmentVariable("LOGIN_SERVER_URL", server.LoginUrl);
+                Environment.SetEnvironmentVariable("TRACKING_SERVER_URL", server.TrackingUrl);
             }
             Console.WriteLine("Data folder: {0}", Path.GetDirectoryName(Application.persistentDataPath));
             GameStart.Register();

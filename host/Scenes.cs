@@ -21,9 +21,15 @@ namespace Host
         public static readonly Dictionary<string, Action<GameObject>> Content = new Dictionary<string, Action<GameObject>>
         {
             {"LoadingSence", LoadingSence},
+            {"EditScene", EditScene},
             {"PlayScene", PlayScene},
+            {"LevelUpScene", LevelUpScene}, {"StorageScene", StorageScene}, {"ReclaimBlockScene", ReclaimBlockScene},
             {"FriendScene", FriendScene},
             {"ChatScene", ChatScene},
+            {"VisitorScene", VisitorScene}, {"AddFriendScene", AddFriendScene}, {"LeaderBoards_new", LeaderBoards_new}, {"PrivateChat", PrivateChat},
+            {"OrderScene", OrderScene}, {"WharfOrder", WharfOrder}, {"StallScene", StallScene}, {"SellScene", SellScene}, {"PaperScene", PaperScene}, {"BuySomethingScene", BuySomethingScene},
+            {"SettingsScene", SettingsScene}, {"ChangeNameTipScene", ChangeNameTipScene}, {"DebugScene", DebugScene},
+            {"AchievemenetScene", AchievemenetScene}, {"RouletteScene", RouletteScene}, {"NoticeScene", NoticeScene}, {"ExchangeScene", ExchangeScene}, {"GiftBoxScene", GiftBoxScene}, {"GiftBoxHelpScene", GiftBoxHelpScene}, {"VideoScene", VideoScene}, {"IAPScene", IAPScene}, {"BonusScene", BonusScene},
         };
 
         private static void FriendScene(GameObject root)
@@ -46,11 +52,14 @@ namespace Host
                 "ChatCanvas", typeof(Canvas),
                 "ChatCanvas/ChatPanel/Background/queren", typeof(Button),
                 "ChatCanvas/ChatPanel/Background/queren/gou");
+            // The panel sits in its canvas: hiding chat (ChatSceneController.Hide) hides the canvas.
+            root.GetComponent<ChatSceneController>().ChatPanel = Child<RectTransform>(root, "ChatCanvas/ChatPanel");
         }
 
         private static void LoadingSence(GameObject root)
         {
             root.GetComponent<LoadingSceneController>().MessageBoxGo = Resources.Load<MessageBox>("Prefabs/MessageBox");
+            LoadingSenceDownload(root);
         }
 
         private static void PlayScene(GameObject root)
@@ -111,6 +120,12 @@ namespace Host
             }
             Children(root, "PlaySceneUi/AchievementTip", typeof(Animator), "PlaySceneUi/AchievementTip/trophy1", "PlaySceneUi/AchievementTip/trophy2");
             c.AchievementTip = Child(root, "PlaySceneUi/AchievementTip");
+            PlaySceneTrade(root);
+            PlaySceneFarm(root);
+            PlaySceneRewards(root);
+            PlaySceneGuide(root);
+            PlaySceneProduction(root);
+            PlaySceneSocial(root);
         }
     }
 }

@@ -2614,6 +2614,8 @@ public class GuideController : MonoBehaviour
                 break;
             case GuideState.OpenOrderSystemSendOrder:
                 break;
+            case GuideState.GuideOverPony:
+                break;
             // GuideOver accepts every tap. States with no check fall through to false, so taps are
             // ignored there.
             case GuideState.GuideOver:

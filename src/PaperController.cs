@@ -143,7 +143,7 @@ public class PaperController : MonoBehaviour, IDragHandler, IPointerClickHandler
 
     private void Update()
     {
-        if (Status == PaperStatus.Idle)
+        if (Status == PaperStatus.Drag)
         {
             if (Input.GetMouseButtonUp(0))
             {
@@ -163,7 +163,7 @@ public class PaperController : MonoBehaviour, IDragHandler, IPointerClickHandler
                 origin *= UnityEngine.Random.Range(600, 700) / Mathf.Abs(origin.x);
                 if (Mathf.Abs(origin.y) > 300)
                 {
-                    origin.y *= 300 / Mathf.Abs(origin.x);
+                    origin.y *= 300 / Mathf.Abs(origin.y);
                 }
                 transform.DOLocalMove(origin, 0.3f).SetEase(Ease.OutQuad).OnComplete(() => { Status = PaperStatus.Idle_Off; });
 

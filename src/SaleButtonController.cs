@@ -28,6 +28,11 @@ public class SaleButtonController : MonoBehaviour
 
     private float _countdown;
 
+    // The engine makes a component through its parameterless constructor.
+    public SaleButtonController() : this(false)
+    {
+    }
+
     public SaleButtonController(bool init)
     {
         this.init = init;
@@ -135,8 +140,7 @@ public class SaleButtonController : MonoBehaviour
         // Waits one frame before the loop starts.
         yield return null;
 
-        // The loop runs only while _countdown is positive, and _countdown starts at 0 and is only
-        // set inside the loop.
+        this._countdown = (float)(this.EndTime - GameDataManager.LoginServerTime).TotalSeconds;
         while (this._countdown > 0)
         {
             // LoginServerTime is not advanced here, so the value is recomputed from the same two

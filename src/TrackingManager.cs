@@ -14,7 +14,16 @@ using UUNI.Utilities;
 /// call.
 /// </summary>
 public class TrackingManager : MonoBehaviour {
-    private const string ApiRoot = "https://datatracking.example/v1";
+    /// <summary>
+    /// The tracking server's root; the TRACKING_SERVER_URL setting, where set, replaces it (as
+    /// LOGIN_SERVER_URL does the login root).
+    /// </summary>
+    private static string ApiRoot {
+        get {
+            var url = Environment.GetEnvironmentVariable("TRACKING_SERVER_URL");
+            return string.IsNullOrEmpty(url) ? "https://datatracking.example/v1" : url;
+        }
+    }
     private const string CoinItemPath = "CoinItem";
     public static TrackingManager Init;
     private Dictionary<string, int> CoinRecord = new Dictionary<string, int>();

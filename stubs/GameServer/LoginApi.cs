@@ -88,11 +88,22 @@ namespace GameServer
                     ConfigSasUri = _addresses.Blob("config/Config.txt"),
                     ConfigVersion = _storage.ConfigVersion,
                     AssetsBundleSasUri = _addresses.Blob("assets"),
+                    ForceUpdate = IsOlder(request["AppVersion"], _state.MinimumAppVersion),
                     PlayerData = PlayerViews.Own(_state, player, _chat.IsOnline(player.Data.Guid)),
-                    Promotions = new List<PromotionItem>(),
-                    SignEvents = new List<SignEventData>()
+                    Notice = _state.Notice,
+                    Promotions = _state.Promotions,
+                    SignEvents = _state.SignEvents
                 });
             }
+        }
+
+        /// <summary>
+        /// True when both versions read and the app's is below the minimum.
+        /// </summary>
+        private static bool IsOlder(string appVersion, string minimum)
+        {
+            Version app, min;
+            return Version.TryParse(appVersion, out app) && Version.TryParse(minimum, out min) && app < min;
         }
 
         /// <summary>

@@ -37,6 +37,15 @@ namespace GameServer
         public Dictionary<string, List<RewardItem>> GiftCodes { get; set; } = new Dictionary<string, List<RewardItem>>();
 
         /// <summary>
+        /// What every login is told: the notice (or none), the running promotions and sign events.
+        /// </summary>
+        public Assets.Farm.Scripts.Notice.NoticeData Notice { get; set; }
+
+        public List<PromotionItem> Promotions { get; set; } = new List<PromotionItem>();
+
+        public List<SignEventData> SignEvents { get; set; } = new List<SignEventData>();
+
+        /// <summary>
         /// Blobs by "container/name": saves ("maps/{guid}") and voices ("voice/{md5}").
         /// </summary>
         public Dictionary<string, byte[]> Blobs { get; set; } = new Dictionary<string, byte[]>();
@@ -47,6 +56,16 @@ namespace GameServer
         public Dictionary<string, Dictionary<string, JObject>> Tables { get; set; } = new Dictionary<string, Dictionary<string, JObject>>();
 
         public List<ChatRecord> ChatLog { get; set; } = new List<ChatRecord>();
+
+        /// <summary>
+        /// Tracking events: table ("Login", "UserInfo", "Pay", "CoinItem"), then each event's form fields.
+        /// </summary>
+        public Dictionary<string, List<Dictionary<string, string>>> Tracking { get; set; } = new Dictionary<string, List<Dictionary<string, string>>>();
+
+        /// <summary>
+        /// The oldest app version that may play; a login from an older one is told to update.
+        /// </summary>
+        public string MinimumAppVersion { get; set; }
 
         public long LastChatTimestamp { get; set; }
 

@@ -60,6 +60,14 @@ namespace GameServer
             get { return Addresses.LoginUrl; }
         }
 
+        /// <summary>
+        /// The tracking root, the value of the game's TRACKING_SERVER_URL setting.
+        /// </summary>
+        public string TrackingUrl
+        {
+            get { return Addresses.Root("tracking"); }
+        }
+
         public int Port
         {
             get { return Addresses.Port; }
@@ -268,6 +276,11 @@ namespace GameServer
                 await _storage.HandleTableInsertAsync(context, segments[1]);
                 return;
             }
+            if (segments.Length == 2 && segments[0] == "tracking" && method == "POST")
+            {
+                await HandleTrackingAsync(context, segments[1]);
+                return;
+            }
             if (method == "MERGE" && StorageApi.IsEntityPath(path))
             {
                 await _storage.HandleEntityMergeAsync(context);
@@ -289,6 +302,26 @@ namespace GameServer
             }
             context.Response.ContentType = "application/json";
             await context.Response.WriteAsync(JsonConvert.SerializeObject(response));
+        }
+
+        /// <summary>
+        /// POST of a form to /tracking/{table} (the tracking server): keeps the event's fields.
+        /// </summary>
+        private async Task HandleTrackingAsync(HttpContext context, string table)
+        {
+            IFormCollection form = await context.Request.ReadFormAsync();
+            lock (State.SyncRoot)
+            {
+                List<Dictionary<string, string>> events;
+                if (!State.Tracking.TryGetValue(table, out events))
+                {
+                    events = new List<Dictionary<string, string>>();
+                    State.Tracking[table] = events;
+                }
+                events.Add(form.ToDictionary(f => f.Key, f => f.Value.ToString()));
+                State.Save();
+            }
+            context.Response.StatusCode = 200;
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Assets.Farm.Scripts.Config;
+using Assets.Farm.Scripts.Data;
 using JallaRio.Framework;
 using UnityEngine;
 using Xunit;
@@ -32,6 +33,15 @@ namespace Game.Tests
             // A Unity player has one Game for its life; a test that starts again begins a new player.
             typeof(JallaRio.Framework.Game).GetProperty("Current").SetValue(null, null);
             typeof(ConfigModel).GetField("_isLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            // The farm a previous player held in memory is gone with its process.
+            foreach (string name in new[] {"DataId", "_gameData", "_visitData", "GameMode", "MyPlayerData", "LoginServerTimeSync",
+                         "Initialized", "DownloadedGameDataFromServer", "NoticeData", "Promotions", "SignEvents", "NoticePopup"})
+            {
+                FieldInfo field = typeof(GameDataManager).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
+            // So does the last toast the message box remembers, timed by the old engine's clock.
+            typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Application.SetDataRoot(dataRoot);
             return dataRoot;

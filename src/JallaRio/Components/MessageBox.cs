@@ -137,7 +137,7 @@ namespace JallaRio.Components
 			_noOption = noOption;
 			if (yesOption != null)
 			{
-				BtnYes.GetComponentInChildren<Text>().text = yesOption.Title;
+				BtnYes.GetComponentInChildren<Text>(true).text = yesOption.Title;
 				BtnYes.gameObject.SetActive(true);
 			}
 			else
@@ -146,7 +146,7 @@ namespace JallaRio.Components
 			}
 			if (noOption != null)
 			{
-				BtnNo.GetComponentInChildren<Text>().text = noOption.Title;
+				BtnNo.GetComponentInChildren<Text>(true).text = noOption.Title;
 				BtnNo.gameObject.SetActive(true);
 			}
 			else

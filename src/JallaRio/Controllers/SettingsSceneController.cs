@@ -244,8 +244,9 @@ namespace JallaRio.Controllers
         }
 
         /// <summary>
-        /// A pick is sent to the server only when it differs from the stored avatar. The local
-        /// value changes first, and the server result is ignored.
+        /// A pick is sent to the server only when it differs from the stored avatar. The request
+        /// goes out before the local value changes (the gateway skips a call that changes
+        /// nothing), and the server result is ignored.
         /// </summary>
         private void OnAvatarSelected(int avatarIndex, Sprite sprite)
         {
@@ -254,12 +255,12 @@ namespace JallaRio.Controllers
             _avatarSelector.gameObject.SetActive(false);
             if (_selectedAvatarIndex != GameDataManager.MyPlayerData.Avatar)
             {
-                GameDataManager.MyPlayerData.Avatar = _selectedAvatarIndex;
-                GameDataManager.MyGameData.Avatar = _selectedAvatarIndex;
                 // The avatar is sent through the name-change call with the current nickname, so
                 // the name itself stays unchanged.
                 Gateway.ChangeName(GameDataManager.MyPlayerData.Guid, GameDataManager.MyGameData.NickName,
                     _selectedAvatarIndex, or => { });
+                GameDataManager.MyPlayerData.Avatar = _selectedAvatarIndex;
+                GameDataManager.MyGameData.Avatar = _selectedAvatarIndex;
             }
         }
 

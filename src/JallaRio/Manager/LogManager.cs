@@ -184,7 +184,8 @@ namespace JallaRio.Manager
             while (true)
             {
                 // Stops after three failed uploads, or once more than 5 seconds have passed since
-                // the start, measured when a response arrives.
+                // the start, so an upload that never answers does not hold up loading.
+                _timeout = Time.realtimeSinceStartup - _startUploadTime;
                 if (_failedCount >= 3 || _timeout.GreaterThan(Timeout)) // 超过最大重试次数或超时则结束
                 {
                     EndUpload();
@@ -234,9 +235,6 @@ namespace JallaRio.Manager
                             _failedCount++;
                         }
                         _uploadingLog = null;
-                        // The timeout is updated only when a response arrives, so a request that
-                        // never returns does not advance it.
-                        _timeout = Time.realtimeSinceStartup - _startUploadTime;
                     });
                 }
                 yield return null;

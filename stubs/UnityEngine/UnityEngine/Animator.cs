@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator (engine replaced by a plain .NET stand-in): parameters and the current state, nothing is animated.
+// Stand-in for Unity's Animator (engine replaced by a plain .NET stand-in): parameters, the current state and the controller's transitions, nothing is animated.
 using System.Collections.Generic;
 using System.Text;
 
@@ -114,6 +114,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
+            FollowTransitions();
             return new AnimatorStateInfo(_stateName, CurrentNormalizedTime(), StateLength(_stateName), speed);
         }
 
@@ -130,6 +131,38 @@ namespace UnityEngine
                 }
             }
             return unchecked((int)~crc);
+        }
+
+        /// <summary>
+        /// Enters the controller's default state, then takes the transitions whose condition holds, as the frames since
+        /// the state was last read would have; a state left at its end hands its remaining time to the next.
+        /// </summary>
+        private void FollowTransitions()
+        {
+            if (!enabled)
+            {
+                return;
+            }
+            if (_stateName == null && runtimeAnimatorController.defaultState != null)
+            {
+                Play(runtimeAnimatorController.defaultState);
+            }
+            // A bound, so a loop of transitions that all hold cannot spin forever.
+            for (int i = 0; i < 16 && _stateName != null; i++)
+            {
+                bool exitTime;
+                string next = runtimeAnimatorController.NextState(_stateName, GetBool, CurrentNormalizedTime() >= 1f, out exitTime);
+                if (next == null)
+                {
+                    return;
+                }
+                float endTime = _stateStartTime + (1f - _stateStartNormalizedTime) * StateLength(_stateName) / speed;
+                Play(next, -1, 0f);
+                if (exitTime)
+                {
+                    _stateStartTime = endTime;
+                }
+            }
         }
 
         private float CurrentNormalizedTime()

@@ -10,6 +10,9 @@ namespace UnityEngine
         private float _oneShotEnd = float.NegativeInfinity;
 
         public AudioClip clip { get; set; }
+
+        /// <summary>Stand-in only: the clip of the last PlayOneShot, or null.</summary>
+        public AudioClip LastOneShot { get; private set; }
         public float volume { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
@@ -76,6 +79,7 @@ namespace UnityEngine
             {
                 return;
             }
+            LastOneShot = clip;
             float end = Time.unscaledTime + clip.length;
             if (end > _oneShotEnd)
             {

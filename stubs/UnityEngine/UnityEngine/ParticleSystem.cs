@@ -1,6 +1,8 @@
 // Stand-in for Unity's ParticleSystem (engine replaced by a plain .NET stand-in): playing state and time, no particles.
 namespace UnityEngine
 {
+    // A particle system always comes with its renderer, as in Unity.
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         private bool _playing;

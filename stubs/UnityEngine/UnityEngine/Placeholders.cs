@@ -29,6 +29,10 @@ namespace UnityEngine
                     {
                         continue;
                     }
+                    if (LinksAnotherInstance(c, field.FieldType))
+                    {
+                        continue;
+                    }
                     Object value = Make(field.FieldType, field.Name, c.gameObject, filling);
                     if (!ReferenceEquals(value, null))
                     {
@@ -37,6 +41,17 @@ namespace UnityEngine
                 }
             }
             filling.RemoveAt(filling.Count - 1);
+        }
+
+        /// <summary>
+        /// In a prefab, a field typed as one of the game's components that the prefab's root
+        /// carries links one instance to another (a fence to its neighbour), set at run time: the
+        /// editor leaves it empty.
+        /// </summary>
+        private static bool LinksAnotherInstance(Component c, Type type)
+        {
+            return c.gameObject.IsAsset && typeof(Component).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly
+                && c.transform.root.GetComponent(type) != null;
         }
 
         private static bool IsSerialized(FieldInfo field)

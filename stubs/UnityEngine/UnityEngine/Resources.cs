@@ -84,6 +84,14 @@ namespace UnityEngine
                     result.Add((T)(Object)LoadText(assetPath));
                 }
             }
+            else if (typeof(T) != typeof(GameObject) && !typeof(Component).IsAssignableFrom(typeof(T)))
+            {
+                // Art: a blank asset for each file of the folder (the images, sounds and fonts packaged there).
+                foreach (string assetPath in TextPathsUnder(path))
+                {
+                    result.Add((T)BlankAsset(assetPath, typeof(T)));
+                }
+            }
             if (typeof(T) == typeof(GameObject) || typeof(Component).IsAssignableFrom(typeof(T)))
             {
                 List<string> registered = new List<string>(_prefabBuilders.Keys);

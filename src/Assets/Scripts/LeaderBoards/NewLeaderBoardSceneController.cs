@@ -411,7 +411,7 @@ namespace Assets.Farm.Scripts.LeaderBoards
                     GameDataManager.MyGameData.HistoryRanksDay0[category] = new HistoryRank()
                     {
                         Rank = result.State.MySelf != null ? result.State.MySelf.Rank : 0,
-                        Time = GameDataManager.LoginServerTime
+                        Time = GameDataManager.LoginServerTime.Date
                     };
                 }
                 // The five-minute window is measured from the login server time, not the current

@@ -1,0 +1,154 @@
+using System;
+using JallaRio.Controllers;
+using Language;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Hierarchy;
+
+namespace Host
+{
+    /// <summary>
+    /// The settings, rename and developer screens, and the tutorial's overlay on the farm.
+    /// </summary>
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// The languages the settings screen offers, each a country button named by its ISO code.
+        /// </summary>
+        private static readonly string[] LanguageCodes = {"en", "zh", "ru"};
+
+        private static void SettingsScene(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            var c = root.GetComponent<SettingsSceneController>();
+            const string selector = "Mask/Panel/AvatarGroup/AvatarSelector";
+            const string quality = "Mask/QualitySettingsBox";
+            Children(root,
+                "Mask", typeof(Image), typeof(Button),
+                "Mask/Panel", typeof(Image),
+                "Mask/Panel/AvatarGroup/Avatar", typeof(Image),
+                "Mask/Panel/AvatarGroup/Frame", typeof(Image), typeof(Button),
+                selector + "/Viewport/Content",
+                "Mask/Panel/ChangeLanguage/national", typeof(Image),
+                "Mask/Panel/Exchange", typeof(InputField),
+                "Mask/Panel/Exchange/btn_exchange", typeof(Image), typeof(Button),
+                "Mask/Panel/QualitySettings", typeof(Button),
+                "Mask/ParentalControlBox/Panel/Content/Chat/Off",
+                "Mask/ParentalControlBox/Panel/Content/Chat/On",
+                quality + "/BtnClose", typeof(Button),
+                quality + "/Panel/Content/Water", typeof(Button),
+                quality + "/Panel/Content/Water/Switch/Off",
+                quality + "/Panel/Content/Water/Switch/On",
+                quality + "/Panel/Content/Quality/Dropdown", typeof(Dropdown),
+                "Mask/Panel/Name", typeof(Text),
+                "Mask/Panel/InputName", typeof(InputField),
+                "Mask/Panel/BtnEdit", typeof(Image), typeof(Button));
+            Clip(Child(root, selector), "AvatarSelector");
+            foreach (string iso in LanguageCodes)
+            {
+                string country = "Mask/LanguageBox/LanguageGroup/Country/" + iso;
+                Children(root, country + "/Selected", country + "/Flag", typeof(Image));
+                var button = Child<Button>(root, country);
+                button.onClick.AddListener(() => c.OnLanguageClick(button));
+            }
+            c.PanelTransform = Child(root, "Mask/Panel").transform;
+            c.TxtName = Child<Text>(root, "Mask/Panel/Name");
+            c.InputName = Child<InputField>(root, "Mask/Panel/InputName");
+            c.BtnEdit = Child<Button>(root, "Mask/Panel/BtnEdit");
+            c.InputName.onEndEdit.AddListener(c.OnNameChanged);
+            // Labels translated by LanguageText: the close button's caption, and the ID in the
+            // digits font every language shares.
+            Child<Button>(root, "Mask/Panel/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
+            Label(root, "Mask/Panel/BtnClose/Text", "UI", "Close", "Close", Style.TextStyle.Body1);
+            c.TxtShortId = Label(root, "Mask/Panel/ShortId", null, null, "ID", Style.TextStyle.Digital);
+        }
+
+        /// <summary>
+        /// An Animation whose default clip is the named one.
+        /// </summary>
+        private static void Clip(GameObject go, string clip)
+        {
+            (go.GetComponent<Animation>() ?? go.AddComponent<Animation>()).clip = new AnimationClip {name = clip};
+        }
+
+        /// <summary>
+        /// A Text with its LanguageText, as the editor saves a translated label.
+        /// </summary>
+        private static Text Label(GameObject root, string path, string file, string key, string text, Style.TextStyle style)
+        {
+            var label = Child<Text>(root, path, typeof(LanguageText));
+            label.text = text;
+            var language = label.GetComponent<LanguageText>();
+            language.File = file;
+            language.Key = key;
+            language.Style = style;
+            return label;
+        }
+
+        private static void ChangeNameTipScene(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            const string box = "Mask/Content/NameBox";
+            Children(root,
+                "Mask/Content/Horse/Dialog", typeof(Text), typeof(LanguageText),
+                box + "/AvatarGroup/Avatar", typeof(Image),
+                box + "/AvatarGroup/Frame", typeof(Image), typeof(Button),
+                box + "/AvatarGroup/AvatarSelector/Viewport/Content",
+                box + "/InputName", typeof(InputField),
+                box + "/InputName/Placeholder", typeof(Text), typeof(LanguageText),
+                box + "/ConfirmButton", typeof(Image), typeof(Button));
+            Clip(Child(root, box + "/AvatarGroup/AvatarSelector"), "AvatarSelector");
+            Clip(Child(root, box + "/ConfirmButton"), "Available");
+            Child<InputField>(root, box + "/InputName").placeholder = Child<Text>(root, box + "/InputName/Placeholder");
+        }
+
+        /// <summary>
+        /// The tutorial's overlay on the farm (GuideController): the pointing arrows, one node a
+        /// finger-animation step (named after the step, e.g. "HarvestThreeWheat") holding its hand,
+        /// Pony's speech bubbles, the mask, the description box and the canvas the store button
+        /// rises to; and in the world the green spots where the guided buildings go.
+        /// </summary>
+        private static void PlaySceneGuide(GameObject root)
+        {
+            const string ui = "PlaySceneUi/GuideUi";
+            var guide = Child<GuideController>(root, ui);
+            foreach (string arrow in new[] {"Field", "Buy", "Chicken", "Machine", "Order", "Page"})
+            {
+                Child(root, ui + "/Arrow/" + arrow, typeof(Image), typeof(Animator));
+            }
+            foreach (string state in Enum.GetNames(typeof(GuideState)))
+            {
+                if (state.EndsWith("FingerAnim", StringComparison.Ordinal))
+                {
+                    Child(root, ui + "/" + state.Substring(0, state.Length - "FingerAnim".Length) + "/FingerAnim/Hand", typeof(Image), typeof(Animator));
+                }
+            }
+            const string pony = "PlaySceneUi/GuidePony";
+            Children(root, pony, typeof(Image), typeof(Button), pony + "/Image1", typeof(Image), pony + "/Image2", typeof(Image));
+            for (int i = 1; i <= 5; i++)
+            {
+                Children(root, pony + "/Pony" + i, typeof(Image), pony + "/Pony" + i + "/Text", typeof(Text), pony + "/Pony" + i + "/Text/go", typeof(Image));
+            }
+            guide.Pony = Child(root, pony).transform;
+            Child<Button>(root, pony).onClick.AddListener(guide.BtnPonyOnClick);
+            guide.FingerAnimDesc = Child(root, "PlaySceneUi/GuideFingerAnimDesc", typeof(Image), typeof(Button));
+            Child(root, "PlaySceneUi/GuideFingerAnimDesc/miaosu", typeof(Text));
+            Child<Button>(root, "PlaySceneUi/GuideFingerAnimDesc").onClick.AddListener(guide.BtnFingerAnimDescOnClick);
+            guide.GuideMengBan = Child(root, "PlaySceneUi/GuideMengBan", typeof(Image));
+            guide.CanvasGuideUiParent = Child(root, "PlaySceneUi/CanvasGuideUi");
+            guide.OwnerUi = Child(root, "PlaySceneUi/OwnerUi");
+            guide.BtnStore = Child(root, "PlaySceneUi/BtnStore");
+            guide.CollectionUIAnimation = Child(root, "PlaySceneUi/OwnerUi/CollectionUI").transform;
+            guide.GuideGreenModel = Child(root, "GuideGreenModel");
+            Children(guide.GuideGreenModel, "di/0", "di/1", "di/2", "jishe", "jiqi");
+        }
+
+        private static void DebugScene(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            var c = root.GetComponent<DebugSceneController>();
+            c.GoodsSelecter = Child<Dropdown>(root, "Dashboard/Goods", typeof(Image));
+            c.GoodsSelecter.captionText = Child<Text>(root, "Dashboard/Goods/Label");
+        }
+    }
+}

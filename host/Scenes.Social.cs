@@ -1,0 +1,142 @@
+using System;
+using System.Reflection;
+using Assets.Farm.PrivateChat;
+using Assets.Farm.Scripts.PrivateChat;
+using Assets.Farm.Scripts.Tools;
+using JallaRio.Controllers;
+using Language;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Hierarchy;
+
+namespace Host
+{
+    /// <summary>
+    /// The social screens: the visit loading screen, add a friend, the leaderboards, the private
+    /// chat, and on the farm the visited farm's add/remove friend button.
+    /// </summary>
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// The loading screen of a visit: its tip and download texts are language texts.
+        /// </summary>
+        private static void VisitorScene(GameObject root)
+        {
+            var c = root.GetComponent<VisitorLoadingSceneController>();
+            c.LoadingTips = Child<Text>(root, "LoadingTips", typeof(Text), typeof(LanguageText));
+            c.DownloadProgressText = Child<Text>(root, "Content/DownloadProgressText", typeof(Text), typeof(LanguageText));
+        }
+
+        /// <summary>
+        /// Add a friend: the search result avatar is Content's first child.
+        /// </summary>
+        private static void AddFriendScene(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            var c = root.GetComponent<AddFriendSceneController>();
+            Child(root, "Background/Content/SearchResultAvatar", typeof(Image));
+            c.Content = Child(root, "Background/Content").transform;
+        }
+
+        /// <summary>
+        /// The leaderboards: a category tab on the left for each category, a mode tab on top for
+        /// each mode the category keeps, the own row and the list of rows.
+        /// </summary>
+        private static void LeaderBoards_new(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            Children(root,
+                "BtnClose", typeof(Button),
+                "Panel/Waiting",
+                "Panel/WorldBoard/Page", typeof(VerticalLayoutGroup),
+                "Panel/WorldBoard/LoopScroll/Content");
+            Prefabs.LeaderboardItem(Child(root, "Panel/MySelf"));
+            var scroll = Child<LoopVerticalScrollRect>(root, "Panel/WorldBoard/LoopScroll");
+            scroll.content = (RectTransform)Child(root, "Panel/WorldBoard/LoopScroll/Content").transform;
+            scroll.prefabSource.prefabName = Prefabs.LeaderboardItemPath;
+            // The tabs as the editor sets them, by the names of the categories and modes (the
+            // server stand-in this project references declares the same enums).
+            foreach (string category in new[] {"ShipOrder", "Level", "Charm"})
+            {
+                SetEnum(Child<LeaderBoardLeftButtonController>(root, "Panel/Left/" + category, typeof(Button)), "Category", category);
+                foreach (string mode in category == "ShipOrder" ? new[] {"Global", "Weekly", "Daily", "Friend"} : new[] {"Global"})
+                {
+                    var top = Child<LeaderBoardTopButtonController>(root, "Panel/Top/" + category + "/" + mode, typeof(Button));
+                    SetEnum(top, "Category", category);
+                    SetEnum(top, "Mode", mode);
+                }
+            }
+        }
+
+        private static void SetEnum(Component c, string field, string value)
+        {
+            FieldInfo f = c.GetType().GetField(field);
+            f.SetValue(c, Enum.Parse(f.FieldType, value));
+        }
+
+        /// <summary>
+        /// The private chat: its root is the canvas the list items look up by name; the contact
+        /// and blocked lists with their tabs (the contact tab styled as selected), the open
+        /// conversation with its buttons, and the message templates the conversation copies.
+        /// </summary>
+        private static void PrivateChat(GameObject root)
+        {
+            root.name = "PrivateChatCanvas";
+            root.AddComponent<Canvas>();
+            const string box = "Panel/ChatBox/";
+            const string group = box + "MessageGroup/";
+            Children(root,
+                "Panel", typeof(RectTransform),
+                "Panel/BtnClose", typeof(Button),
+                "Panel/Contact/ContactList/Viewport/Content",
+                "Panel/Contact/IgnoreList/Viewport/Content",
+                "Panel/Contact/Title/ContactListBg", typeof(Image),
+                "Panel/Contact/Title/ContactListBg/ContactListBtn", typeof(Image),
+                "Panel/Contact/Title/IgnoreListBg", typeof(Image),
+                "Panel/Contact/Title/IgnoreListBg/IgnoreListBtn", typeof(Image),
+                box + "Bg",
+                box + "Name/Text", typeof(Text),
+                box + "Buttons/VisitBtn", typeof(Button),
+                box + "Buttons/VisitBtn/Text", typeof(Text), typeof(LanguageText),
+                box + "Buttons/AddFriendBtn", typeof(Button),
+                box + "Buttons/AddFriendBtn/Text", typeof(Text),
+                box + "Buttons/AddFriendBtn/AddFriend", typeof(Image),
+                box + "Buttons/AddFriendBtn/RemoveFriend", typeof(Image),
+                box + "Buttons/IgnoreBtn", typeof(Button),
+                box + "Buttons/IgnoreBtn/Text", typeof(Text),
+                box + "Buttons/IgnoreBtn/ImgIgnore", typeof(Image),
+                box + "Buttons/IgnoreBtn/ImgCancelIgnore", typeof(Image),
+                box + "Buttons/ReportBtn", typeof(Button),
+                box + "Buttons/ReportBtn/Text", typeof(Text), typeof(LanguageText),
+                box + "InputBox", typeof(InputField),
+                box + "InputBox/Placeholder", typeof(Text), typeof(LanguageText),
+                box + "SendBtn", typeof(Button),
+                box + "SendBtn/Text", typeof(Text), typeof(LanguageText),
+                box + "NewChat/Content/TextNewChat", typeof(Text),
+                box + "NewChat/TextNewChatMore", typeof(Text),
+                box + "NewChat/BtnNewChat", typeof(Button),
+                group.TrimEnd('/'), typeof(ScrollRect),
+                group + "Viewport/Content",
+                group + "Scrollbar/TopBtn", typeof(Button),
+                group + "Scrollbar/BottomBtn", typeof(Button),
+                group + "liaotianneirong/shijian", typeof(Text),
+                group + "liaotianneirong/SystemMsg", typeof(Text), typeof(LayoutElement), typeof(PrivateChatSystemItemController));
+            Child<InputField>(root, box + "InputBox").placeholder = Child<Text>(root, box + "InputBox/Placeholder");
+            Child<Image>(root, "Panel/Contact/Title/ContactListBg").sprite = new Sprite();
+            Child<Image>(root, "Panel/Contact/Title/IgnoreListBg").sprite = new Sprite();
+            foreach (string side in new[] {"Me", "You"})
+            {
+                Child(root, group + "liaotianneirong/" + side, typeof(PrivateChatOwnAndYourItemController));
+            }
+        }
+
+        private static void PlaySceneSocial(GameObject root)
+        {
+            Children(root,
+                "PlaySceneUi/VisitUi/Top/FriendButton", typeof(AddOrRemoveFriendBtnController),
+                "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
+                "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
+                "PlaySceneUi/VisitUi/Top/FriendButton/NeedHelpTag");
+        }
+    }
+}

@@ -1,0 +1,217 @@
+using System;
+using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Controller;
+using Assets.Farm.Scripts.Effects;
+using JallaRio.Controllers;
+using JallaRio.ServiceClient.StallService;
+using Language;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Hierarchy;
+
+namespace Host
+{
+    /// <summary>
+    /// The trade screens: truck orders, the wharf's ship orders, the stall with its sell and modify
+    /// screens, and the newspaper; and on the farm the fire balloon, the wharf with its ship and
+    /// the goods tooltip.
+    /// </summary>
+    public static partial class Scenes
+    {
+        /// <summary>
+        /// The farm's balloon (it flies by moving its parent box) and first wharf with its ship,
+        /// and the goods tooltip over the HUD; called from PlayScene.
+        /// </summary>
+        private static void PlaySceneTrade(GameObject root)
+        {
+            GameObject balloon = Child(root, "StaticBuildings/FireBalloonBox/FireBalloon", typeof(Animator), typeof(BoxCollider), typeof(FireBalloonController));
+            balloon.tag = "FireBalloon";
+            Child(balloon, "Coins");
+            // The balloon's state machine: loaded at home, out to trade, back to port, unloaded.
+            balloon.GetComponent<Animator>().runtimeAnimatorController = Controller("FireBalloon", "Idle",
+                new[] { "FireBalloonLoad", "2", "FireBalloonPorting", "2" },
+                "Idle", "FireBalloonLoad", "Load",
+                "FireBalloonLoad", "FlyTo", null,
+                "FlyTo", "FlyBack", "Trade",
+                "Idle", "FlyBack", "Trade",
+                "FlyBack", "Porting", "Porting",
+                "Idle", "Porting", "Porting",
+                "Porting", "FireBalloonLoad", "Load",
+                "Porting", "Unload", "Unload",
+                "Unload", "Idle", null);
+
+            // The first wharf (building 201): its state models follow WharfState's order.
+            GameObject ship = Child(root, "StaticBuildings/Ships/Ship1", typeof(Animator), typeof(BoxCollider), typeof(ShipController));
+            ship.tag = "Ship";
+            Children(ship, "Body/huowu", "ShipBubble", "ShipBubble/Icon", typeof(MeshRenderer));
+            var shipController = ship.GetComponent<ShipController>();
+            shipController.ShipBubble = Child(ship, "ShipBubble");
+            shipController.IconMesh = Child<MeshRenderer>(ship, "ShipBubble/Icon");
+            shipController.IconMesh.material = new Material();
+            ship.GetComponent<Animator>().runtimeAnimatorController = Controller("Ship1", "Idle_1",
+                new[] { "Leaving_1", "20", "Coming_1", "20" },
+                "Leaving_1", "Coming_1", null,
+                "Coming_1", "Idle_1", null);
+            GameObject wharf = Child(root, "StaticBuildings/Wharfs/Wharf1", typeof(BuildingProperty), typeof(BoxCollider), typeof(WharfController));
+            wharf.GetComponent<BuildingProperty>().Id = 201;
+            Children(wharf, "matou/BeforeConstruction", "matou/UnderConstruction", "matou/CompleteConstructionConfirm", "matou/Completed");
+            wharf.GetComponent<WharfController>().Ship = ship.transform;
+
+            // The HUD's reward flights: an icon with its amount, as the stall's flying coin.
+            var collection = Child<CollectionUIAnimationController>(root, "PlaySceneUi/OwnerUi/CollectionUI");
+            collection.UIPrefab = Resources.Load<GameObject>(Prefabs.FlyCoinPath);
+            Child(root, "PlaySceneUi/VisitUi/CollectionUIAnimationParent");
+
+            Children(root,
+                "PlaySceneUi/GoodsDetailPanel", typeof(GoodsDetailPanel),
+                "PlaySceneUi/GoodsDetailPanel/Goods", typeof(GridLayoutGroup));
+            var detail = Child<GoodsDetailPanel>(root, "PlaySceneUi/GoodsDetailPanel");
+            detail.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+            detail.GoodsContainer = Child<GridLayoutGroup>(root, "PlaySceneUi/GoodsDetailPanel/Goods");
+        }
+
+        private static void OrderScene(GameObject root)
+        {
+            var c = root.GetComponent<OrderSceneController>();
+            Children(root,
+                "OrderCanvas", typeof(Canvas),
+                "OrderCanvas/OrderSystem/LeftBoard/OrderContainer",
+                "OrderCanvas/OrderSystem/Details", typeof(Animator),
+                "OrderCanvas/OrderSystem/Details/Goods",
+                "OrderCanvas/OrderSystem/Details/DiscardTips", typeof(Text), typeof(LanguageText),
+                "OrderCanvas/OrderSystem/BtnSend", typeof(Image), typeof(Button),
+                "OrderCanvas/OrderSystem/BtnSend/Icon", typeof(Image),
+                "OrderCanvas/OrderSystem/BtnDiscard", typeof(Image), typeof(Button));
+            c.OrderCanvas = Child<Canvas>(root, "OrderCanvas");
+            c.OrderPanelTransform = Child(root, "OrderCanvas/OrderSystem").transform;
+            c.ListContainer = Child(root, "OrderCanvas/OrderSystem/LeftBoard/OrderContainer").transform;
+            c.DetailsContainer = Child(root, "OrderCanvas/OrderSystem/Details/Goods").transform;
+            c.DiscardTips = Child<Text>(root, "OrderCanvas/OrderSystem/Details/DiscardTips");
+            c.BtnSend = Child<Button>(root, "OrderCanvas/OrderSystem/BtnSend");
+            c.BtnSend.onClick.AddListener(c.OnSendClick);
+            c.BtnDiscard = Child(root, "OrderCanvas/OrderSystem/BtnDiscard");
+            c.BtnDiscard.GetComponent<Button>().onClick.AddListener(c.OnDiscardClick);
+            c.OrderSynopsisPrefabs = Resources.Load<OrderSynopsis>(Prefabs.OrderSynopsisPath);
+            c.GoodsItemPrefabs = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+        }
+
+        private static void WharfOrder(GameObject root)
+        {
+            var c = root.GetComponent<WharfOrderSceneController>();
+            root.AddComponent<Canvas>();
+            GameObject reward = Child(root, "Panel/RewardPanel", typeof(Animation));
+            Children(reward,
+                "Coin/AmountGroup/OriginalAmount", typeof(Text), "Coin/AmountGroup/Arrow",
+                "Coin/AmountGroup/CoinAmountText", typeof(Text), typeof(NumberChangeEffects),
+                "Exp/AmountGroup/OriginalAmount", typeof(Text), "Exp/AmountGroup/Arrow",
+                "Exp/AmountGroup/ExpAmountText", typeof(Text), typeof(NumberChangeEffects),
+                "Score/AmountGroup/OriginalAmount", typeof(Text), "Score/AmountGroup/Arrow",
+                "Score/AmountGroup/ShipScoreText", typeof(Text), typeof(NumberChangeEffects),
+                "tisheng/RateText", typeof(Text),
+                "ExtraReward", typeof(Image),
+                "ExtraReward/Text", typeof(Text),
+                "BtnOk/Text", typeof(Text), typeof(LanguageText));
+            c.RewardPanel = reward;
+            c.BtnOkText = Child<Text>(reward, "BtnOk/Text");
+            c.PanelTransform = Child(root, "Panel/Main").transform;
+            c.MainPanel = Child(root, "Panel/Main");
+            c.NpcWordsText = Child<Text>(root, "Panel/Main/NpcWords", typeof(Text), typeof(LanguageText));
+        }
+
+        private static void StallScene(GameObject root)
+        {
+            var c = root.GetComponent<StallSceneController>();
+            Children(root,
+                "mask/bg/FriendButton", typeof(AddOrRemoveFriendBtnController),
+                "mask/bg/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
+                "mask/bg/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
+                "mask/bg/FriendButton/NeedHelpTag",
+                "mask/bg/btn_Visit", typeof(Button),
+                "mask/bg/AvatarGroup/Avatar", typeof(Image),
+                "mask/bg/Title", typeof(Text), typeof(LanguageText),
+                "mask/bg/Scroll", typeof(ScrollRect),
+                "mask/bg/Scroll/Viewport/Baskets", typeof(RectTransform));
+            c.Title = Child<Text>(root, "mask/bg/Title");
+            c.BasketParenTransform = Child(root, "mask/bg/Scroll/Viewport/Baskets").transform;
+            c.StallItemPrefab = Resources.Load<StallItemController>(Prefabs.StallItemPath);
+            c.FlyCoinPrefab = Resources.Load<GameObject>(Prefabs.FlyCoinPath);
+        }
+
+        private static void SellScene(GameObject root)
+        {
+            var c = root.GetComponent<SellSceneController>();
+            root.AddComponent<Canvas>();
+            // The hold-to-repeat buttons tell the screen which of them is held by their names.
+            foreach (string name in new[] { "btn_sub_price", "btn_add_price", "btn_sub_amount", "btn_add_amount" })
+            {
+                GameObject go = Child(root, "Sell/" + name, typeof(Image), typeof(ExtendButton));
+                var button = go.GetComponent<ExtendButton>();
+                button.Pressed = new UnityEngine.Events.UnityEvent();
+                button.Pressed.AddListener(() => c.Pressed(go));
+                button.Released = new UnityEngine.Events.UnityEvent();
+                button.Released.AddListener(() => c.Released(go));
+            }
+            c.BtnSubPrice = Child<ExtendButton>(root, "Sell/btn_sub_price");
+            c.BtnAddPrice = Child<ExtendButton>(root, "Sell/btn_add_price");
+            c.BtnSubAmount = Child<ExtendButton>(root, "Sell/btn_sub_amount");
+            c.BtnAddAmount = Child<ExtendButton>(root, "Sell/btn_add_amount");
+            Children(root,
+                "Main/TitleBg", typeof(Text), typeof(LanguageText),
+                "Main/TitleFront", typeof(Text), typeof(LanguageText),
+                "Main/BarnButton", typeof(Image), "Main/BarnButton/Icon", typeof(Image),
+                "Main/WarehouseButton", typeof(Image), "Main/WarehouseButton/Icon", typeof(Image));
+            c.TitleBg = Child<Text>(root, "Main/TitleBg");
+            c.TitleFront = Child<Text>(root, "Main/TitleFront");
+            c.BarnButton = Child(root, "Main/BarnButton").transform;
+            c.WarehouseButton = Child(root, "Main/WarehouseButton").transform;
+            c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+        }
+
+        private static void BuySomethingScene(GameObject root)
+        {
+            var c = root.GetComponent<BuySthSceneController>();
+            Children(root,
+                "Bg/Title", typeof(Text), typeof(LanguageText),
+                "Bg/Content", typeof(GridLayoutGroup),
+                "Bg/IapTips", typeof(Text), typeof(LanguageText),
+                "Bg/BtnOk", typeof(Image), typeof(Button),
+                "Bg/BtnOk/Text", typeof(Text), typeof(LanguageText),
+                "Bg/BtnGoStore", typeof(Image), typeof(Button),
+                "Bg/BtnGoStore/Text", typeof(Text), typeof(LanguageText));
+            c.BgTransform = Child(root, "Bg").transform;
+            c.Title = Child<Text>(root, "Bg/Title");
+            c.Content = Child(root, "Bg/Content").transform;
+            c.IapTips = Child<Text>(root, "Bg/IapTips");
+            c.BtnOk = Child<Button>(root, "Bg/BtnOk");
+            c.BtnOk.onClick.AddListener(c.OnBtnOkClick);
+            c.BtnGoStore = Child<Button>(root, "Bg/BtnGoStore");
+            c.BtnGoStore.onClick.AddListener(c.OnBtnGoStoreClick);
+            c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+        }
+
+        private static void PaperScene(GameObject root)
+        {
+            root.GetComponent<PaperSceneController>().PaperPrefab = Resources.Load<PaperController>(Prefabs.PaperPath);
+        }
+
+        /// <summary>
+        /// An animator controller: its default state, clips as (name, length) pairs, and transitions
+        /// as (from, to, bool parameter or null for the end of the state) triples.
+        /// </summary>
+        private static RuntimeAnimatorController Controller(string name, string defaultState, string[] clips, params string[] transitions)
+        {
+            var controller = new RuntimeAnimatorController { name = name, defaultState = defaultState };
+            var list = new AnimationClip[clips.Length / 2];
+            for (int i = 0; i < list.Length; i++)
+            {
+                list[i] = new AnimationClip { name = clips[2 * i], length = float.Parse(clips[2 * i + 1]) };
+            }
+            controller.animationClips = list;
+            for (int i = 0; i + 2 < transitions.Length; i += 3)
+            {
+                controller.AddTransition(transitions[i], transitions[i + 1], transitions[i + 2]);
+            }
+            return controller;
+        }
+    }
+}

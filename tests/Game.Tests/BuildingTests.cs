@@ -1,0 +1,388 @@
+using System;
+using System.IO;
+using System.Linq;
+using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Config;
+using Assets.Farm.Scripts.Controller;
+using Assets.Farm.Scripts.Data;
+using Assets.Farm.Scripts.Helper;
+using JallaRio.Manager;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The farm's buildings, the map, the shop and edit mode, through taps and drags on the screen.
+    /// </summary>
+    public class BuildingTests : IDisposable
+    {
+        private const float Step = 1f / 30f;
+
+        public void Dispose()
+        {
+            Input.Reset();
+            TestGame.StopServer();
+        }
+
+        /// <summary>
+        /// The open farm of a player past the tutorial, as a returning player starts it: the
+        /// first start saves the farm with the tutorial over, the second loads it.
+        /// </summary>
+        private static void Farm(string data = null, Action<GameData> prepare = null)
+        {
+            Input.Reset();
+            data = data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            TestGame.StartToFarm(data);
+            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            if (prepare != null)
+            {
+                prepare(GameDataManager.MyGameData);
+            }
+            Save();
+            // A new process: the tutorial's touch bookkeeping, the shop and the clipboard start afresh.
+            GuideController.GuideNow = false;
+            StoreController.IsExpand = false;
+            BuildingProperty.Clipboard = null;
+            BuildingProperty.GoClipboardList = null;
+            TestGame.StartToFarm(data);
+            Player.Run(0.2f, Step);
+        }
+
+        private static void Save()
+        {
+            GuideController.CanSaveData = true;
+            bool? saved = null;
+            GameDataManager.SaveData(true, ok => saved = ok, true);
+            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
+        }
+
+        private static Vector3 Screen(Vector3 world)
+        {
+            return Camera.main.WorldToScreenPoint(world + Vector3.up);
+        }
+
+        private static void Tap(Vector3 world)
+        {
+            Vector3 screen = Screen(world);
+            Input.SetMouse(screen, true);
+            Player.Frame(Step);
+            Input.SetMouse(screen, false);
+            Player.Frame(Step);
+        }
+
+        private static void Drag(Vector3 from, Vector3 to, int steps = 10)
+        {
+            Input.SetMouse(from, true);
+            Player.Frame(Step);
+            for (int i = 1; i <= steps; i++)
+            {
+                Input.SetMouse(Vector3.Lerp(from, to, (float)i / steps), true);
+                Player.Frame(Step);
+            }
+            Input.SetMouse(to, false);
+            Player.Frame(Step);
+        }
+
+        private static Transform Scene(string path)
+        {
+            return GameObject.Find("PlayScene").transform.Find(path);
+        }
+
+        /// <summary>
+        /// Whether the message box shows the text, in its dialog or as a tip line.
+        /// </summary>
+        private static bool Shown(string text)
+        {
+            var box = GameObject.Find("[MessageBox]");
+            return box != null && box.GetComponentsInChildren<Text>(true).Any(t => t.text != null && t.text.Contains(text));
+        }
+
+        [Fact]
+        public void TheSavedFarmStandsOnItsTilesAndABuildingThatNoLongerFitsSendsThePlayerToEditMode()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Farm(data);
+            foreach (BuildingData saved in GameDataManager.GameData.Buildings)
+            {
+                BuildingProperty b = BuildingManager.GetBuilding(saved.Gid);
+                Assert.Equal(saved.TPos, b.TilePosition);
+                Assert.Equal(TileHelper.TileToPosition(saved.TPos, b.TileSize, false, 0).x, b.transform.position.x);
+                Assert.Equal(1, GameDataManager.Mapdata[(int)saved.TPos.y, (int)saved.TPos.x]);
+                Assert.Equal(saved.Gid, GameDataManager.GameData.Crops[saved.Gid].BGid);
+            }
+            // A field saved on a tile the map no longer leaves free.
+            GameDataManager.GameData.Buildings.Add(new BuildingData {Id = 0, Gid = "misfit", TPos = new Vector2(10, 10)});
+            Save();
+
+            TestGame.StartToFarm(data);
+            Player.Run(0.2f, Step);
+            Assert.True(Shown("Your buildings were torn down, please arrange your farm again."));
+            ClickYes();
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            TestGame.RunUntil(() => scenes.IsActivate("EditScene"), 20, "the edit scene");
+            // Edit mode takes the misfit off the map onto the clipboard.
+            Assert.False(BuildingManager.GetBuilding("misfit").gameObject.activeSelf);
+            Assert.Equal(1, BuildingProperty.Clipboard[0]);
+        }
+
+        [Fact]
+        public void ATapOpensWhatTheBuildingOrGroundHolds()
+        {
+            Farm();
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            Tap(Scene("StaticBuildings/building_31").position);
+            TestGame.RunUntil(() => scenes.IsActivate("StorageScene"), 10, "the silo's storage");
+            Assert.Equal(31, Global.StockId);
+            Assert.Equal(UIState.PopupBuildingMenu, TouchController.Init.State);
+            scenes.GetScene("StorageScene").Close(true);
+            Player.Run(0.5f, Step);
+
+            // The post opens at its unlock level only.
+            Tap(Scene("StaticBuildings/building_34").position);
+            Assert.True(Shown("Post Unlock on Level 5"));
+            Assert.False(scenes.IsActivate("PaperScene"));
+
+            // A tap on the ground drops the selection and raises the ground's dust.
+            Tap(TileHelper.TileToPosition(FreeTile(), new Point(1, 1), false, 0));
+            Assert.Equal(UIState.Idle, TouchController.Init.State);
+            Assert.True(TerrainManager.Init.PSList[0].gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void DragAndPinchMoveTheCameraWithinItsLimitsButNotDuringTheTutorial()
+        {
+            // A new player is in the tutorial: a drag leaves the camera where it is.
+            TestGame.StartToFarm();
+            Vector3 focus = TouchController.Init.Focus;
+            Drag(new Vector3(600, 300), new Vector3(600, 500));
+            Assert.Equal(focus, TouchController.Init.Focus);
+
+            Farm();
+            TouchController tc = TouchController.Init;
+            focus = tc.Focus;
+            Drag(new Vector3(600, 300), new Vector3(600, 500));
+            Assert.NotEqual(focus, tc.Focus);
+            Assert.Equal(12, tc.Focus.y);
+
+            // Pinching in far past the nearest distance springs back to it on release.
+            Touch(new Vector2(600, 360), new Vector2(700, 360));
+            for (int i = 1; i <= 20; i++)
+            {
+                Touch(new Vector2(600 - i * 20, 360), new Vector2(700 + i * 20, 360));
+            }
+            Assert.True(tc.Distance < tc.MinDistance);
+            Input.SetTouches();
+            Player.Run(0.5f, Step);
+            Assert.Equal(tc.MinDistance, tc.Distance, 1);
+        }
+
+        /// <summary>
+        /// The shop's row of a building, once the shop is open.
+        /// </summary>
+        private static StoreButton Row(int id)
+        {
+            return Scene("PlaySceneUi/Store").GetComponentsInChildren<StoreButton>(true).First(b => b.ID == id);
+        }
+
+        /// <summary>
+        /// A free tile near the middle of the farm, with free tiles around it.
+        /// </summary>
+        private static Vector2 FreeTile()
+        {
+            for (int y = 60; y < 88; y++)
+            {
+                for (int x = 60; x < 88; x++)
+                {
+                    if (Enumerable.Range(0, 9).All(i => GameDataManager.Mapdata[y + i / 3 - 1, x + i % 3 - 1] == -1))
+                    {
+                        return new Vector2(x, y);
+                    }
+                }
+            }
+            throw new InvalidOperationException("no free tile");
+        }
+
+        /// <summary>
+        /// Drags a shop row's icon out of the shop and drops it on the tile.
+        /// </summary>
+        private static void DropFromShop(int id, Vector2 tile)
+        {
+            BuildingIconController icon = Row(id).icon;
+            Vector3 target = Screen(TileHelper.TileToPosition(tile, new Point(1, 1), false, 0));
+            icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
+            Player.Frame(Step);
+            icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = target});
+            Player.Frame(Step);
+        }
+
+        [Fact]
+        public void TheShopShowsEachBuildingsPriceCountAndUnlockAndABuildingIsBoughtByDroppingItsIcon()
+        {
+            Farm();
+            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.5f, Step);
+            Assert.True(StoreController.IsExpand);
+            int limit, level;
+            ValuesManager.GetBuildingLimit(0, 1, out limit, out level);
+            Assert.Equal("3/" + limit, Row(0).Amount.text);
+            Assert.Equal(ValuesManager.GetBuildingPrice(0, 3).ToString(), Row(0).Price.text);
+            Assert.True(Row(2).Unlock.gameObject.activeSelf);
+            Assert.Equal(" Unlock on Level 5", Row(2).Unlock.text);
+            // Fields and the coop are to buy on the first tab: its badge counts them.
+            Assert.Equal(StoreController.Init.CanBeBoughtNumbers[0].ToString(), StoreController.Init.NewImages[0].GetComponentInChildren<Text>().text);
+
+            int money = GameDataManager.GameData.Money;
+            int price = ValuesManager.GetBuildingPrice(0, 3);
+            Vector2 tile = FreeTile();
+            DropFromShop(0, tile);
+            Assert.Equal(money - price, GameDataManager.GameData.Money);
+            Assert.Equal(4, GameDataManager.GameData.Buildings.Count(b => b.Id == 0));
+            Assert.Equal(tile, GameDataManager.GameData.Buildings.Last().TPos);
+            Assert.Equal(1, GameDataManager.Mapdata[(int)tile.y, (int)tile.x]);
+
+            // A drop on a taken tile is undone: nothing paid, the shop opens again.
+            Player.Run(0.5f, Step);
+            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.5f, Step);
+            DropFromShop(0, tile);
+            Assert.True(Shown("You can't build here."));
+            Assert.Equal(money - price, GameDataManager.GameData.Money);
+            Assert.Equal(4, GameDataManager.GameData.Buildings.Count(b => b.Id == 0));
+            Assert.True(StoreController.IsExpand);
+        }
+
+        private static void ClickYes()
+        {
+            GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").GetComponent<Button>().onClick.Invoke();
+        }
+
+        private static void Click(string scene, string path)
+        {
+            JallaRio.Framework.Game.Current.SceneManager.GetScene(scene).transform.Find(path).GetComponent<Button>().onClick.Invoke();
+        }
+
+        [Fact]
+        public void EditModeCutsBuildingsToTheClipboardRefusesToSaveWithoutThemAndCancelRestoresTheLayout()
+        {
+            Farm();
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            var fields = BuildingManager.GetBuildings(0);
+            Vector2 tile = fields[0].TilePosition;
+            Scene("PlaySceneUi/BtnEdit").GetComponent<Button>().onClick.Invoke();
+            TestGame.RunUntil(() => scenes.IsActivate("EditScene"), 10, "edit mode");
+            Assert.Equal(GameMode.Edit, GameDataManager.GameMode);
+
+            // The whole group of fields goes onto the clipboard; the panel lists them.
+            Click("EditScene", "Bottom/BtnInMenu/BtnInGroup0");
+            Assert.Equal(3, BuildingProperty.Clipboard[0]);
+            Assert.All(fields, f => Assert.False(f.gameObject.activeSelf));
+            Assert.Equal(-1, GameDataManager.Mapdata[(int)tile.y, (int)tile.x]);
+            Click("EditScene", "Bottom/BtnSave");
+            Player.Run(0.5f, Step);
+            Assert.True(Shown("You need to place all factories and fields on the farm."));
+            Assert.Equal("3", scenes.GetScene("EditScene").GetComponentsInChildren<BuildingClipboardButton>().Single().Amount.text);
+            Assert.True(scenes.IsActivate("EditScene"));
+
+            Click("EditScene", "Bottom/BtnCancel");
+            Player.Run(0.5f, Step);
+            ClickYes();
+            TestGame.RunUntil(() => !scenes.IsActivate("EditScene"), 10, "edit mode to close");
+            Assert.Equal(GameMode.Normal, GameDataManager.GameMode);
+            Assert.All(fields, f => Assert.True(f.gameObject.activeSelf));
+            Assert.Equal(tile, fields[0].TilePosition);
+            Assert.Equal(1, GameDataManager.Mapdata[(int)tile.y, (int)tile.x]);
+            Assert.Empty(BuildingProperty.Clipboard);
+        }
+
+        [Fact]
+        public void ALongTapPicksABuildingUpAndItIsPlacedWhereItIsDraggedOnlyOnFreeTiles()
+        {
+            Farm();
+            BuildingProperty field = BuildingManager.GetBuildings(0)[0];
+            Vector2 from = field.TilePosition;
+            Vector2 to = FreeTile();
+            Vector3 start = Screen(field.transform.position);
+            Vector3 end = Screen(TileHelper.TileToPosition(to, new Point(1, 1), false, 0));
+            // Held still: the long tap, then the confirm bar fills and the field lifts.
+            Input.SetMouse(start, true);
+            Player.Run(1f, Step);
+            Assert.True(field.Moving);
+            Assert.Equal(UIState.Removal, TouchController.Init.State);
+            Drag(start, end);
+            Assert.Equal(to, field.TilePosition);
+            // A tap elsewhere fastens it there: the tiles and the save follow.
+            Tap(TileHelper.TileToPosition(FreeTile(), new Point(1, 1), false, 0));
+            Assert.False(field.Moving);
+            Assert.Equal(to, GameDataManager.GameData.Buildings.Single(b => b.Gid == field.BGid).TPos);
+            Assert.Equal(1, GameDataManager.Mapdata[(int)to.y, (int)to.x]);
+            Assert.Equal(-1, GameDataManager.Mapdata[(int)from.y, (int)from.x]);
+
+            // Dropped on another field, it goes back where it stood.
+            BuildingProperty other = BuildingManager.GetBuildings(0)[1];
+            start = Screen(field.transform.position);
+            Input.SetMouse(start, true);
+            Player.Run(1f, Step);
+            Drag(start, Screen(other.transform.position));
+            Assert.True(Shown("You can't build here."));
+            Assert.Equal(to, field.TilePosition);
+            Assert.Equal(1, GameDataManager.Mapdata[(int)to.y, (int)to.x]);
+        }
+
+        [Fact]
+        public void TheOwnerTapsTheChristmasTreeToOpenTheSignEventsGiftBox()
+        {
+            Farm();
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            // No sign event running: the tree does nothing.
+            Tap(Scene("StaticBuildings/building_300").position);
+            Player.Run(0.5f, Step);
+            Assert.False(scenes.IsActivate("GiftBoxScene"));
+
+            var signEvent = new JallaRio.ServiceClient.Models.SignEventData
+            {
+                Guid = "xmas", StartTime = GameDataManager.LoginServerTime.AddDays(-1), EndTime = GameDataManager.LoginServerTime.AddDays(1),
+                FirstPoint = 5, NormalPoint = 2, Exp = 3, CompletionTimesPerDay = 2
+            };
+            GameDataManager.SignEvents = new System.Collections.Generic.List<JallaRio.ServiceClient.Models.SignEventData> {signEvent};
+            Tap(Scene("StaticBuildings/building_300").position);
+            TestGame.RunUntil(() => scenes.IsActivate("GiftBoxScene"), 10, "the gift box");
+            Assert.Same(signEvent, scenes.GetScene("GiftBoxScene").GetParam<JallaRio.ServiceClient.Models.SignEventData>("SignEventData"));
+        }
+
+        [Fact]
+        public void FencesBoughtSideBySideJoinIntoOneRun()
+        {
+            Farm(null, d => GameDataManager.AddExp(70, 0));
+            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.3f, Step);
+            StoreController.Init.Tabs[4].onClick.Invoke();
+            Player.Run(0.3f, Step);
+            int money = GameDataManager.GameData.Money;
+            Vector2 middle = FreeTile();
+            foreach (Vector2 tile in new[] {middle - Vector2.right, middle, middle + Vector2.right})
+            {
+                DropFromShop(38, tile);
+                Player.Run(0.3f, Step);
+            }
+            Assert.Equal(money - 3 * 20, GameDataManager.GameData.Money);
+            Assert.Equal(3, GameDataManager.GameData.Fences.Count);
+            FenceController fence = BuildingManager.GetBuildings(38).Single(b => b.TilePosition == middle).GetComponent<FenceController>();
+            Assert.Equal(new[] {1, 1, 0, 0}, fence.FenceData.Conects);
+            Assert.False(fence.FenceData.IsCorner);
+            Assert.True(fence.transform.Find("MainPart/Middle").gameObject.activeSelf);
+            Assert.False(fence.transform.Find("MainPart/Corner").gameObject.activeSelf);
+            Assert.True(BuildingManager.GetBuildings(38).Single(b => b.TilePosition == middle + Vector2.right).GetComponent<FenceController>().FenceData.IsCorner);
+        }
+
+        private static void Touch(params Vector2[] points)
+        {
+            Input.SetTouches(points.Select((p, i) => new Touch {fingerId = i, position = p, phase = TouchPhase.Moved}).ToArray());
+            Player.Frame(Step);
+        }
+    }
+}

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Config;
+using Assets.Farm.Scripts.Controller;
+using Assets.Farm.Scripts.Data;
+using Assets.Farm.Scripts.Helper;
+using JallaRio.Manager;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using JallaRio.Components;
+using JallaRio.Controllers;
+using JallaRio.Framework.Controller;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The farm's production, from the open farm: the player's taps come in through Input and
+    /// EasyTouch to TouchController, the ring menu's icons are dragged over the farm.
+    /// </summary>
+    public class ProductionTests : IDisposable
+    {
+        public void Dispose()
+        {
+            Input.Reset();
+            TestGame.StopServer();
+        }
+
+        /// <summary>
+        /// The farm open for a returning player past the tutorial: the first start saves the
+        /// finished tutorial, the second loads that save.
+        /// </summary>
+        private static void OpenFarm(Action<GameData> prepare = null)
+        {
+            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            TestGame.StartToFarm(data);
+            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            if (prepare != null)
+            {
+                prepare(GameDataManager.MyGameData);
+            }
+            GuideController.CanSaveData = true;
+            bool? saved = null;
+            GameDataManager.SaveData(true, ok => saved = ok, true);
+            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
+            TestGame.StartToFarm(data);
+            Player.Run(0.2f);
+        }
+
+        /// <summary>A finger taps the screen over a world point.</summary>
+        private static void Tap(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            Input.SetMouse(screen, true);
+            Player.Frame(1f / 30f);
+            Input.SetMouse(screen, false);
+            Player.Frame(1f / 30f);
+            Player.Frame(1f / 30f);
+        }
+
+        /// <summary>The ring menu's shown icon for goods or tool id.</summary>
+        private static SectorButtonController Icon(int id)
+        {
+            return SectorMenuController.Instance.Icons.First(i => i.gameObject.activeSelf && i.Id == id);
+        }
+
+        /// <summary>A finger presses a ring icon and drags it over the world points, then lifts.</summary>
+        private static void Drag(SectorButtonController icon, params Vector3[] over)
+        {
+            var e = new PointerEventData(EventSystem.current) { position = icon.transform.position };
+            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerDownHandler);
+            foreach (Vector3 world in over)
+            {
+                Vector2 screen = Camera.main.WorldToScreenPoint(world);
+                e.delta = screen - e.position;
+                e.position = screen;
+                ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.dragHandler);
+                Player.Frame(1f / 30f);
+            }
+            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerUpHandler);
+            Player.Frame(1f / 30f);
+        }
+
+        private static List<FieldController> Fields()
+        {
+            return BuildingManager.BuildingDict.Values.Select(b => b.GetComponent<FieldController>()).Where(f => f != null).ToList();
+        }
+
+        [Fact]
+        public void CropsAreHarvestedWithTheSickleIntoTheSiloThenSownAndGrow()
+        {
+            OpenFarm();
+            List<FieldController> fields = Fields();
+            Vector3[] at = fields.Select(f => f.transform.position).ToArray();
+            // The new farm's wheat has long been ripe.
+            Assert.All(fields, f => Assert.Equal(3, f.State));
+            int wheat = GameDataManager.GameData.GoodsStock[0];
+            int exp = GameDataManager.GameData.Exp;
+
+            // The sickle swept over the three fields: two wheat each, one exp each.
+            Tap(at[0]);
+            Drag(Icon(1), at);
+            Assert.Equal(wheat + 6, GameDataManager.GameData.GoodsStock[0]);
+            Assert.Equal(exp + 3, GameDataManager.GameData.Exp);
+            Assert.Empty(GameDataManager.GameData.Crops);
+            // The exp flies to the HUD, which then shows it.
+            Player.Run(2f);
+            Assert.Equal((exp + 3).ToString(), HudText("PlaySceneUi/OwnerUi/Top/ExpUi/text_Exp").Split('/')[0]);
+
+            // Once the harvest is over, a seed of wheat swept over each field.
+            Tap(at[0]);
+            Drag(Icon(0), at);
+            Assert.Equal(wheat + 3, GameDataManager.GameData.GoodsStock[0]);
+            Assert.Equal(3, GameDataManager.GameData.Crops.Count);
+            Assert.All(fields, f => Assert.Equal(1, f.State));
+            // Wheat takes two minutes: half grown after one, ripe after two.
+            Player.Run(61f, 0.5f);
+            Assert.All(fields, f => Assert.Equal(2, f.State));
+            Player.Run(60f, 0.5f);
+            Assert.All(fields, f => Assert.Equal(3, f.State));
+        }
+
+        [Fact]
+        public void AMissingSeedIsBoughtWithDiamondsAGrowingCropIsSpedUpAndAFullSiloRefusesTheHarvest()
+        {
+            OpenFarm();
+            List<FieldController> fields = Fields();
+            Vector3[] at = fields.Select(f => f.transform.position).ToArray();
+            Tap(at[0]);
+            Drag(Icon(1), at);
+            Player.Run(2f);
+
+            // One seed of corn sows one field; with none left the next field swept opens the
+            // shop for one seed.
+            GameDataManager.ChangeInventory(1, 1 - GameDataManager.GameData.GoodsStock[1]);
+            Tap(at[0]);
+            Drag(Icon(1), at);
+            Assert.Equal(new[] {1, 0, 0}, fields.Select(f => f.State));
+            int diamonds = GameDataManager.GameData.Diamond;
+            Tap(at[1]);
+            Drag(Icon(1), at[1]);
+            var buy = Popup<BuySthSceneController>("BuySomethingScene");
+            buy.BtnOk.onClick.Invoke();
+            Player.Run(0.5f);
+            Assert.Equal(1, fields[1].State);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[1]);
+            Assert.Equal(diamonds - 1, GameDataManager.GameData.Diamond);
+
+            // A growing field shows its timer; the speed-up asks once, then spends a diamond.
+            Tap(at[0]);
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            Assert.Equal(1, fields[0].State);
+            Assert.Contains("Tap again to confirm", Tips());
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            Assert.Equal(3, fields[0].State);
+            Assert.Equal(diamonds - 2, GameDataManager.GameData.Diamond);
+
+            // A full silo: the sickle takes nothing and says so.
+            GameDataManager.ChangeInventory(0, GameDataManager.GetAvailableCapacity(0));
+            int corn = GameDataManager.GameData.GoodsStock[1];
+            Tap(at[0]);
+            Drag(Icon(1), at[0]);
+            Assert.Equal(3, fields[0].State);
+            Assert.Equal(corn, GameDataManager.GameData.GoodsStock[1]);
+            Assert.Contains("You need upgrade your silo.", Tips());
+        }
+
+        [Fact]
+        public void ALevelUpGivesItsGiftsAndShowsTheLevelUpScreenACoinShortageOffersTheStoreAndATamperedValueIsCaught()
+        {
+            OpenFarm();
+            int soybean = GameDataManager.GameData.GoodsStock[2];
+            // 20 exp finish level 1 and 50 level 2; level 3 brings three soybeans.
+            GameDataManager.AddExp(70);
+            Assert.Equal(3, GameDataManager.GameData.Level);
+            Assert.Equal(0, GameDataManager.GameData.Exp);
+            Assert.Equal(soybean + 3, GameDataManager.GameData.GoodsStock[2]);
+            Assert.Equal(3, PlayerPrefs.GetInt("Level"));
+            var up = Popup<LevelUpController>("LevelUpScene");
+            Assert.Equal("3", up.Text_Level.text);
+            Assert.Equal("3", HudText("PlaySceneUi/OwnerUi/Top/ExpUi/text_Level"));
+            up.OnCloseClick();
+
+            // Paying more coins than the player has spends nothing and offers the store.
+            int money = GameDataManager.GameData.Money;
+            Assert.False(GameDataManager.Consume(CurrencyType.Money, money + 50, ExchangeType.BuyBuilding));
+            Assert.Equal(money, GameDataManager.GameData.Money);
+            var buy = Popup<BuySthSceneController>("BuySomethingScene");
+            Assert.Equal("Need More Coins", buy.Title.text);
+            Assert.True(buy.BtnGoStore.gameObject.activeSelf);
+            Assert.False(buy.BtnOk.gameObject.activeSelf);
+
+            // Coins changed behind the ledger's back: the next income finds the hash wrong.
+            GameDataManager.GameData.Money += 1000;
+            GameDataManager.Income(CurrencyType.Money, 10, IncomeReason.Gift);
+            Assert.Equal(0, GameDataManager.GameData.Money);
+            Assert.True(GameDataManager.GameData.Cheating);
+            Assert.Equal("Caught You", Dialog());
+        }
+
+        [Fact]
+        public void TheSiloIsUpgradedWithItsMaterialsBoughtWithDiamondsAndHolds25More()
+        {
+            OpenFarm();
+            int capacity = ValuesManager.GetCapacity(true);
+            int diamonds = GameDataManager.GameData.Diamond;
+            Tap(GameObject.Find("PlayScene").transform.Find("StaticBuildings/building_31").position + Vector3.up * 4);
+            var storage = Popup<StorageSceneController>("StorageScene");
+            Assert.Equal(capacity.ToString(), storage.Capacity.text);
+            Assert.Equal((capacity + 25).ToString(), storage.CapacityNextLevel.text);
+
+            // Level 1 takes one plank, bolt and adhesive, none in the barn: buy them (5 diamonds each).
+            storage.transform.Find("Bg/Upgrade/BtnUpgrade").GetComponent<Button>().onClick.Invoke();
+            var buy = Popup<BuySthSceneController>("BuySomethingScene");
+            Assert.Equal("15", buy.Price.text);
+            buy.BtnOk.onClick.Invoke();
+            Player.Run(0.2f);
+            Assert.Equal(1, GameDataManager.GameData.SiloLevel);
+            Assert.Equal(capacity + 25, ValuesManager.GetCapacity(true));
+            Assert.Equal(diamonds - 15, GameDataManager.GameData.Diamond);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[114]);
+            Assert.Equal((capacity + 25).ToString(), storage.Capacity.text);
+            // Level 2 takes two of each.
+            Assert.Equal(new[] {"/2", "/2", "/2"}, storage.UpgradeContent.Cast<Transform>().Select(t => t.GetComponent<GoodsItem>().Amount1.text));
+        }
+
+        [Fact]
+        public void ABarrierIsClearedWithItsToolAndALockedBlockIsReclaimedFromLevel8()
+        {
+            OpenFarm();
+            var barrier = GameObject.Find("BarrierParent").GetComponentsInChildren<BarrierController>().First();
+            int tool = barrier.FellGoodsID;
+            GameDataManager.ChangeInventory(tool, 1);
+            int exp = GameDataManager.GameData.Exp;
+            LookAt(barrier.transform.position);
+            Tap(barrier.transform.position + Vector3.up);
+            Drag(Icon(tool), barrier.transform.position + Vector3.up);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[tool]);
+            Assert.True(GameDataManager.GameData.StaticBarrierList[barrier.Index]);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[tool].Exp, GameDataManager.GameData.Exp);
+            Player.Run(3f);
+            Assert.True(barrier == null);
+
+            // A block stays locked below level 8; from level 8 its tools reclaim it.
+            var block = GameObject.Find("BlockParent").GetComponentsInChildren<BlockController>().First();
+            LookAt(block.transform.position);
+            Tap(block.transform.position + Vector3.up);
+            Assert.Contains("Block Unlock on Level 8", Tips());
+            GameDataManager.AddExp(Enumerable.Range(1, 7).Sum(l => ValuesManager.GetLevelExp(l)));
+            Player.Run(1f);
+            int amount = ValuesManager.GetReclaimToolsAmount();
+            foreach (int t in ConfigModel.OtherConfig.ExpandMaterial)
+            {
+                GameDataManager.ChangeInventory(t, amount);
+            }
+            LookAt(block.transform.position);
+            Tap(block.transform.position + Vector3.up);
+            var reclaim = Popup<ReclaimBlockSceneController>("ReclaimBlockScene");
+            reclaim.transform.Find("Bg/BtnOk").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.5f);
+            Assert.True(GameDataManager.GameData.NewBlockList[block.Index]);
+            Assert.All(ConfigModel.OtherConfig.ExpandMaterial, t => Assert.Equal(0, GameDataManager.GameData.GoodsStock[t]));
+            Assert.True(block == null);
+        }
+
+        [Fact]
+        public void AChickBoughtOntoItsCoopIsFedLaysAnEggAfterItsTimeAndTheEggIsCollectedIntoTheBarn()
+        {
+            OpenFarm(gd => gd.Buildings.Add(new BuildingData {Id = 1, Gid = GuidHelper.New, TPos = FreeTile(3)}));
+            BuildingProperty coop = BuildingManager.GetBuildings(1)[0];
+            Vector3 at = coop.transform.position;
+            LookAt(at);
+            int money = GameDataManager.GameData.Money;
+
+            // The empty coop opens the shop at its animal; the chick's icon is dropped onto it.
+            Tap(at);
+            Assert.True(StoreController.IsExpand);
+            var icon = GameObject.Find("PlayScene").GetComponentsInChildren<AnimalIconController>(true).First(i => i.AnimalID == 0);
+            Vector2 screen = Camera.main.WorldToScreenPoint(at);
+            icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = icon.transform.position});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = screen});
+            icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = screen});
+            Assert.Equal(money - ConfigModel.LivestockConfigs[0].Fee1, GameDataManager.GameData.Money);
+            AnimalData chick = GameDataManager.GameData.Animals.Single();
+            Assert.Equal(coop.BGid, chick.BGid);
+            Assert.Equal(AnimalState.Hunger, chick.State);
+            Player.Run(3f);
+            var animal = coop.transform.Find("AnimalContent").GetComponentInChildren<AnimalController>();
+
+            // Its feed swept over it: one eaten, and it is full.
+            GameDataManager.ChangeInventory(26, 1);
+            Tap(at);
+            Drag(Icon(26, ButtonType.Goods), animal.transform.position);
+            Assert.Equal(AnimalState.Full, chick.State);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[26]);
+
+            // Twenty minutes later it has laid; the basket swept over it takes the egg to the barn.
+            Player.Run(20 * 60f, 1f);
+            Assert.Equal(AnimalState.Product, chick.State);
+            int exp = GameDataManager.GameData.Exp;
+            Tap(at);
+            Drag(Icon(26, ButtonType.Tools), animal.transform.position);
+            Assert.Equal(1, GameDataManager.GameData.GoodsStock[21]);
+            Assert.Equal(AnimalState.Hunger, chick.State);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[21].Exp, GameDataManager.GameData.Exp);
+        }
+
+        /// <summary>A free tile for a building of the size, with a free tile around it.</summary>
+        private static Vector2 FreeTile(int size)
+        {
+            for (int y = 60; y < 88; y++)
+            {
+                for (int x = 50; x < 88; x++)
+                {
+                    if (Enumerable.Range(0, (size + 2) * (size + 2)).All(i => GameDataManager.Mapdata[y + i / (size + 2) - 1, x + i % (size + 2) - 1] == -1))
+                    {
+                        return new Vector2(x, y);
+                    }
+                }
+            }
+            throw new InvalidOperationException("no free tile");
+        }
+
+        /// <summary>The ring menu's shown icon for goods or tool id of the type.</summary>
+        private static SectorButtonController Icon(int id, ButtonType type)
+        {
+            return SectorMenuController.Instance.Icons.First(i => i.gameObject.activeSelf && i.Id == id && i.Type == type);
+        }
+
+        /// <summary>The camera turned to look at a world point, as the player pans it there.</summary>
+        private static void LookAt(Vector3 world)
+        {
+            TouchController.Init.Focus = world;
+            TouchController.Init.MoveCamera();
+            Player.Frame(1f / 30f);
+        }
+
+        /// <summary>The dialog's message, while it is open.</summary>
+        private static string Dialog()
+        {
+            var box = GameObject.Find("[MessageBox]");
+            return box != null && box.transform.Find("Box").gameObject.activeSelf ? box.transform.Find("Box/Message").GetComponent<Text>().text : null;
+        }
+
+        private static string HudText(string path)
+        {
+            return GameObject.Find("PlayScene").transform.Find(path).GetComponent<Text>().text;
+        }
+
+        /// <summary>The toasts on screen.</summary>
+        private static List<string> Tips()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MessageBoxTipLine>().Select(t => t.GetComponent<Text>().text).ToList();
+        }
+
+        private static T Popup<T>(string scene) where T : BaseSceneController
+        {
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            TestGame.RunUntil(() => scenes.IsActivate(scene), 10, scene);
+            Player.Run(0.2f);
+            return (T)scenes.GetScene(scene);
+        }
+    }
+}
