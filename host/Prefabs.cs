@@ -37,6 +37,8 @@ namespace Host
             // The shop's rows and the placement grid's cell (Prefabs.Buildings.cs).
             {StoreButtonPath, StoreButtonPrefab}, {AnimalRowPath, AnimalRowPrefab}, {ClipboardButtonPath, ClipboardButtonPrefab}, {TilePath + "/Tile", go => Components(go, typeof(MeshRenderer))},
             // The reward screens' rows and cards (Prefabs.Rewards.cs).
+            // The finished-product icon and the finished construction site (Prefabs.Production.cs).
+            {ProductIconPath, ProductIcon}, {BuiltSitePath, BuiltSite},
             {AchieveItemPath, AchieveItem}, {AchieveItemPath + "/AchieveItem", AchieveItem}, {GiftBoxPath, GiftBox}, {GiftBoxItemPath, GiftBoxItem}, {BonusItemPath, BonusItem}, {BonusGiftItemPath, BonusGiftItem},
         };
 
@@ -49,7 +51,7 @@ namespace Host
             {MenuStyle.Field, new object[] {typeof(FieldController)}},
             {MenuStyle.Animal, new object[] {typeof(AnimalAIManager), typeof(AutoAudioPlayer), "AnimalContent"}},
             {MenuStyle.FruitTree, new object[] {typeof(FruitTreeController), "Models/State_1", "Models/State_2", "Models/State_3",
-                "Models/State_4/hua", "Models/State_4/Fruits/0", "Models/State_4/Fruits/1", "Models/State_4/Fruits/2", "Models/State_4/Fruits/3",
+                "Models/State_4/hua", (Action<GameObject>)Fruits,
                 "Models/State_5/shu", "Models/State_5/Smoke", "Models/State_5/shuye"}},
             {MenuStyle.Factory, new object[] {typeof(ProducingListController), "Particles"}},
             {MenuStyle.Mine, new object[] {typeof(MineController), "Particles"}},
@@ -92,7 +94,8 @@ namespace Host
                 {
                     Components(go, typeof(BuildingProperty), typeof(BoxCollider), typeof(Animator));
                     Body(go, "building", 11, row);
-                    Child(go, "HighlightObject");
+                    // ConstructionController shows Models and ProducingList once the site is collected.
+                    Children(go, "HighlightObject", "Models", "ProducingList");
                     Fill(go, content);
                 };
                 // BuildingManager takes the level1 or level20 folder by the unlock level, or the
@@ -150,7 +153,7 @@ namespace Host
         }
 
         /// <summary>
-        /// Adds the components of the list to go and makes its child paths.
+        /// Adds the components of the list to go, makes its child paths and runs its builders.
         /// </summary>
         private static void Fill(GameObject go, object[] content)
         {
@@ -159,6 +162,10 @@ namespace Host
                 if (item is Type)
                 {
                     go.AddComponent((Type)item);
+                }
+                else if (item is Action<GameObject>)
+                {
+                    ((Action<GameObject>)item)(go);
                 }
                 else
                 {

@@ -19,6 +19,7 @@ namespace Host
             // Camera.main: the farm's world camera.
             Child(root, "WorldCamera").tag = "MainCamera";
             PlaySceneBuildings(root);
+            MapChests(root);
 
             const string menu = "PlaySceneUi/SectorMenu";
             var m = Child<SectorMenuController>(root, menu);

@@ -1,4 +1,5 @@
 using System;
+using Assets.Farm.Scripts.Helper;
 using JallaRio.Controllers;
 using Language;
 using UnityEngine;
@@ -140,8 +141,28 @@ namespace Host
             guide.BtnStore = Child(root, "PlaySceneUi/BtnStore");
             guide.CollectionUIAnimation = Child(root, "PlaySceneUi/OwnerUi/CollectionUI").transform;
             guide.GuideGreenModel = Child(root, "GuideGreenModel");
-            Children(guide.GuideGreenModel, "di/0", "di/1", "di/2", "jishe", "jiqi");
+            foreach (object[] spot in GuideSpots)
+            {
+                int[] tile = (int[])spot[1];
+                Child(guide.GuideGreenModel, (string)spot[0]).transform.localPosition =
+                    TileHelper.TileToPosition(new Vector2(tile[0], tile[1]), new Point(tile[2], tile[2]), false, 4);
+            }
+            // The shop's two pages under the names the tutorial looks them up by.
+            Child(root, "PlaySceneUi/Store/Background/Buildings").name = "BuildingPage";
+            Child(root, "PlaySceneUi/Store/Background/Animals").name = "AnimalPage";
         }
+
+        /// <summary>
+        /// The green spots where the tutorial's purchases go, beside the first three fields: three
+        /// fields ("di"), the chicken coop ("jishe") and the feed mill ("jiqi"); tile x, y and size.
+        /// They stand at the height a building is lifted to while it is placed (4), where the drop
+        /// is compared with them.
+        /// </summary>
+        private static readonly object[][] GuideSpots =
+        {
+            new object[] {"di/0", new[] {66, 72, 1}}, new object[] {"di/1", new[] {66, 73, 1}}, new object[] {"di/2", new[] {66, 74, 1}},
+            new object[] {"jishe", new[] {60, 70, 3}}, new object[] {"jiqi", new[] {69, 70, 3}},
+        };
 
         private static void DebugScene(GameObject root)
         {

@@ -1,4 +1,3 @@
-using System;
 using Assets.Farm.Scripts;
 using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Effects;

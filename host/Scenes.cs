@@ -23,7 +23,7 @@ namespace Host
             {"LoadingSence", LoadingSence},
             {"EditScene", EditScene},
             {"PlayScene", PlayScene},
-            {"LevelUpScene", LevelUpScene}, {"StorageScene", StorageScene}, {"ReclaimBlockScene", ReclaimBlockScene},
+            {"LevelUpScene", LevelUpScene}, {"StorageScene", StorageScene}, {"ReclaimBlockScene", ReclaimBlockScene}, {"UnlockNewModScene", UnlockNewModScene},
             {"FriendScene", FriendScene},
             {"ChatScene", ChatScene},
             {"VisitorScene", VisitorScene}, {"AddFriendScene", AddFriendScene}, {"LeaderBoards_new", LeaderBoards_new}, {"PrivateChat", PrivateChat},

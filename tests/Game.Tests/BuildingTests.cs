@@ -33,8 +33,8 @@ namespace Game.Tests
         /// </summary>
         private static void Farm(string data = null, Action<GameData> prepare = null)
         {
-            Input.Reset();
             data = data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            NewProcess();
             TestGame.StartToFarm(data);
             GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
             if (prepare != null)
@@ -42,13 +42,30 @@ namespace Game.Tests
                 prepare(GameDataManager.MyGameData);
             }
             Save();
-            // A new process: the tutorial's touch bookkeeping, the shop and the clipboard start afresh.
+            NewProcess();
+            TestGame.StartToFarm(data);
+            Player.Run(0.2f, Step);
+        }
+
+        /// <summary>
+        /// What a new process starts without: the gesture handlers of earlier farms' touch
+        /// controllers (TouchController leaves some subscribed), the tutorial's touch bookkeeping,
+        /// the shop's state and the clipboard.
+        /// </summary>
+        private static void NewProcess()
+        {
+            Input.Reset();
+            foreach (System.Reflection.FieldInfo handler in typeof(HedgehogTeam.EasyTouch.EasyTouch).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+            {
+                if (typeof(Delegate).IsAssignableFrom(handler.FieldType))
+                {
+                    handler.SetValue(null, null);
+                }
+            }
             GuideController.GuideNow = false;
             StoreController.IsExpand = false;
             BuildingProperty.Clipboard = null;
             BuildingProperty.GoClipboardList = null;
-            TestGame.StartToFarm(data);
-            Player.Run(0.2f, Step);
         }
 
         private static void Save()

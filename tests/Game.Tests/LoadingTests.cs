@@ -8,7 +8,6 @@ using System.Reflection;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 using Facebook.Unity;
-using JallaRio.AssetFrameWork;
 using JallaRio.Controllers;
 using JallaRio.Data;
 using JallaRio.Framework.Manager;
@@ -191,7 +190,7 @@ namespace Game.Tests
             Assert.NotNull(GameDataManager.SignEvents);
             Assert.Equal(SocialPlatform.Guest, GameDataManager.MyPlayerData.SocialPlatform);
             Assert.Equal(guid, Locked(s => s.FindByDevice(SystemInfo.deviceUniqueIdentifier).Data.Guid));
-            // The socket clients the routes made, connected to the stand-in's ports.
+            // The socket clients the chat and stall routes made.
             Assert.NotNull(GameObject.Find("[ChatClient]"));
             Assert.NotNull(GameObject.Find("[StallClient]"));
             Assert.True(JallaRio.Framework.Game.Current.Loaded);
@@ -214,8 +213,8 @@ namespace Game.Tests
         public void ForcedUpdateBlocksPlayAndAsksAgainOnResume()
         {
             Boot(before: data => Locked(s => s.MinimumAppVersion = "9.0"));
-            TestGame.RunUntil(() => Dialog() != null, 20, "the update prompt");
-            string prompt = Dialog();
+            const string prompt = "Dear farmer, please update the game to keep playing.";
+            TestGame.RunUntil(() => Dialog() == prompt, 20, "the update prompt");
             Player.Run(3);
             Assert.False(JallaRio.Framework.Game.Current.SceneManager.IsActivate("PlayScene"));
             Assert.Null(GameDataManager.MyPlayerData);
@@ -231,8 +230,7 @@ namespace Game.Tests
         public void DisabledAccountShowsItsMessageAndQuits()
         {
             Boot(before: data => Locked(s => s.CreatePlayer(SystemInfo.deviceUniqueIdentifier).Data.Disabled = true));
-            TestGame.RunUntil(() => Dialog() != null, 20, "the message");
-            Assert.Equal("Disabled for login, please contact us for support.", Dialog());
+            TestGame.RunUntil(() => Dialog() == "Disabled for login, please contact us for support.", 20, "the message");
             ClickYes();
             Assert.True(Player.IsQuitting);
         }
@@ -241,8 +239,7 @@ namespace Game.Tests
         public void FailedLoginOffersRetryWhichRestarts()
         {
             Boot(before: data => Environment.SetEnvironmentVariable("LOGIN_SERVER_URL", "https://localhost:1/api"));
-            TestGame.RunUntil(() => Dialog() != null, 20, "the retry box");
-            Assert.Equal("Connection failed", Dialog());
+            TestGame.RunUntil(() => Dialog() == "Connection failed", 20, "the retry box");
             Assert.Equal("Retry", MessageBox.BtnYes.GetComponentInChildren<Text>().text);
 
             Environment.SetEnvironmentVariable("LOGIN_SERVER_URL", TestGame.Server.LoginUrl);

@@ -6,6 +6,7 @@ using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Data;
 using Assets.Farm.Scripts.Helper;
+using Assets.Farm.Scripts.Manager;
 using JallaRio.Manager;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -306,6 +307,281 @@ namespace Game.Tests
             Assert.Equal(1, GameDataManager.GameData.GoodsStock[21]);
             Assert.Equal(AnimalState.Hunger, chick.State);
             Assert.Equal(exp + ConfigModel.GoodsConfigs[21].Exp, GameDataManager.GameData.Exp);
+        }
+
+        [Fact]
+        public void AFeedMillCatchesUpOnItsQueueMakesWhatIsDraggedOntoItExpandsItsSlotsAndItsFeedIsCollected()
+        {
+            string gid = GuidHelper.New;
+            OpenFarm(gd =>
+            {
+                gd.Buildings.Add(new BuildingData {Id = 14, Gid = gid, TPos = FreeTile(3)});
+                // Two chicken feeds (five minutes each) queued eight minutes before the farm opens.
+                var queue = FactoryData.New(gid);
+                queue.PIDs.AddRange(new[] {26, 26});
+                queue.STime = GameDataManager.LoginServerTime.AddMinutes(-8);
+                gd.Factories[gid] = queue;
+            });
+            FactoryData data = GameDataManager.GameData.Factories[gid];
+            var mill = BuildingManager.BuildingDict[gid].GetComponent<ProducingListController>();
+            Vector3 at = mill.transform.position;
+            LookAt(at);
+            // The first was made while the player was away; its icon waits over the mill.
+            Assert.Equal(new[] {26}, data.CIDs);
+            Assert.Equal(new[] {26}, data.PIDs);
+            int feed = GameDataManager.GameData.GoodsStock[26];
+            int exp = GameDataManager.GameData.Exp;
+            mill.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();
+            Player.Run(3f);
+            Assert.Equal(feed + 3, GameDataManager.GameData.GoodsStock[26]);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[26].Exp, GameDataManager.GameData.Exp);
+            Assert.Empty(data.CIDs);
+            Assert.Empty(GameObject.Find("PlayScene").GetComponentsInChildren<ProductUIFollowController>());
+
+            // Chicken feed dragged onto the mill takes two wheat and a corn and fills the second slot.
+            GameDataManager.ChangeInventory(0, 2 - GameDataManager.GameData.GoodsStock[0]);
+            GameDataManager.ChangeInventory(1, 1 - GameDataManager.GameData.GoodsStock[1]);
+            Tap(at);
+            Drag(Icon(26, ButtonType.Formula), at);
+            Assert.Equal(new[] {26, 26}, data.PIDs);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[0]);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[1]);
+            // Both slots busy: a third asks for more slots; two taps on expand buy one for 5 diamonds.
+            Drag(Icon(26, ButtonType.Formula), at);
+            Assert.Contains("You need more slots, try expand them by diamonds.", Tips());
+            int diamonds = GameDataManager.GameData.Diamond;
+            SectorMenuController.Instance.OnBtnExpandSlotClick();
+            SectorMenuController.Instance.OnBtnExpandSlotClick();
+            Assert.Equal(3, data.MaxSlots);
+            Assert.Equal(diamonds - 5, GameDataManager.GameData.Diamond);
+            // Now the missing wheat and corn are bought with diamonds.
+            Drag(Icon(26, ButtonType.Formula), at);
+            Popup<BuySthSceneController>("BuySomethingScene").BtnOk.onClick.Invoke();
+            Player.Run(0.5f);
+            Assert.Equal(new[] {26, 26, 26}, data.PIDs);
+
+            // Two minutes on, the one started before the player left is done.
+            Player.Run(125f, 1f);
+            Assert.Equal(new[] {26}, data.CIDs);
+            Assert.Equal(2, data.PIDs.Count);
+            Assert.Single(mill.ProductCompletedList);
+        }
+
+        [Fact]
+        public void ABoughtFeedMillIsASiteThatCountsDownIsSpedUpWithDiamondsAndIsCollectedForItsExp()
+        {
+            OpenFarm();
+            Vector2 tile = FreeTile(3);
+            int money = GameDataManager.GameData.Money;
+            BuildingProperty mill = Buy(2, 14, tile);
+            Assert.Equal(money - ValuesManager.GetBuildingPrice(14, 0), GameDataManager.GameData.Money);
+            CreatingBuldingData site = GameDataManager.GameData.CreatingBuildings.Single();
+            Assert.Equal(mill.BGid, site.BGid);
+            Assert.Equal(120, (site.CTime - site.STime).TotalSeconds, 3);
+
+            // A tap on the site shows its countdown; the speed-up asks once, then spends diamonds.
+            Player.Run(30f, 0.5f);
+            Vector3 at = mill.transform.position;
+            Tap(at);
+            Assert.True(SectorMenuController.Instance.Bar.activeSelf);
+            int diamonds = GameDataManager.GameData.Diamond;
+            int price = SectorMenuController.GetSpeedUpDiamondCount(SpeedUpType.BuildingInShop);
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            Assert.Contains("Tap again to confirm", Tips());
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            Player.Run(0.5f);
+            Assert.Equal(diamonds - price, GameDataManager.GameData.Diamond);
+            Assert.True(mill.GetComponent<ConstructionController>().IsComplete());
+
+            // The finished site tapped: the mill stands and its exp is earned.
+            int exp = GameDataManager.GameData.Exp;
+            Tap(at);
+            Player.Run(3f);
+            Assert.Null(mill.GetComponent<ConstructionController>());
+            Assert.Empty(GameDataManager.GameData.CreatingBuildings);
+            Assert.True(mill.transform.Find("Models").gameObject.activeSelf);
+            Assert.Equal(exp + ConfigModel.BuildingConfigs[14].Exp, GameDataManager.GameData.Exp);
+        }
+
+        [Fact]
+        public void AnAppleTreeFromTheShopGrowsIsPickedThreeTimesAndTheDeadTreeIsClearedWithTheAxe()
+        {
+            OpenFarm();
+            GameDataManager.AddExp(Enumerable.Range(1, 3).Sum(l => ValuesManager.GetLevelExp(l)));
+            Player.Run(1f);
+            int exp = GameDataManager.GameData.Exp;
+            BuildingProperty tree = Buy(3, 6, FreeTile(1));
+            var apple = tree.GetComponent<FruitTreeController>();
+            FruitData data = GameDataManager.GameData.FruitTrees.Single();
+            // Planted at once, for its exp.
+            Assert.Equal(1, apple.State);
+            Assert.Empty(GameDataManager.GameData.CreatingBuildings);
+            Player.Run(3f);
+            Assert.Equal(exp + ConfigModel.BuildingConfigs[6].Exp, GameDataManager.GameData.Exp);
+
+            // An hour to ripen: a quarter, half and all of it.
+            Player.Run(15 * 60f + 1, 1f);
+            Assert.Equal(2, apple.State);
+            Player.Run(45 * 60f, 1f);
+            Assert.Equal(4, apple.State);
+            // Two apples, then two, then three, each picked by sweeping the basket over them.
+            int[] yield = {2, 2, 3};
+            for (int pick = 0; pick < 3; pick++)
+            {
+                int apples = GameDataManager.GameData.GoodsStock[13];
+                Tap(tree.transform.position);
+                Drag(Icon(13, ButtonType.Tools), apple.Fruits.Where(f => f.activeSelf).Select(f => f.transform.position).ToArray());
+                Assert.Equal(apples + yield[pick], GameDataManager.GameData.GoodsStock[13]);
+                Assert.Equal(pick + 1, data.HavestTimes);
+                if (pick < 2)
+                {
+                    // It grows again from half way, or at once for diamonds.
+                    Assert.Equal(2, apple.State);
+                    int diamonds = GameDataManager.GameData.Diamond;
+                    Tap(tree.transform.position);
+                    int price = SectorMenuController.GetSpeedUpDiamondCount(SpeedUpType.Product);
+                    SectorMenuController.Instance.OnBtnSpeedUpClick();
+                    SectorMenuController.Instance.OnBtnSpeedUpClick();
+                    Player.Run(3f);
+                    Assert.Equal(4, apple.State);
+                    Assert.Equal(diamonds - price, GameDataManager.GameData.Diamond);
+                }
+            }
+            Assert.Equal(5, apple.State);
+
+            // The dead tree: its axe swept over it clears it, for the axe's exp.
+            GameDataManager.ChangeInventory(109, 1);
+            exp = GameDataManager.GameData.Exp;
+            Tap(tree.transform.position);
+            Drag(Icon(109, ButtonType.Goods), tree.transform.position);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[109]);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[109].Exp, GameDataManager.GameData.Exp);
+            Assert.Empty(GameDataManager.GameData.FruitTrees);
+            Assert.DoesNotContain(GameDataManager.GameData.Buildings, b => b.Id == 6);
+            Player.Run(3f);
+            Assert.True(tree == null);
+        }
+
+        [Fact]
+        public void TheMineIsUnlockedAtLevel10BuiltBlastedWithDynamiteAndItsFindsCollected()
+        {
+            OpenFarm();
+            var mine = GameObject.Find("PlayScene").GetComponentInChildren<MineController>();
+            Vector3 at = mine.transform.position;
+            LookAt(at);
+            Tap(at);
+            Assert.Contains("Mine Unlock on Level 10", Tips());
+            GameDataManager.AddExp(Enumerable.Range(1, 9).Sum(l => ValuesManager.GetLevelExp(l)));
+            GameDataManager.Income(CurrencyType.Money, 2000, IncomeReason.Gift);
+            Player.Run(3f);
+            Popup<LevelUpController>("LevelUpScene").OnCloseClick();
+            Player.Run(0.5f);
+
+            // Unlocked for its price, it is built in an hour, or at once for diamonds.
+            int money = GameDataManager.GameData.Money;
+            Tap(at);
+            var unlock = Popup<UnlockNewModSceneController>("UnlockNewModScene");
+            Assert.Equal("2000", unlock.Cost.text);
+            unlock.transform.Find("Panel/BtnUnlock").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(money - 2000, GameDataManager.GameData.Money);
+            Assert.Equal(MineState.UnderConstruction, GameDataManager.GameData.MineralsData.State);
+            Player.Run(1f);
+            Tap(at);
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            Player.Run(0.5f);
+            Assert.Equal(MineState.Idle, mine.State);
+            Assert.True(GameDataManager.GameData.HasOpenMine);
+
+            // Dynamite swept over it blasts for four seconds and turns up two finds.
+            GameDataManager.ChangeInventory(112, 1);
+            Tap(at);
+            Drag(Icon(112, ButtonType.Goods), at);
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[112]);
+            Assert.Equal(MineState.Mining, mine.State);
+            Player.Run(4.5f);
+            List<int> finds = GameDataManager.GameData.MineralsData.GoodsIds.ToList();
+            Assert.Equal(2, finds.Count);
+            Assert.Equal(2, mine.ProductCompletedList.Count);
+
+            // Each find's icon tapped: a diamond for id 0, else the ore into the barn.
+            int diamonds = GameDataManager.GameData.Diamond;
+            var ores = finds.Where(id => id != 0).ToDictionary(id => id, id => GameDataManager.GameData.GoodsStock[id]);
+            for (int i = 0; i < 2; i++)
+            {
+                mine.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();
+                Player.Run(3f);
+            }
+            Assert.Empty(GameDataManager.GameData.MineralsData.GoodsIds);
+            Assert.Equal(diamonds + finds.Count(id => id == 0), GameDataManager.GameData.Diamond);
+            Assert.All(ores, o => Assert.Equal(o.Value + finds.Count(id => id == o.Key), GameDataManager.GameData.GoodsStock[o.Key]));
+        }
+
+        [Fact]
+        public void ChestsAppearOnTheMapOverTimeAndATappedChestPaysItsRollAndTheTreasureBarOpensItsAward()
+        {
+            OpenFarm(gd => gd.LastRefreshMapChesTime = GameDataManager.LoginServerTime.AddMinutes(-65));
+            // Sixty-five minutes at one chest each half hour: two chests.
+            Assert.Equal(2, GameDataManager.GameData.MapChestActiveOrNot.Count(a => a));
+            List<MapTreasureChestController> chests = MapChestManager.Instance.GetComponentsInChildren<MapTreasureChestController>().ToList();
+            Assert.Equal(2, chests.Count);
+            foreach (MapTreasureChestController chest in chests)
+            {
+                long wealth = Wealth();
+                LookAt(chest.transform.position);
+                Tap(chest.transform.position);
+                Assert.False(GameDataManager.GameData.MapChestActiveOrNot[chest.Index]);
+                Player.Run(3f);
+                Assert.False(chest.gameObject.activeSelf);
+                Assert.True(Wealth() > wealth);
+            }
+
+            // Harvests fill the treasure bar (50 at level 1); each full bar rolls an award, and
+            // goods awards wait in the full box until it is opened.
+            var treasure = GameObject.Find("PlayScene").GetComponentInChildren<TreasureCollector>();
+            for (int i = 0; i < 30 && GameDataManager.GameData.TreasureIDs.Count == 0; i++)
+            {
+                GameDataManager.ChangeInventory(0, 50, true, true);
+            }
+            int award = GameDataManager.GameData.TreasureIDs.Single();
+            int stock = GameDataManager.GameData.GoodsStock[award];
+            Assert.True(treasure.btn_fullbox.activeSelf);
+            treasure.btn_fullbox.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(stock + 3, GameDataManager.GameData.GoodsStock[award]);
+            Assert.Empty(GameDataManager.GameData.TreasureIDs);
+            Assert.True(treasure.Open.gameObject.activeSelf);
+            treasure.Open.GetComponent<Button>().onClick.Invoke();
+            Assert.False(treasure.Open.gameObject.activeSelf);
+            Assert.True(treasure.btn_box.activeSelf);
+        }
+
+        /// <summary>All the player holds: coins, diamonds, exp and goods.</summary>
+        private static long Wealth()
+        {
+            GameData gd = GameDataManager.GameData;
+            return gd.Money + gd.Diamond + gd.Level * 100000L + gd.Exp + gd.GoodsStock.Values.Sum();
+        }
+
+        /// <summary>
+        /// The shop opened on the tab, and the building's icon dragged out of it and dropped on the
+        /// tile; the new building.
+        /// </summary>
+        private static BuildingProperty Buy(int tab, int id, Vector2 tile)
+        {
+            LookAt(TileHelper.TileToPosition(tile, new Point(1, 1), false, 0));
+            GameObject.Find("PlayScene").transform.Find("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.5f);
+            StoreController.Init.Tabs[tab].onClick.Invoke();
+            Player.Run(0.5f);
+            var icon = GameObject.Find("PlayScene").GetComponentsInChildren<StoreButton>(true).First(b => b.ID == id).icon;
+            Vector2 target = Camera.main.WorldToScreenPoint(TileHelper.TileToPosition(tile, new Point(1, 1), false, 0));
+            icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
+            Player.Frame(1f / 30f);
+            icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = target});
+            Player.Run(0.5f);
+            return BuildingManager.BuildingDict[GameDataManager.GameData.Buildings.Last().Gid];
         }
 
         /// <summary>A free tile for a building of the size, with a free tile around it.</summary>

@@ -78,6 +78,7 @@ namespace Game.Tests
         {
             var client = new GameObject(name).AddComponent<ChatClient>();
             client.Setup(route.Host, route.Port, 30, 15, 300);
+            Player.Frame(0.02f);
             client.Connect();
             TestGame.RunUntil(() => client.IsConnected, 20, name + " to connect");
             return client;
@@ -90,6 +91,7 @@ namespace Game.Tests
             var route = Wait<OperationResult<LoadBalanceResponse>>(cb => Gateway.RouteToServer("chatserver", cb), "the route").State;
             var mine = new GameObject("[ChatClient]").AddComponent<ChatClient>();
             Gateway.SetupChatClient(mine, route.Host, route.Port);
+            Player.Frame(0.02f);
             Gateway.ChatClientConnect();
             TestGame.RunUntil(() => mine.IsConnected, 20, "the game's chat client");
             Assert.Equal(1, Wait<Response>(cb => Gateway.LoginToChat(true, 0, cb), "the chat login").ErrorCode);
@@ -125,6 +127,8 @@ namespace Game.Tests
             string sellerId = TestGame.NewPlayer("seller-device");
             var seller = new GameObject("Seller").AddComponent<StallClient>();
             seller.Setup(route.Host, route.Port, 30, 5, 15);
+            // A client reads the clock in its Update: let it run once before it starts connecting.
+            Player.Frame(0.02f);
             seller.Connect();
             TestGame.RunUntil(() => seller.IsConnected, 20, "the seller to connect");
             var pushes = new List<byte>();
@@ -140,6 +144,7 @@ namespace Game.Tests
             // The game enters that stall and buys the item it shows.
             var mine = new GameObject("[StallClient]").AddComponent<StallClient>();
             Gateway.SetupStallClient(mine, route.Host, route.Port);
+            Player.Frame(0.02f);
             Gateway.StallClientConnect();
             TestGame.RunUntil(() => mine.IsConnected, 20, "the game's stall client");
             var stall = Wait<JallaRio.ServiceClient.StallService.Responses.EnterStallSocketResponse>(cb => Gateway.EnterStall(sellerId, cb), "entering the stall");

@@ -544,6 +544,10 @@ namespace Game.Tests
         }
 
         // ---- scratch walk ----
+        private static void Log(string s)
+        {
+            File.AppendAllText("/tmp/walk.log", s + "\n");
+        }
         private static GuideState Step()
         {
             return GameDataManager.MyGameData.CurrentGuideStateNew;
@@ -581,12 +585,32 @@ namespace Game.Tests
             Player.Frame(1f / 30f);
         }
 
+        private static void DropGuided(string spotName)
+        {
+            Transform guideUi = PlayObject("PlaySceneUi/CanvasGuideUi").transform;
+            var icon = guideUi.Find("Icon").GetComponent<BuildingIconController>();
+            Vector3 spot = GuideController.GetInstance().GuideGreenModel.transform.Find(spotName).position;
+            Vector3 target = Camera.main.WorldToScreenPoint(new Vector3(spot.x, 0, spot.z));
+            icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
+            Player.Frame(1f / 30f);
+            icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = target});
+            Player.Run(1f);
+        }
+
         [Fact]
         public void TutorialWalk()
         {
             UUNI.Utilities.Debugger.ForceAllOutput();
             StartNew();
             TestGame.RunUntil(() => PonySays() != null, 10, "Pony");
+            for (int y = 60; y < 85; y++)
+            {
+                var sb = new System.Text.StringBuilder();
+                for (int x = 55; x < 80; x++) sb.Append(GameDataManager.Mapdata[y, x] == -1 ? '.' : GameDataManager.Mapdata[y, x] == -2 ? 'x' : 'B');
+                Log(y + " " + sb);
+            }
             ClickPony();
             Until(GuideState.HarvestThreeWheatPony);
             Player.Run(2f);
@@ -594,16 +618,81 @@ namespace Game.Tests
             Tap(fields[0].transform.position);
             Until(GuideState.HarvestThreeWheatFingerAnim);
             Player.Run(1f);
-            Console.WriteLine("menu shown " + SectorMenuController.Shown);
+            Log("menu shown " + SectorMenuController.Shown + " " + GuideController.GetInstance().GuideGreenModel.transform.Find("di/1").localPosition + " " + string.Join(",", StoreController.Init.transform.Find("Background").Cast<Transform>().Select(t => t.name)));
             Sweep(RingIcon(1, ButtonType.Tools), fields.Select(f => f.transform.position).ToArray());
             Until(GuideState.LevelUpToTwo);
+            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
+            GameDataManager.AddExp(17);
             TestGame.RunUntil(() => IsOpen("LevelUpScene"), 20, "level up");
             Player.Run(1f);
             ((LevelUpController)JallaRio.Framework.Game.Current.SceneManager.GetScene("LevelUpScene")).OnCloseClick();
             Until(GuideState.BuyThreeFieldPony);
             ClickPony();
             Until(GuideState.BuyThreeFieldArrow);
-            Console.WriteLine("done " + Step());
+            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.5f);
+            Log("store " + string.Join(",", StoreController.Init.transform.Find("Background").Cast<Transform>().Select(t => t.name + ":" + t.gameObject.activeSelf)));
+            Log("rows " + StoreController.Init.transform.Find("Background/BuildingPage/Viewport/Content").childCount);
+            Until(GuideState.BuyThreeFieldFingerAnim);
+            Player.Run(1f);
+            Transform guideUi = PlayObject("PlaySceneUi/CanvasGuideUi").transform;
+            Log("guide canvas " + guideUi.childCount);
+            var green = GuideController.GetInstance().GuideGreenModel.transform.Find("di");
+            for (int i = 0; i < 3; i++)
+            {
+                var icon = guideUi.Find("Icon").GetComponent<BuildingIconController>();
+                Vector3 spot = green.GetChild(i).position;
+                Vector3 target = Camera.main.WorldToScreenPoint(new Vector3(spot.x, 0, spot.z));
+                icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
+                icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
+                icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
+                Player.Frame(1f / 30f);
+                var sel = TouchController.Init.SelectedBuilding;
+                Log("sel " + (sel == null ? "null" : sel.name + " " + sel.transform.localPosition + " field0 " + fields[0].transform.localPosition + " can " + GuideController.CanBuildingHere));
+                icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = target});
+                Player.Run(1f);
+                Log("fields " + JallaRio.Manager.BuildingManager.GetBuildings(0).Length + " " + Step());
+            }
+            Log("at " + Step() + " cam " + Camera.main.transform.position + " " + string.Join(" ", JallaRio.Manager.BuildingManager.GetBuildings(0).Select(f => f.transform.position.ToString())));
+            fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
+            Vector3[] three = fields.Take(3).Select(f => f.transform.position + new Vector3(-1.5f, 4f, -1.5f)).ToArray();
+            Player.Run(2f);
+            Tap(three[0]);
+            Log("target " + (GuideController.TouchTarget == null ? "null" : GuideController.TouchTarget.name) + " f0 " + fields[0].name + " state " + fields[0].GetComponent<FieldController>().State + " toasts " + string.Join("|", Toasts()) + " layer " + fields[0].gameObject.layer);
+            Until(GuideState.PlanThreeCornFingerAnim);
+            Player.Run(1f);
+            Log("corn stock " + GameDataManager.GameData.GoodsStock[1]);
+            Sweep(RingIcon(1, ButtonType.Goods), three);
+            Until(GuideState.DiamondSpeedUpThreeCornPony);
+            Player.Run(2f);
+            Tap(three[0]);
+            Until(GuideState.DiamondSpeedUpThreeCornFingerAnim);
+            Player.Run(1f);
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(three[i]);
+                SectorMenuController.Instance.OnBtnSpeedUpClick();
+                Player.Run(0.5f);
+                Log("speed " + i + " " + fields[i].GetComponent<FieldController>().State + " " + Step());
+            }
+            Until(GuideState.HarvestThreeCornPony);
+            Player.Run(2f);
+            Tap(three[0]);
+            Until(GuideState.HarvestThreeCornFingerAnim);
+            Player.Run(1f);
+            Sweep(RingIcon(1, ButtonType.Tools), three);
+            Until(GuideState.BuyAChickenHousePony);
+            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
+            ClickPony();
+            Until(GuideState.BuyAChickenHouseArrow);
+            Player.Run(1f);
+            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
+            Until(GuideState.BuyAChickenHouseFingerAnim);
+            Player.Run(1f);
+            DropGuided("jishe");
+            Until(GuideState.BuyThreeChicksPony);
+            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
+            Log("done " + Step());
         }
     }
 }

@@ -40,6 +40,14 @@ namespace Game.Tests
                 FieldInfo field = typeof(GameDataManager).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                 field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
+            // And the gesture handlers that farms of that process subscribed and never took back.
+            foreach (FieldInfo field in typeof(HedgehogTeam.EasyTouch.EasyTouch).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+                {
+                    field.SetValue(null, null);
+                }
+            }
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
