@@ -7,7 +7,8 @@ using static Host.Hierarchy;
 namespace Host
 {
     /// <summary>
-    /// The message box with its dialog and toast line, and the avatar picker's item.
+    /// The message box with its dialog and toast line, the avatar picker's item and the pens'
+    /// animal sounds.
     /// </summary>
     public static partial class Prefabs
     {
@@ -41,6 +42,23 @@ namespace Host
         private static void MessageBoxTipLinePrefab(GameObject go)
         {
             Components(go, typeof(Text), typeof(MessageBoxTipLine));
+        }
+
+        /// <summary>
+        /// A pen's animal sounds (AutoAudioPlayer): its own AudioSource, two one-second calls, one
+        /// played every 5 to 14 seconds while the pen has animals.
+        /// </summary>
+        private static void PenSounds(GameObject go)
+        {
+            var player = go.GetComponent<AutoAudioPlayer>();
+            player.AudioSource = go.AddComponent<AudioSource>();
+            player.Audio = new[]
+            {
+                AudioClip.Create(go.name + "_call1", 44100, 1, 44100, false),
+                AudioClip.Create(go.name + "_call2", 44100, 1, 44100, false)
+            };
+            player.MinIntervalTime = 5;
+            player.MaxIntervalTime = 15;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Host
         private static readonly Dictionary<MenuStyle, object[]> BuildingContent = new Dictionary<MenuStyle, object[]>
         {
             {MenuStyle.Field, new object[] {typeof(FieldController)}},
-            {MenuStyle.Animal, new object[] {typeof(AnimalAIManager), typeof(AutoAudioPlayer), "AnimalContent"}},
+            {MenuStyle.Animal, new object[] {typeof(AnimalAIManager), typeof(AutoAudioPlayer), "AnimalContent", (Action<GameObject>)PenSounds}},
             {MenuStyle.FruitTree, new object[] {typeof(FruitTreeController), "Models/State_1", "Models/State_2", "Models/State_3",
                 "Models/State_4/hua", (Action<GameObject>)Fruits,
                 "Models/State_5/shu", "Models/State_5/Smoke", "Models/State_5/shuye"}},

@@ -147,7 +147,8 @@ namespace Host
                 Child(guide.GuideGreenModel, (string)spot[0]).transform.localPosition =
                     TileHelper.TileToPosition(new Vector2(tile[0], tile[1]), new Point(tile[2], tile[2]), false, 4);
             }
-            // The shop's two pages under the names the tutorial looks them up by.
+            // The order board, and the shop's two pages, under the names the tutorial looks them up by.
+            Child(root, "StaticBuildings/building_33").name = "gonggaopai";
             Child(root, "PlaySceneUi/Store/Background/Buildings").name = "BuildingPage";
             Child(root, "PlaySceneUi/Store/Background/Animals").name = "AnimalPage";
         }
@@ -160,7 +161,7 @@ namespace Host
         /// </summary>
         private static readonly object[][] GuideSpots =
         {
-            new object[] {"di/0", new[] {66, 72, 1}}, new object[] {"di/1", new[] {66, 73, 1}}, new object[] {"di/2", new[] {66, 74, 1}},
+            new object[] {"di/0", new[] {64, 72, 1}}, new object[] {"di/1", new[] {64, 73, 1}}, new object[] {"di/2", new[] {64, 74, 1}},
             new object[] {"jishe", new[] {60, 70, 3}}, new object[] {"jiqi", new[] {69, 70, 3}},
         };
 

@@ -310,6 +310,86 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFullCoopRefusesAChickTheSixthChickCostsTheSecondFeeAndOnlyAPenTakesOne()
+        {
+            string full = GuidHelper.New, empty = GuidHelper.New;
+            OpenFarm(gd =>
+            {
+                gd.Buildings.Add(new BuildingData {Id = 1, Gid = full, TPos = FreeTile(3)});
+                gd.Buildings.Add(new BuildingData {Id = 1, Gid = empty, TPos = FreeTile(3) + new Vector2(6, 0)});
+                for (int i = 0; i < 5; i++)
+                {
+                    gd.Animals.Add(new AnimalData {Id = 0, BGid = full, State = AnimalState.Hunger, WPos = new Vector3(i - 2, 0, 0)});
+                }
+            });
+            GameDataManager.Income(CurrencyType.Money, 1000, IncomeReason.Gift);
+            Player.Run(3f);
+            int money = GameDataManager.GameData.Money;
+            // Five chicks fill a coop.
+            DropChick(BuildingManager.BuildingDict[full].transform.position);
+            Assert.Contains("This pen is full of animals.", Tips());
+            Assert.Equal(money, GameDataManager.GameData.Money);
+            // The sixth goes to the other coop, at the second price.
+            DropChick(BuildingManager.BuildingDict[empty].transform.position);
+            Assert.Equal(money - ConfigModel.LivestockConfigs[0].Fee2, GameDataManager.GameData.Money);
+            Assert.Equal(6, GameDataManager.GameData.Animals.Count);
+            Assert.Equal(empty, GameDataManager.GameData.Animals.Last().BGid);
+            // A field is no place for a chick.
+            DropChick(Fields()[0].transform.position);
+            Assert.Contains("Please put the animal in the right place.", Tips());
+            Assert.Equal(6, GameDataManager.GameData.Animals.Count);
+        }
+
+        /// <summary>The shop's chick dragged out of the shop and dropped on a world point.</summary>
+        private static void DropChick(Vector3 world)
+        {
+            LookAt(world);
+            TouchController.Init.OpenStore(1, 0);
+            Player.Run(0.5f);
+            var icon = GameObject.Find("PlayScene").GetComponentsInChildren<AnimalIconController>(true).First(i => i.AnimalID == 0);
+            Vector2 screen = Camera.main.WorldToScreenPoint(world);
+            icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = icon.transform.position});
+            icon.OnDrag(new PointerEventData(EventSystem.current) {position = screen});
+            icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = screen});
+            Player.Frame(1f / 30f);
+        }
+
+        [Fact]
+        public void ADeadTreeIsTaggedForAFriendsHelpAndClearingItWithdrawsTheRequest()
+        {
+            string gid = GuidHelper.New;
+            OpenFarm(gd =>
+            {
+                gd.Buildings.Add(new BuildingData {Id = 6, Gid = gid, TPos = FreeTile(1)});
+                gd.FruitTrees.Add(new FruitData {Id = 13, BGid = gid, State = 5, HavestTimes = 3, FruitCounts = new List<int> {0, 0, 0}});
+            });
+            var tree = BuildingManager.BuildingDict[gid].GetComponent<FruitTreeController>();
+            LookAt(tree.transform.position);
+            // The help tool swept over the dead tree asks the player's friends for help.
+            Tap(tree.transform.position);
+            Drag(Icon(3, ButtonType.Tools), tree.transform.position);
+            TestGame.RunUntil(() => tree.NeedHelp, 10, "the help request");
+            Assert.Equal(new[] {gid}, HelpRequests());
+
+            // Cleared with its axe instead: the request is withdrawn first.
+            GameDataManager.ChangeInventory(109, 1);
+            Tap(tree.transform.position);
+            Drag(Icon(109, ButtonType.Goods), tree.transform.position);
+            TestGame.RunUntil(() => GameDataManager.GameData.FruitTrees.Count == 0, 10, "the tree cleared");
+            Assert.Empty(HelpRequests());
+            Assert.Equal(0, GameDataManager.GameData.GoodsStock[109]);
+        }
+
+        /// <summary>The trees the player asks help for, as the server holds them.</summary>
+        private static string[] HelpRequests()
+        {
+            lock (TestGame.Server.State.SyncRoot)
+            {
+                return TestGame.Server.State.Players.Values.Single().HelpItems.Select(h => h.Guid).ToArray();
+            }
+        }
+
+        [Fact]
         public void AFeedMillCatchesUpOnItsQueueMakesWhatIsDraggedOntoItExpandsItsSlotsAndItsFeedIsCollected()
         {
             string gid = GuidHelper.New;
@@ -506,7 +586,7 @@ namespace Game.Tests
 
             // Each find's icon tapped: a diamond for id 0, else the ore into the barn.
             int diamonds = GameDataManager.GameData.Diamond;
-            var ores = finds.Where(id => id != 0).ToDictionary(id => id, id => GameDataManager.GameData.GoodsStock[id]);
+            var ores = finds.Where(id => id != 0).Distinct().ToDictionary(id => id, id => GameDataManager.GameData.GoodsStock[id]);
             for (int i = 0; i < 2; i++)
             {
                 mine.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();

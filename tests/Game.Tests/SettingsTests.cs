@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Config;
+using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Data;
+using Assets.Farm.Scripts.Helper;
 using JallaRio.Components;
 using JallaRio.Controllers;
 using JallaRio.Framework.Controller;
 using Language;
-using Assets.Farm.Scripts.Controller;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -32,11 +34,15 @@ namespace Game.Tests
         /// A returning player past the tutorial: the first start saves the finished guide, the
         /// second start loads it.
         /// </summary>
-        private static string StartPastTheGuide()
+        private static string StartPastTheGuide(Action prepare = null)
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             StartNew(data);
             GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            if (prepare != null)
+            {
+                prepare();
+            }
             Save();
             TestGame.StartToFarm(data);
             // The farm then opens its friends and chat overlays.
@@ -437,6 +443,57 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Goes to a farm through the visitor loading screen, as the friends list's visit does.
+        /// </summary>
+        private static void Visit(string id)
+        {
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            scenes.NavigateTo("VisitorScene", new Dictionary<string, object> {{"VisitID", id}, {"VisitName", "Neighbour"}});
+            TestGame.RunUntil(() => scenes.IsActivate("VisitorScene"), 20, "the visitor scene");
+            TestGame.RunUntil(() => !scenes.IsActivate("VisitorScene") && TestGame.FarmOpen(), 30, "the farm");
+            Player.Run(0.5f);
+        }
+
+        [Fact]
+        public void AVisitSwapsTheOwnersHudForTheVisitorsAndGoingHomeSwapsItBack()
+        {
+            StartPastTheGuide();
+            string me = GameDataManager.MyPlayerData.Guid;
+            // A friend's farm on the server: this farm's save with the friend's id and avatar.
+            string friend = TestGame.NewPlayer("friend-device");
+            var farm = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(Newtonsoft.Json.JsonConvert.SerializeObject(GameDataManager.MyGameData));
+            farm.DataId = friend;
+            farm.Avatar = 4;
+            byte[] mine;
+            lock (TestGame.Server.State.SyncRoot)
+            {
+                mine = TestGame.Server.State.Blobs["maps/" + me];
+            }
+            JallaRio.ServiceClient.OperationResult uploaded = null;
+            JallaRio.ServiceClient.Gateway.UploadMapData(farm, r => uploaded = r);
+            TestGame.RunUntil(() => uploaded != null, 20, "the upload");
+            lock (TestGame.Server.State.SyncRoot)
+            {
+                TestGame.Server.State.Blobs["maps/" + friend] = TestGame.Server.State.Blobs["maps/" + me];
+                TestGame.Server.State.Blobs["maps/" + me] = mine;
+            }
+
+            Visit(friend);
+            Assert.True(GameDataManager.VisitorMode);
+            Transform ui = PlayObject("PlaySceneUi").transform;
+            string[] owners = {"OwnerUi", "ButtonContent/TreasureCollector", "ButtonContent/btn_roulette", "BtnEdit", "BtnStore"};
+            Assert.All(owners, o => Assert.False(ui.Find(o).gameObject.activeSelf, o));
+            Assert.True(ui.Find("VisitUi/FollowUi").gameObject.activeInHierarchy);
+            Assert.Equal("4", ui.Find("VisitUi/Top/AvatarGroup/Avatar").GetComponent<Image>().sprite.name);
+
+            Visit(me);
+            Assert.False(GameDataManager.VisitorMode);
+            // The roulette button stays hidden below its unlock level.
+            Assert.All(owners.Where(o => !o.EndsWith("btn_roulette")), o => Assert.True(ui.Find(o).gameObject.activeSelf, o));
+            Assert.False(ui.Find("VisitUi").gameObject.activeSelf);
+        }
+
         [Fact]
         public void AProfaneNameAsksForARenameAtStartUnlessTheRatePromptTakesTheStart()
         {
@@ -509,6 +566,41 @@ namespace Game.Tests
             Assert.Equal("click", source.LastOneShot.name);
         }
 
+        [Fact]
+        public void APenCallsEveryFewSecondsWhileItHasAnimalsAndSoundIsOn()
+        {
+            // Two coops in the save, a chick in the first.
+            StartPastTheGuide(() =>
+            {
+                foreach (int x in new[] {60, 69})
+                {
+                    var coop = new BuildingData {Id = 1, Gid = Assets.Farm.Scripts.Helper.GuidHelper.New, TPos = new Vector2(x, 70)};
+                    GameDataManager.GameData.Buildings.Add(coop);
+                    if (x == 60)
+                    {
+                        GameDataManager.GameData.Animals.Add(new AnimalData
+                        {
+                            Id = 0, BGid = coop.Gid, State = AnimalState.Hunger,
+                            WPos = TileHelper.TileToPosition(coop.TPos, new Point(3, 3), false, 0)
+                        });
+                    }
+                }
+            });
+            AutoAudioPlayer[] pens = JallaRio.Manager.BuildingManager.GetBuildings(1).Select(b => b.GetComponent<AutoAudioPlayer>()).ToArray();
+            AutoAudioPlayer full = pens.Single(p => p.transform.Find("AnimalContent").childCount > 0);
+            AutoAudioPlayer empty = pens.Single(p => p != full);
+
+            // Within the longest interval the pen with a chick calls, the empty one stays silent.
+            TestGame.RunUntil(() => full.AudioSource.isPlaying, 15, "the chick's call");
+            Assert.Contains(full.AudioSource.LastOneShot, full.Audio);
+            Assert.Null(empty.AudioSource.LastOneShot);
+
+            // With sound off the pen keeps quiet.
+            GameDataManager.MyGameData.Sound = false;
+            Player.Run(1.5f);
+            Assert.False(Player.RunUntil(() => full.AudioSource.isPlaying, 30, 1f / 30f));
+        }
+
         // ---- The developer panel ----
 
         [Fact]
@@ -543,54 +635,52 @@ namespace Game.Tests
             Assert.Equal(0, data.GoodsStock[goods]);
         }
 
-        // ---- scratch walk ----
-        private static void Log(string s)
+        /// <summary>
+        /// A player who left the tutorial at the step: the first start saves the farm there, the
+        /// second resumes it.
+        /// </summary>
+        private static string StartInGuide(GuideState step, Action prepare = null)
         {
-            File.AppendAllText("/tmp/walk.log", s + "\n");
-        }
-        private static GuideState Step()
-        {
-            return GameDataManager.MyGameData.CurrentGuideStateNew;
+            string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            StartNew(data);
+            GameDataManager.MyGameData.CurrentGuideStateNew = step;
+            if (prepare != null)
+            {
+                prepare();
+            }
+            Save();
+            TestGame.StartToFarm(data);
+            Player.Run(0.5f);
+            return data;
         }
 
-        private static void Until(GuideState state)
+        private static void Until(GuideState step)
         {
-            TestGame.RunUntil(() => Step() == state, 20, state.ToString());
+            TestGame.RunUntil(() => GameDataManager.MyGameData.CurrentGuideStateNew == step, 20, step.ToString());
         }
 
+        /// <summary>
+        /// Taps Pony once its bubble takes taps.
+        /// </summary>
         private static void ClickPony()
         {
             Player.Run(2f);
             PlayObject("PlaySceneUi/GuidePony").GetComponent<Button>().onClick.Invoke();
         }
 
-        private static SectorButtonController RingIcon(int id, ButtonType type)
+        /// <summary>
+        /// Drags the shop icon the tutorial lifts above its mask onto the ground under a green spot.
+        /// </summary>
+        private static void DropOnSpot(string spot)
         {
-            return SectorMenuController.Instance.Icons.First(i => i.gameObject.activeSelf && i.Id == id && i.Type == type);
+            Vector3 at = GuideController.GetInstance().GuideGreenModel.transform.Find(spot).position;
+            DropGuideIcon(new Vector3(at.x, 0, at.z));
         }
 
-        private static void Sweep(SectorButtonController icon, params Vector3[] over)
+        private static void DropGuideIcon(Vector3 ground)
         {
-            var e = new PointerEventData(EventSystem.current) {position = icon.transform.position};
-            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerDownHandler);
-            foreach (Vector3 world in over)
-            {
-                Vector2 screen = Camera.main.WorldToScreenPoint(world);
-                e.delta = screen - e.position;
-                e.position = screen;
-                ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.dragHandler);
-                Player.Frame(1f / 30f);
-            }
-            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerUpHandler);
-            Player.Frame(1f / 30f);
-        }
-
-        private static void DropGuided(string spotName)
-        {
-            Transform guideUi = PlayObject("PlaySceneUi/CanvasGuideUi").transform;
-            var icon = guideUi.Find("Icon").GetComponent<BuildingIconController>();
-            Vector3 spot = GuideController.GetInstance().GuideGreenModel.transform.Find(spotName).position;
-            Vector3 target = Camera.main.WorldToScreenPoint(new Vector3(spot.x, 0, spot.z));
+            var icon = PlayObject("PlaySceneUi/CanvasGuideUi/Icon").GetComponent<BuildingIconController>();
+            Vector2 target = Camera.main.WorldToScreenPoint(ground);
             icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
             icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
             icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
@@ -600,99 +690,89 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TutorialWalk()
+        public void TheTutorialHoldsTheShopOpenUntilThreeFieldsStandOnTheGreenSpots()
         {
-            UUNI.Utilities.Debugger.ForceAllOutput();
-            StartNew();
-            TestGame.RunUntil(() => PonySays() != null, 10, "Pony");
-            for (int y = 60; y < 85; y++)
+            // The farm as the wheat step leaves it: the wheat harvested, level 2 reached.
+            string data = StartInGuide(GuideState.BuyThreeFieldPony, () =>
             {
-                var sb = new System.Text.StringBuilder();
-                for (int x = 55; x < 80; x++) sb.Append(GameDataManager.Mapdata[y, x] == -1 ? '.' : GameDataManager.Mapdata[y, x] == -2 ? 'x' : 'B');
-                Log(y + " " + sb);
-            }
-            ClickPony();
-            Until(GuideState.HarvestThreeWheatPony);
-            Player.Run(2f);
-            var fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
-            Tap(fields[0].transform.position);
-            Until(GuideState.HarvestThreeWheatFingerAnim);
-            Player.Run(1f);
-            Log("menu shown " + SectorMenuController.Shown + " " + GuideController.GetInstance().GuideGreenModel.transform.Find("di/1").localPosition + " " + string.Join(",", StoreController.Init.transform.Find("Background").Cast<Transform>().Select(t => t.name)));
-            Sweep(RingIcon(1, ButtonType.Tools), fields.Select(f => f.transform.position).ToArray());
-            Until(GuideState.LevelUpToTwo);
-            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
-            GameDataManager.AddExp(17);
-            TestGame.RunUntil(() => IsOpen("LevelUpScene"), 20, "level up");
-            Player.Run(1f);
-            ((LevelUpController)JallaRio.Framework.Game.Current.SceneManager.GetScene("LevelUpScene")).OnCloseClick();
-            Until(GuideState.BuyThreeFieldPony);
+                GameDataManager.GameData.Crops.Clear();
+                GameDataManager.ChangeInventory(0, 6);
+                GameDataManager.AddExp(ValuesManager.GetLevelExp(1));
+            });
+            TestGame.RunUntil(() => PonySays() != null, 10, "Pony");
+            Assert.Equal("You leveled up! Let's grow more. Tap the button at the bottom left to open the shop and buy 3 new fields!", PonySays());
             ClickPony();
             Until(GuideState.BuyThreeFieldArrow);
-            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
-            Player.Run(0.5f);
-            Log("store " + string.Join(",", StoreController.Init.transform.Find("Background").Cast<Transform>().Select(t => t.name + ":" + t.gameObject.activeSelf)));
-            Log("rows " + StoreController.Init.transform.Find("Background/BuildingPage/Viewport/Content").childCount);
+            // The shop button rises above the mask, the arrow on it.
+            GameObject store = GuideController.GetInstance().BtnStore;
+            Assert.Equal("CanvasGuideUi", store.transform.parent.name);
+            Assert.True(PlayObject("PlaySceneUi/GuideUi/Arrow/Buy").activeInHierarchy);
+            store.GetComponent<Button>().onClick.Invoke();
             Until(GuideState.BuyThreeFieldFingerAnim);
             Player.Run(1f);
-            Transform guideUi = PlayObject("PlaySceneUi/CanvasGuideUi").transform;
-            Log("guide canvas " + guideUi.childCount);
-            var green = GuideController.GetInstance().GuideGreenModel.transform.Find("di");
-            for (int i = 0; i < 3; i++)
+
+            // The shop stays open and the camera still while the fields are placed.
+            StoreController.Hide();
+            Assert.True(StoreController.IsExpand);
+            Assert.False(GuideController.CanMoveCanera());
+            int money = GameDataManager.GameData.Money;
+            // A field dropped off the green spots is not bought.
+            DropGuideIcon(TileHelper.TileToPosition(new Vector2(70, 76), new Point(1, 1), false, 0));
+            Assert.Equal(3, JallaRio.Manager.BuildingManager.GetBuildings(0).Length);
+            Assert.Equal(money, GameDataManager.GameData.Money);
+
+            foreach (string spot in new[] {"di/0", "di/1", "di/2"})
             {
-                var icon = guideUi.Find("Icon").GetComponent<BuildingIconController>();
-                Vector3 spot = green.GetChild(i).position;
-                Vector3 target = Camera.main.WorldToScreenPoint(new Vector3(spot.x, 0, spot.z));
-                icon.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
-                icon.OnDrag(new PointerEventData(EventSystem.current) {position = new Vector2(1200, 300)});
-                icon.OnDrag(new PointerEventData(EventSystem.current) {position = target});
-                Player.Frame(1f / 30f);
-                var sel = TouchController.Init.SelectedBuilding;
-                Log("sel " + (sel == null ? "null" : sel.name + " " + sel.transform.localPosition + " field0 " + fields[0].transform.localPosition + " can " + GuideController.CanBuildingHere));
-                icon.OnPointerUp(new PointerEventData(EventSystem.current) {position = target});
-                Player.Run(1f);
-                Log("fields " + JallaRio.Manager.BuildingManager.GetBuildings(0).Length + " " + Step());
+                DropOnSpot(spot);
             }
-            Log("at " + Step() + " cam " + Camera.main.transform.position + " " + string.Join(" ", JallaRio.Manager.BuildingManager.GetBuildings(0).Select(f => f.transform.position.ToString())));
-            fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
-            Vector3[] three = fields.Take(3).Select(f => f.transform.position + new Vector3(-1.5f, 4f, -1.5f)).ToArray();
+            Until(GuideState.PlanThreeCornPony);
+            Assert.Equal(6, JallaRio.Manager.BuildingManager.GetBuildings(0).Length);
+            Assert.True(GameDataManager.GameData.Money < money);
+            Assert.False(StoreController.IsExpand);
+            Assert.Equal("OwnerUi", store.transform.parent.name);
+            Assert.True(GuideController.CanMoveCanera());
+
+            // The step is saved once the next one begins, with Pony's corn tip tapped through to
+            // the first field: the next start has the six fields.
+            money = GameDataManager.GameData.Money;
             Player.Run(2f);
-            Tap(three[0]);
-            Log("target " + (GuideController.TouchTarget == null ? "null" : GuideController.TouchTarget.name) + " f0 " + fields[0].name + " state " + fields[0].GetComponent<FieldController>().State + " toasts " + string.Join("|", Toasts()) + " layer " + fields[0].gameObject.layer);
+            Tap(JallaRio.Manager.BuildingManager.GetBuildings(0)[0].transform.position);
             Until(GuideState.PlanThreeCornFingerAnim);
-            Player.Run(1f);
-            Log("corn stock " + GameDataManager.GameData.GoodsStock[1]);
-            Sweep(RingIcon(1, ButtonType.Goods), three);
-            Until(GuideState.DiamondSpeedUpThreeCornPony);
+            TestGame.StartToFarm(data);
+            Assert.Equal(GuideState.PlanThreeCornPony, GameDataManager.MyGameData.CurrentGuideStateNew);
+            Assert.Equal(6, GameDataManager.GameData.Buildings.Count(b => b.Id == 0));
+            Assert.Equal(money, GameDataManager.GameData.Money);
+        }
+
+        [Fact]
+        public void AtTheOrderStepOnlyTheOrderBoardTakesATap()
+        {
+            StartInGuide(GuideState.OpenOrderSystemPony, () => GameDataManager.AddExp(ConfigModel.LevelExp.Take(3).Sum(l => l.Exp)));
+            TestGame.RunUntil(() => PonySays() != null, 10, "Pony");
+            Assert.True(PlayObject("PlaySceneUi/GuideUi/Arrow/Order").activeInHierarchy);
             Player.Run(2f);
-            Tap(three[0]);
-            Until(GuideState.DiamondSpeedUpThreeCornFingerAnim);
-            Player.Run(1f);
-            for (int i = 0; i < 3; i++)
-            {
-                Tap(three[i]);
-                SectorMenuController.Instance.OnBtnSpeedUpClick();
-                Player.Run(0.5f);
-                Log("speed " + i + " " + fields[i].GetComponent<FieldController>().State + " " + Step());
-            }
-            Until(GuideState.HarvestThreeCornPony);
-            Player.Run(2f);
-            Tap(three[0]);
-            Until(GuideState.HarvestThreeCornFingerAnim);
-            Player.Run(1f);
-            Sweep(RingIcon(1, ButtonType.Tools), three);
-            Until(GuideState.BuyAChickenHousePony);
-            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
-            ClickPony();
-            Until(GuideState.BuyAChickenHouseArrow);
-            Player.Run(1f);
-            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
-            Until(GuideState.BuyAChickenHouseFingerAnim);
-            Player.Run(1f);
-            DropGuided("jishe");
-            Until(GuideState.BuyThreeChicksPony);
-            Log("exp " + GameDataManager.GameData.Level + " " + GameDataManager.GameData.Exp);
-            Log("done " + Step());
+
+            Tap(JallaRio.Manager.BuildingManager.GetBuildings(0)[0].transform.position);
+            Assert.Contains("During the tutorial, please follow the animation.", Toasts());
+            Assert.False(IsOpen("OrderScene"));
+            Tap(GameObject.Find("gonggaopai").transform.position);
+            TestGame.RunUntil(() => IsOpen("OrderScene"), 10, "the order board");
+            // The tutorial's order asks for two wheat.
+            Assert.Equal(new Dictionary<int, int> {{0, 2}}, GameDataManager.MyGameData.OrderList[GuideController.OrderIndex].Goods);
+        }
+
+        [Fact]
+        public void TheLastTipEndsTheTutorialAndOffersFacebook()
+        {
+            // A player who left on Pony's closing tip finds the tutorial over at the next start.
+            StartInGuide(GuideState.GuideOverPony);
+            Assert.Equal(GuideState.GuideOver, GameDataManager.MyGameData.CurrentGuideStateNew);
+            Assert.Equal("Connect to FB to get 20 diamonds!", Dialog());
+            Assert.True(GuideController.IsResponseOnClickEvent());
+            Assert.Null(PonySays());
+
+            ClickDialog("BtnYes");
+            TestGame.RunUntil(() => !string.IsNullOrEmpty(PlayerPrefs.GetString("socialId")), 20, "the Facebook sign-in");
         }
     }
 }

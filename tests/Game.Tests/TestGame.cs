@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
+using JallaRio.Controllers;
 using JallaRio.Framework;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,8 @@ namespace Game.Tests
                     field.SetValue(null, null);
                 }
             }
+            // And the recommended players, loaded again from the new player's storage when asked for.
+            typeof(RecommendManager).GetField("_recommends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
