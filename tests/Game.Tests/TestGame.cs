@@ -51,6 +51,9 @@ namespace Game.Tests
             }
             // And the recommended players, loaded again from the new player's storage when asked for.
             typeof(RecommendManager).GetField("_recommends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // And the answers of the old process's requests still waiting for its main loop.
+            ((System.Collections.Generic.Queue<Action>)typeof(ProtoCoder.Protodata.UnityThreadHelper)
+                .GetField("_pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -117,7 +120,17 @@ namespace Game.Tests
         /// </summary>
         public static void RunUntil(Func<bool> done, float seconds = 30f, string what = "the condition")
         {
-            Assert.True(Player.RunUntil(done, seconds, 1f / 30f), "timed out waiting for " + what);
+            // The servers answer in real time: on a busy machine the frames may outrun them, so the
+            // wait also lasts at least as many real seconds.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            bool ok = Player.RunUntil(done, seconds, 1f / 30f);
+            while (!ok && watch.Elapsed.TotalSeconds < seconds)
+            {
+                Player.Frame(1f / 30f);
+                System.Threading.Thread.Sleep(5);
+                ok = done();
+            }
+            Assert.True(ok, "timed out waiting for " + what);
         }
     }
 }
