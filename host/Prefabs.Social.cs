@@ -1,5 +1,6 @@
 using System;
 using Assets.Farm.Scripts.Controller;
+using JallaRio.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.Hierarchy;
@@ -7,13 +8,46 @@ using static Host.Hierarchy;
 namespace Host
 {
     /// <summary>
-    /// The prefabs of the social screens: a private chat contact and a leaderboard row.
+    /// The prefabs of the social screens: a private chat contact, a leaderboard row, a friend's
+    /// row and the name of the friend who helped with a tree.
     /// </summary>
     public static partial class Prefabs
     {
         public const string LeaderboardItemPath = "Prefabs/LeaderBoards/LeaderboardItem";
 
         public const string RecentContactPath = "Prefabs/PrivateChat/Recent";
+
+        public const string FriendButtonPath = "Prefabs/FriendButton";
+
+        /// <summary>
+        /// One row of the friends panel: name, level, the game avatar and the Facebook picture
+        /// each in its own group, the highlight, the remove button and the need-help badge.
+        /// </summary>
+        private static void FriendButton(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            var row = go.AddComponent<FriendButtonController>();
+            row.FriendNameText = Child<Text>(go, "Name");
+            row.LevelText = Child<Text>(go, "Level");
+            row.FriendAvatar = Child<Image>(go, "AvatarGroup/Avatar");
+            row.FacebookAvatar = Child<Image>(go, "FacebookAvatarGroup/Avatar");
+            row.Light = Child(go, "Light");
+            row.RemoveButton = Child(go, "RemoveButton", typeof(Button));
+            row.NeedHelpTag = Child(go, "NeedHelpTag");
+        }
+
+        /// <summary>As bundle/asset: FruitTreeController loads it so.</summary>
+        public const string HelperInfoPath = "Prefabs/HelperInfo/HelperInfo";
+
+        /// <summary>
+        /// The helper's name over a tree a friend helped with (FruitTreeController.SetHelperUi).
+        /// </summary>
+        private static void HelperInfo(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<UIFollowController>();
+            Child<Text>(go, "Name");
+        }
 
         /// <summary>
         /// One contact of the private chat lists: avatar, level, name, the open-contact mark and

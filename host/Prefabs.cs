@@ -25,7 +25,7 @@ namespace Host
             {"Prefabs/Global", go => Components(go, typeof(Global), typeof(TrackingManager), typeof(AudioSource), typeof(AudioManager), typeof(FacebookController), typeof(AchievementManager), typeof(AppsFlyerController), typeof(GameDataManager), typeof(StallManager))},
             {"Prefabs/IAPManager", go => Components(go, typeof(MyIAPManager))},
             // The social screens' rows (Prefabs.Social.cs).
-            {LeaderboardItemPath, LeaderboardItem}, {RecentContactPath, RecentContact}, {RecentContactPath + "/Recent", RecentContact},
+            {LeaderboardItemPath, LeaderboardItem}, {RecentContactPath, RecentContact}, {RecentContactPath + "/Recent", RecentContact}, {HelperInfoPath, HelperInfo}, {FriendButtonPath, FriendButton},
             // The scene manager Game keeps for its life; the phone's low-memory message goes to its object.
             {"Framework/SceneManager", go => Components(go, typeof(JallaRio.Framework.Manager.SceneManager), typeof(JallaRio.Framework.Manager.MemoryManager))},
             // The message box the loading scene instantiates once (LoadingSceneController.MessageBoxGo).
@@ -112,7 +112,13 @@ namespace Host
                 foreach (string level in new[] {"level1", "level20"})
                 {
                     Resources.Register(level + "/animalsprefabs/animal_" + id + "/animal_" + id,
-                        go => { Components(go, typeof(AnimalController), typeof(Animator), typeof(BoxCollider)); Body(go, "animal", 0, null); });
+                        go =>
+                        {
+                            Components(go, typeof(AnimalController), typeof(Animator), typeof(BoxCollider));
+                            Body(go, "animal", 0, null);
+                            // It stands on its pen's floor, so its body rises above the pen's.
+                            go.GetComponent<BoxCollider>().center = new Vector3(0, 3, 0);
+                        });
                 }
             }
             foreach (ExcelRow row in book.Sheets["Barrier"].Rows)

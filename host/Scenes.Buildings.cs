@@ -28,19 +28,28 @@ namespace Host
             Ground(root);
             foreach (int[] b in FixedBuildings)
             {
-                GameObject go = Child(root, "StaticBuildings/building_" + b[0], typeof(BuildingProperty), typeof(BoxCollider));
-                // The Christmas tree has its own tag, which a visitor may tap too.
+                // The Christmas tree stands at the scene's root under its own name, where the
+                // visitor's marker finds it, with its own tag, which a visitor may tap too.
+                string path = b[0] == 300 ? "ChristmasTree" : "StaticBuildings/building_" + b[0];
+                GameObject go = Child(root, path, typeof(BuildingProperty), typeof(BoxCollider));
+                FixedBuilding(go, b[0], b[1], b[2], b[3]);
                 go.tag = b[0] == 300 ? "ChristmasTree" : "building";
-                go.layer = 11;
-                Child(go, "HighlightObject");
-                var box = go.GetComponent<BoxCollider>();
-                box.size = new Vector3(b[3] * 4, 4, b[3] * 4);
-                box.center = new Vector3(0, 2, 0);
-                var bp = go.GetComponent<BuildingProperty>();
-                bp.Id = b[0];
-                bp.Moveable = false;
-                bp.TilePosition = new Vector2(b[1], b[2]);
-                go.transform.position = TileHelper.TileToPosition(bp.TilePosition, new Point(b[3], b[3]), false, 0);
+            }
+            // The HUD is the main canvas, whose scale the icons that follow buildings divide by.
+            Child(root, "PlaySceneUi", typeof(Canvas), typeof(MainCanvas));
+            // The visitor's sign-in badge: the marker over the tree (child 0), the day's progress
+            // and the first-sign tag; and the owner's sign points button with its count.
+            var badge = Child<VisitChristmasFollowUiController>(root, "PlaySceneUi/VisitUi/FollowUi");
+            Child(root, "PlaySceneUi/VisitUi/FollowUi/Marker", typeof(RectTransform), typeof(GiftClickUiFollowController));
+            badge.ProgessImage = Child<Image>(root, "PlaySceneUi/VisitUi/FollowUi/Progress");
+            badge.ProgessText = Child<Text>(root, "PlaySceneUi/VisitUi/FollowUi/ProgressText");
+            badge.FirstTag = Child(root, "PlaySceneUi/VisitUi/FollowUi/FirstTag");
+            Children(root, "PlaySceneUi/OwnerUi/BtnSignPoints", typeof(BtnSignPointsController), "PlaySceneUi/OwnerUi/BtnSignPoints/Amount", typeof(Text));
+            // The ring's rotate buttons, in its normal and edit layouts, turn the selected building.
+            var sector = Child<SectorMenuController>(root, "PlaySceneUi/SectorMenu");
+            foreach (string button in new[] {"RotationButton", "EditRotationButton"})
+            {
+                Child<Button>(root, "PlaySceneUi/SectorMenu/" + button, typeof(Image)).onClick.AddListener(sector.ChangeBuildingRotation);
             }
             Store(root);
 
@@ -49,6 +58,26 @@ namespace Host
             bar.Background = Child<Image>(root, "PlaySceneUi/MoveConfirmBar/Background");
             bar.Bar = Child<Image>(root, "PlaySceneUi/MoveConfirmBar/Bar");
             Child<TouchController>(root, "WorldCamera").MoveConfirmBar = bar;
+        }
+
+        /// <summary>
+        /// A building the scene places (not user-created), with its BuildingProperty and
+        /// BoxCollider, tapped as a building: layer 11, its highlight, the collider over its
+        /// footprint of 4-unit tiles, standing on its tiles.
+        /// </summary>
+        private static void FixedBuilding(GameObject go, int id, int x, int y, int size)
+        {
+            go.tag = "building";
+            go.layer = 11;
+            Child(go, "HighlightObject");
+            var box = go.GetComponent<BoxCollider>();
+            box.size = new Vector3(size * 4, 4, size * 4);
+            box.center = new Vector3(0, 2, 0);
+            var bp = go.GetComponent<BuildingProperty>();
+            bp.Id = id;
+            bp.Moveable = false;
+            bp.TilePosition = new Vector2(x, y);
+            go.transform.position = TileHelper.TileToPosition(bp.TilePosition, new Point(size, size), false, 0);
         }
 
         /// <summary>

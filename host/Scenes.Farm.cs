@@ -49,8 +49,9 @@ namespace Host
             GameObject icon = Child(root, menu + "/IconPrefab", typeof(Image), typeof(SectorButtonController));
             var button = icon.GetComponent<SectorButtonController>();
             button.Image = icon.GetComponent<Image>();
-            button.AmountText = Child<Text>(icon, "AmountText");
-            button.LockText = Child<Text>(icon, "LockText", typeof(LanguageText));
+            // Named as the tutorial finds them (GuideController.SetLockMenu).
+            button.AmountText = Child<Text>(icon, "Amount");
+            button.LockText = Child<Text>(icon, "Lock", typeof(LanguageText));
             icon.SetActive(false);
             m.IconPrefab = button;
         }

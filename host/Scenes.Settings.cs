@@ -1,4 +1,5 @@
 using System;
+using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Helper;
 using JallaRio.Controllers;
 using Language;
@@ -147,6 +148,13 @@ namespace Host
                 Child(guide.GuideGreenModel, (string)spot[0]).transform.localPosition =
                     TileHelper.TileToPosition(new Vector2(tile[0], tile[1]), new Point(tile[2], tile[2]), false, 4);
             }
+            // The ring menu's timer with its speed-up button, and the factory queue's expand
+            // button, where the tutorial locks them.
+            const string menu = "PlaySceneUi/SectorMenu";
+            var sector = Child<SectorMenuController>(root, menu);
+            sector.ProducingTimer = Child(root, menu + "/ProducingTimer");
+            Child<Button>(root, menu + "/ProducingTimer/SpeedUpButton", typeof(Image)).onClick.AddListener(sector.OnBtnSpeedUpClick);
+            Child(root, menu + "/ListBoundPanel/ExpandFactory", typeof(Image), typeof(Button));
             // The order board, and the shop's two pages, under the names the tutorial looks them up by.
             Child(root, "StaticBuildings/building_33").name = "gonggaopai";
             Child(root, "PlaySceneUi/Store/Background/Buildings").name = "BuildingPage";

@@ -130,6 +130,14 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// The friends panel copies its row prefab for each friend.
+        /// </summary>
+        private static void FriendSceneSocial(GameObject root)
+        {
+            Child<FriendsUiController>(root, "FriendsUi").FriendButton = Resources.Load<FriendButtonController>(Prefabs.FriendButtonPath);
+        }
+
         private static void PlaySceneSocial(GameObject root)
         {
             Children(root,

@@ -52,7 +52,8 @@ namespace Host
                 "Leaving_1", "Coming_1", null,
                 "Coming_1", "Idle_1", null);
             GameObject wharf = Child(root, "StaticBuildings/Wharfs/Wharf1", typeof(BuildingProperty), typeof(BoxCollider), typeof(WharfController));
-            wharf.GetComponent<BuildingProperty>().Id = 201;
+            // It stands on the shore beside the farm's fixed buildings and is tapped as one.
+            FixedBuilding(wharf, 201, 38, 89, 4);
             Children(wharf, "matou/BeforeConstruction", "matou/UnderConstruction", "matou/CompleteConstructionConfirm", "matou/Completed");
             wharf.GetComponent<WharfController>().Ship = ship.transform;
 
@@ -72,23 +73,30 @@ namespace Host
         private static void OrderScene(GameObject root)
         {
             var c = root.GetComponent<OrderSceneController>();
+            // The panel under the path the tutorial looks it up by (GuideController.SetTheFirstOrder),
+            // with the tutorial's own overlay and caption over the orders.
+            const string panel = "OrderCanvas/Mask/Orders/Panel";
             Children(root,
                 "OrderCanvas", typeof(Canvas),
-                "OrderCanvas/OrderSystem/LeftBoard/OrderContainer",
-                "OrderCanvas/OrderSystem/Details", typeof(Animator),
-                "OrderCanvas/OrderSystem/Details/Goods",
-                "OrderCanvas/OrderSystem/Details/DiscardTips", typeof(Text), typeof(LanguageText),
-                "OrderCanvas/OrderSystem/BtnSend", typeof(Image), typeof(Button),
-                "OrderCanvas/OrderSystem/BtnSend/Icon", typeof(Image),
-                "OrderCanvas/OrderSystem/BtnDiscard", typeof(Image), typeof(Button));
+                panel + "/LeftBoard/OrderContainer",
+                panel + "/Details", typeof(Image), typeof(Animator),
+                panel + "/Details/Goods",
+                panel + "/Details/DiscardTips", typeof(Text), typeof(LanguageText),
+                panel + "/BtnSend", typeof(Image), typeof(Button),
+                panel + "/BtnSend/Icon", typeof(Image),
+                panel + "/BtnDiscard", typeof(Image), typeof(Button),
+                panel + "/FingerAnimDesc", typeof(Image), typeof(Button),
+                panel + "/FingerAnimDesc/miaosu", typeof(Text));
+            Child(root, panel + "/FingerAnimDesc").SetActive(false);
+            Child<Button>(root, panel + "/FingerAnimDesc").onClick.AddListener(c.BtnGuideMengBanOnClick);
             c.OrderCanvas = Child<Canvas>(root, "OrderCanvas");
-            c.OrderPanelTransform = Child(root, "OrderCanvas/OrderSystem").transform;
-            c.ListContainer = Child(root, "OrderCanvas/OrderSystem/LeftBoard/OrderContainer").transform;
-            c.DetailsContainer = Child(root, "OrderCanvas/OrderSystem/Details/Goods").transform;
-            c.DiscardTips = Child<Text>(root, "OrderCanvas/OrderSystem/Details/DiscardTips");
-            c.BtnSend = Child<Button>(root, "OrderCanvas/OrderSystem/BtnSend");
+            c.OrderPanelTransform = Child(root, panel).transform;
+            c.ListContainer = Child(root, panel + "/LeftBoard/OrderContainer").transform;
+            c.DetailsContainer = Child(root, panel + "/Details/Goods").transform;
+            c.DiscardTips = Child<Text>(root, panel + "/Details/DiscardTips");
+            c.BtnSend = Child<Button>(root, panel + "/BtnSend");
             c.BtnSend.onClick.AddListener(c.OnSendClick);
-            c.BtnDiscard = Child(root, "OrderCanvas/OrderSystem/BtnDiscard");
+            c.BtnDiscard = Child(root, panel + "/BtnDiscard");
             c.BtnDiscard.GetComponent<Button>().onClick.AddListener(c.OnDiscardClick);
             c.OrderSynopsisPrefabs = Resources.Load<OrderSynopsis>(Prefabs.OrderSynopsisPath);
             c.GoodsItemPrefabs = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);

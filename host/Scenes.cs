@@ -44,6 +44,7 @@ namespace Host
                 "FriendsUi/Panel/FacebookFriendsButtonOff", typeof(Button),
                 "FriendsUi/Panel/InGameFriendsButtonOn", typeof(Button),
                 "FriendsUi/Panel/InGameFriendsButtonOff", typeof(Button));
+            FriendSceneSocial(root);
         }
 
         private static void ChatScene(GameObject root)

@@ -1,3 +1,4 @@
+extern alias ServerSide;
 using System;
 using System.IO;
 using System.Linq;
@@ -356,7 +357,7 @@ namespace Game.Tests
             Farm();
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             // No sign event running: the tree does nothing.
-            Tap(Scene("StaticBuildings/building_300").position);
+            Tap(GameObject.Find("PlayScene").transform.Find("ChristmasTree").position);
             Player.Run(0.5f, Step);
             Assert.False(scenes.IsActivate("GiftBoxScene"));
 
@@ -366,7 +367,7 @@ namespace Game.Tests
                 FirstPoint = 5, NormalPoint = 2, Exp = 3, CompletionTimesPerDay = 2
             };
             GameDataManager.SignEvents = new System.Collections.Generic.List<JallaRio.ServiceClient.Models.SignEventData> {signEvent};
-            Tap(Scene("StaticBuildings/building_300").position);
+            Tap(GameObject.Find("PlayScene").transform.Find("ChristmasTree").position);
             TestGame.RunUntil(() => scenes.IsActivate("GiftBoxScene"), 10, "the gift box");
             Assert.Same(signEvent, scenes.GetScene("GiftBoxScene").GetParam<JallaRio.ServiceClient.Models.SignEventData>("SignEventData"));
         }
@@ -394,6 +395,193 @@ namespace Game.Tests
             Assert.True(fence.transform.Find("MainPart/Middle").gameObject.activeSelf);
             Assert.False(fence.transform.Find("MainPart/Corner").gameObject.activeSelf);
             Assert.True(BuildingManager.GetBuildings(38).Single(b => b.TilePosition == middle + Vector2.right).GetComponent<FenceController>().FenceData.IsCorner);
+        }
+
+        /// <summary>
+        /// Levels the player up to the level, as earned exp does.
+        /// </summary>
+        private static void LevelUpTo(int level)
+        {
+            while (GameDataManager.MyGameData.Level < level)
+            {
+                GameDataManager.AddExp(ValuesManager.GetLevelExp(GameDataManager.MyGameData.Level) - GameDataManager.MyGameData.Exp);
+            }
+        }
+
+        [Fact]
+        public void TheWharfUnlocksAtItsLevelIsBuiltForCoinsAndConfirmedForExpThenItsShipComesIn()
+        {
+            Farm(null, d =>
+            {
+                LevelUpTo(16);
+                GameDataManager.Income(CurrencyType.Money, 2000, IncomeReason.DebugCommand);
+            });
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            Transform wharf = Scene("StaticBuildings/Wharfs/Wharf1");
+            var ship = Scene("StaticBuildings/Ships/Ship1").GetComponent<Animator>();
+            Tap(wharf.position);
+            Assert.True(Shown("Shipping System will unlock on level 17"));
+            Assert.False(scenes.IsActivate("UnlockNewModScene"));
+
+            // Level 17 raises the build tip; a tap offers the wharf for its price.
+            LevelUpTo(17);
+            Assert.True(wharf.GetComponent<WharfController>().UiTip.activeSelf);
+            Tap(wharf.position);
+            TestGame.RunUntil(() => scenes.IsActivate("UnlockNewModScene"), 10, "the unlock offer");
+            Assert.Equal("1000", ((UnlockNewModSceneController)scenes.GetScene("UnlockNewModScene")).Cost.text);
+            int money = GameDataManager.MyGameData.Money;
+            Click("UnlockNewModScene", "Panel/BtnUnlock");
+            Assert.Equal(money - 1000, GameDataManager.MyGameData.Money);
+            WharfData data = GameDataManager.MyGameData.WharfDatas.Single(w => w.Id == 201);
+            Assert.Equal(WharfState.UnderConstruction, data.State);
+            float time = ConfigModel.BuildingConfigs[201].Time;
+            Assert.Equal(GameDataManager.LoginServerTime.AddSeconds(time), data.CTime);
+            Assert.True(wharf.Find("matou/UnderConstruction").gameObject.activeSelf);
+            Assert.False(wharf.Find("matou/BeforeConstruction").gameObject.activeSelf);
+
+            // Built after its time; the tap that confirms it gives its exp once and calls the ship in.
+            Assert.True(Player.RunUntil(() => data.State == WharfState.CompleteConstructionConfirm, time + 5, 1f), "the wharf built");
+            int exp = GameDataManager.MyGameData.Exp;
+            Tap(wharf.position);
+            Player.Run(3f, Step);
+            Assert.Equal(WharfState.Completed, data.State);
+            Assert.Equal(exp + 50, GameDataManager.MyGameData.Exp);
+            Assert.True(wharf.Find("matou/Completed").gameObject.activeSelf);
+            Assert.True(ship.GetCurrentAnimatorStateInfo(0).IsName("Coming_1"));
+            Tap(wharf.position);
+            Player.Run(1f, Step);
+            Assert.Equal(exp + 50, GameDataManager.MyGameData.Exp);
+            TestGame.RunUntil(() => ship.GetCurrentAnimatorStateInfo(0).IsName("Idle_1"), 30, "the ship in port");
+        }
+
+        [Fact]
+        public void AFriendVisitingCollectsSignPointsAtTheChristmasTreeOnceADayUpToTheDaysLimit()
+        {
+            string friend = null;
+            Farm(null, d =>
+            {
+                friend = TestGame.NewPlayer("friend-device");
+                lock (TestGame.Server.State.SyncRoot)
+                {
+                    TestGame.Server.State.FindPlayer(GameDataManager.MyPlayerData.Guid).Friends.Add(friend);
+                    TestGame.Server.State.SignEvents.Add(new ServerSide::JallaRio.ServiceClient.Models.SignEventData
+                    {
+                        Guid = "xmas", StartTime = DateTime.UtcNow.AddDays(-10), EndTime = DateTime.UtcNow.AddDays(10),
+                        FirstPoint = 5, NormalPoint = 2, Exp = 1, CompletionTimesPerDay = 2
+                    });
+                    TestGame.Server.State.Save();
+                }
+            });
+            int points = GameDataManager.MyGameData.SignPoint;
+            Assert.Equal("X" + points, Scene("PlaySceneUi/OwnerUi/BtnSignPoints/Amount").GetComponent<Text>().text);
+            // The friend's farm on the server, as its owner saved it.
+            var farm = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(Newtonsoft.Json.JsonConvert.SerializeObject(GameDataManager.MyGameData));
+            farm.DataId = friend;
+            JallaRio.ServiceClient.OperationResult uploaded = null;
+            JallaRio.ServiceClient.Gateway.UploadMapData(farm, r => uploaded = r);
+            TestGame.RunUntil(() => uploaded != null, 20, "the upload");
+            lock (TestGame.Server.State.SyncRoot)
+            {
+                TestGame.Server.State.Blobs["maps/" + friend] = TestGame.Server.State.Blobs["maps/" + GameDataManager.MyPlayerData.Guid];
+            }
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            scenes.NavigateTo("VisitorScene", new System.Collections.Generic.Dictionary<string, object> {{"VisitID", friend}, {"VisitName", "Friend"}});
+            TestGame.RunUntil(() => scenes.IsActivate("VisitorScene"), 20, "the visitor scene");
+            TestGame.RunUntil(() => !scenes.IsActivate("VisitorScene") && TestGame.FarmOpen() && GameDataManager.VisitorMode, 30, "the friend's farm");
+            Player.Run(0.5f, Step);
+            Transform badge = Scene("PlaySceneUi/VisitUi/FollowUi");
+            Assert.Equal("0/2", badge.Find("ProgressText").GetComponent<Text>().text);
+            Assert.True(badge.Find("FirstTag").gameObject.activeSelf);
+            Assert.True(badge.Find("Marker").gameObject.activeSelf);
+            Vector3 tree = GameObject.Find("PlayScene").transform.Find("ChristmasTree").position;
+            var mine = GameDataManager.MyGameData;
+            // The marker stays over the tree as the camera moves.
+            var marker = (RectTransform)badge.Find("Marker");
+            Vector2 at = marker.anchoredPosition;
+            Vector3 screen = Camera.main.WorldToScreenPoint(tree);
+            Drag(new Vector3(600, 300), new Vector3(500, 360));
+            Player.Frame(Step);
+            Vector3 moved = Camera.main.WorldToScreenPoint(tree) - screen;
+            Assert.NotEqual(0f, moved.x);
+            Assert.Equal(at.x + moved.x * 1.05f, marker.anchoredPosition.x, 1);
+            Assert.Equal(at.y + moved.y * 1.05f, marker.anchoredPosition.y, 1);
+
+            // Today's sign-ins already made at other farms: the day's limit is reached.
+            mine.Sign["elsewhere"] = mine.Sign["and-there"] = GameDataManager.LoginServerTime;
+            Tap(tree);
+            Assert.True(Shown("You signed in 2 times, come back tomorrow."));
+            Assert.Equal(points, mine.SignPoint);
+
+            // The first sign-in at this farm gives the first points and the exp.
+            mine.Sign.Remove("elsewhere");
+            mine.Sign.Remove("and-there");
+            int exp = mine.Exp;
+            Tap(tree);
+            Assert.Equal(points + 5, mine.SignPoint);
+            Assert.Equal(exp + 1, mine.Exp);
+            Assert.Equal("1/2", badge.Find("ProgressText").GetComponent<Text>().text);
+            Assert.False(badge.Find("FirstTag").gameObject.activeSelf);
+            Tap(tree);
+            Assert.True(Shown("Try visiting other friends!"));
+            Assert.Equal(points + 5, mine.SignPoint);
+
+            // Once a day at each farm: the next day gives the usual points.
+            mine.Sign[friend] = GameDataManager.LoginServerTime.AddDays(-1);
+            Tap(tree);
+            Assert.Equal(points + 7, mine.SignPoint);
+        }
+
+        [Fact]
+        public void TheRingsRotateButtonTurnsALiftedBuildingWhichIsSavedTurned()
+        {
+            Farm();
+            BuildingProperty field = BuildingManager.GetBuildings(0)[0];
+            Vector3 start = Screen(field.transform.position);
+            Input.SetMouse(start, true);
+            Player.Run(1f, Step);
+            Vector2 to = FreeTile();
+            Drag(start, Screen(TileHelper.TileToPosition(to, new Point(1, 1), false, 0)));
+            Button rotate = SectorMenuController.Instance.RotationButton;
+            Assert.True(rotate.enabled);
+            int turned = (field.RotationY + 180) % 360;
+            rotate.onClick.Invoke();
+            rotate.onClick.Invoke();
+            Assert.Equal(turned, field.RotationY);
+            Assert.Equal(turned, field.transform.eulerAngles.y, 1);
+            // A tap beside it fastens it there.
+            Tap(TileHelper.TileToPosition(to + new Vector2(3, 0), new Point(1, 1), false, 0));
+            Assert.False(field.Moving);
+            Assert.Equal(turned, GameDataManager.GameData.Buildings.Single(b => b.Gid == field.BGid).Ro);
+        }
+
+        [Fact]
+        public void ADecorationsToolSweptOverItStoresItOffTheMap()
+        {
+            Farm(null, d => GameDataManager.AddExp(70, 0));
+            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            Player.Run(0.3f, Step);
+            StoreController.Init.Tabs[4].onClick.Invoke();
+            Player.Run(0.3f, Step);
+            Vector2 tile = FreeTile();
+            DropFromShop(38, tile);
+            Player.Run(0.5f, Step);
+            BuildingProperty fence = BuildingManager.GetBuildings(38).Single();
+
+            // A tap shows the decoration's tool; swept over the fence, it takes it off the map.
+            Tap(fence.transform.position);
+            Player.Run(0.3f, Step);
+            SectorButtonController tool = SectorMenuController.Instance.Icons.First(i => i.gameObject.activeSelf);
+            Assert.Equal(2, tool.Id);
+            var e = new PointerEventData(EventSystem.current) {position = tool.transform.position};
+            ExecuteEvents.Execute(tool.gameObject, e, ExecuteEvents.pointerDownHandler);
+            e.position = Screen(fence.transform.position);
+            ExecuteEvents.Execute(tool.gameObject, e, ExecuteEvents.dragHandler);
+            ExecuteEvents.Execute(tool.gameObject, e, ExecuteEvents.pointerUpHandler);
+            Player.Run(0.5f, Step);
+            Assert.False(fence);
+            Assert.DoesNotContain(GameDataManager.GameData.Buildings, b => b.Id == 38);
+            Assert.Equal(-1, GameDataManager.Mapdata[(int)tile.y, (int)tile.x]);
+            Assert.Equal(1, GameDataManager.GameData.DecorationStorage.Single(d => d.ID == 38).StorageCount);
         }
 
         private static void Touch(params Vector2[] points)

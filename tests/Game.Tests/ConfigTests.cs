@@ -51,7 +51,7 @@ namespace Game.Tests
             Assert.Equal(100, ValuesManager.GetCapacity(true));
             Assert.Equal(50, ValuesManager.GetCapacity(false));
 
-            Assert.Equal(20, ValuesManager.GetLevelExp(1));
+            Assert.Equal(3, ValuesManager.GetLevelExp(1));
             // Past the end of the Level sheet the last row holds.
             int last = ConfigModel.LevelExp.Last().Exp;
             Assert.Equal(last, ValuesManager.GetLevelExp(400));

@@ -99,17 +99,17 @@ namespace Game.Tests
             // The new farm's wheat has long been ripe.
             Assert.All(fields, f => Assert.Equal(3, f.State));
             int wheat = GameDataManager.GameData.GoodsStock[0];
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
 
             // The sickle swept over the three fields: two wheat each, one exp each.
             Tap(at[0]);
             Drag(Icon(1), at);
             Assert.Equal(wheat + 6, GameDataManager.GameData.GoodsStock[0]);
-            Assert.Equal(exp + 3, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + 3, TestGame.TotalExp());
             Assert.Empty(GameDataManager.GameData.Crops);
             // The exp flies to the HUD, which then shows it.
             Player.Run(2f);
-            Assert.Equal((exp + 3).ToString(), HudText("PlaySceneUi/OwnerUi/Top/ExpUi/text_Exp").Split('/')[0]);
+            Assert.Equal(GameDataManager.GameData.Exp.ToString(), HudText("PlaySceneUi/OwnerUi/Top/ExpUi/text_Exp").Split('/')[0]);
 
             // Once the harvest is over, a seed of wheat swept over each field.
             Tap(at[0]);
@@ -174,8 +174,8 @@ namespace Game.Tests
         {
             OpenFarm();
             int soybean = GameDataManager.GameData.GoodsStock[2];
-            // 20 exp finish level 1 and 50 level 2; level 3 brings three soybeans.
-            GameDataManager.AddExp(70);
+            // The exp of levels 1 and 2 reach level 3, which brings three soybeans.
+            GameDataManager.AddExp(ValuesManager.GetLevelExp(1) + ValuesManager.GetLevelExp(2));
             Assert.Equal(3, GameDataManager.GameData.Level);
             Assert.Equal(0, GameDataManager.GameData.Exp);
             Assert.Equal(soybean + 3, GameDataManager.GameData.GoodsStock[2]);
@@ -235,13 +235,13 @@ namespace Game.Tests
             var barrier = GameObject.Find("BarrierParent").GetComponentsInChildren<BarrierController>().First();
             int tool = barrier.FellGoodsID;
             GameDataManager.ChangeInventory(tool, 1);
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
             LookAt(barrier.transform.position);
             Tap(barrier.transform.position + Vector3.up);
             Drag(Icon(tool), barrier.transform.position + Vector3.up);
             Assert.Equal(0, GameDataManager.GameData.GoodsStock[tool]);
             Assert.True(GameDataManager.GameData.StaticBarrierList[barrier.Index]);
-            Assert.Equal(exp + ConfigModel.GoodsConfigs[tool].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[tool].Exp, TestGame.TotalExp());
             Player.Run(3f);
             Assert.True(barrier == null);
 
@@ -301,12 +301,12 @@ namespace Game.Tests
             // Twenty minutes later it has laid; the basket swept over it takes the egg to the barn.
             Player.Run(20 * 60f, 1f);
             Assert.Equal(AnimalState.Product, chick.State);
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
             Tap(at);
             Drag(Icon(26, ButtonType.Tools), animal.transform.position);
             Assert.Equal(1, GameDataManager.GameData.GoodsStock[21]);
             Assert.Equal(AnimalState.Hunger, chick.State);
-            Assert.Equal(exp + ConfigModel.GoodsConfigs[21].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[21].Exp, TestGame.TotalExp());
         }
 
         [Fact]
@@ -410,11 +410,11 @@ namespace Game.Tests
             Assert.Equal(new[] {26}, data.CIDs);
             Assert.Equal(new[] {26}, data.PIDs);
             int feed = GameDataManager.GameData.GoodsStock[26];
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
             mill.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();
             Player.Run(3f);
             Assert.Equal(feed + 3, GameDataManager.GameData.GoodsStock[26]);
-            Assert.Equal(exp + ConfigModel.GoodsConfigs[26].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[26].Exp, TestGame.TotalExp());
             Assert.Empty(data.CIDs);
             Assert.Empty(GameObject.Find("PlayScene").GetComponentsInChildren<ProductUIFollowController>());
 
@@ -474,13 +474,13 @@ namespace Game.Tests
             Assert.True(mill.GetComponent<ConstructionController>().IsComplete());
 
             // The finished site tapped: the mill stands and its exp is earned.
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
             Tap(at);
             Player.Run(3f);
             Assert.Null(mill.GetComponent<ConstructionController>());
             Assert.Empty(GameDataManager.GameData.CreatingBuildings);
             Assert.True(mill.transform.Find("Models").gameObject.activeSelf);
-            Assert.Equal(exp + ConfigModel.BuildingConfigs[14].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.BuildingConfigs[14].Exp, TestGame.TotalExp());
         }
 
         [Fact]
@@ -489,7 +489,7 @@ namespace Game.Tests
             OpenFarm();
             GameDataManager.AddExp(Enumerable.Range(1, 3).Sum(l => ValuesManager.GetLevelExp(l)));
             Player.Run(1f);
-            int exp = GameDataManager.GameData.Exp;
+            int exp = TestGame.TotalExp();
             BuildingProperty tree = Buy(3, 6, FreeTile(1));
             var apple = tree.GetComponent<FruitTreeController>();
             FruitData data = GameDataManager.GameData.FruitTrees.Single();
@@ -497,7 +497,7 @@ namespace Game.Tests
             Assert.Equal(1, apple.State);
             Assert.Empty(GameDataManager.GameData.CreatingBuildings);
             Player.Run(3f);
-            Assert.Equal(exp + ConfigModel.BuildingConfigs[6].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.BuildingConfigs[6].Exp, TestGame.TotalExp());
 
             // An hour to ripen: a quarter, half and all of it.
             Player.Run(15 * 60f + 1, 1f);
@@ -531,11 +531,11 @@ namespace Game.Tests
 
             // The dead tree: its axe swept over it clears it, for the axe's exp.
             GameDataManager.ChangeInventory(109, 1);
-            exp = GameDataManager.GameData.Exp;
+            exp = TestGame.TotalExp();
             Tap(tree.transform.position);
             Drag(Icon(109, ButtonType.Goods), tree.transform.position);
             Assert.Equal(0, GameDataManager.GameData.GoodsStock[109]);
-            Assert.Equal(exp + ConfigModel.GoodsConfigs[109].Exp, GameDataManager.GameData.Exp);
+            Assert.Equal(exp + ConfigModel.GoodsConfigs[109].Exp, TestGame.TotalExp());
             Assert.Empty(GameDataManager.GameData.FruitTrees);
             Assert.DoesNotContain(GameDataManager.GameData.Buildings, b => b.Id == 6);
             Player.Run(3f);

@@ -128,7 +128,7 @@ namespace Game.Tests
         {
             StartPastTutorial();
             int diamonds = GameDataManager.MyGameData.Diamond;
-            int exp = GameDataManager.MyGameData.Exp;
+            int exp = TestGame.TotalExp();
 
             // Five level-ups make BeBetter's first level: 1 diamond and 10 exp.
             AchievementManager.Add(AchievementId.BeBetter, 5);
@@ -154,7 +154,7 @@ namespace Game.Tests
             rows[row].transform.Find("btn_Reward").GetComponent<Button>().onClick.Invoke();
             Player.Run(2.5f);
             Assert.Equal(diamonds + 1, GameDataManager.MyGameData.Diamond);
-            Assert.Equal(exp + 10, GameDataManager.MyGameData.Exp);
+            Assert.Equal(exp + 10, TestGame.TotalExp());
             Assert.False(rows[row].WaitToGetReword);
             Assert.Equal("5/20", rows[row].transform.Find("BarBtn/Text").GetComponent<Text>().text);
         }

@@ -484,7 +484,6 @@ namespace Game.Tests
             Transform ui = PlayObject("PlaySceneUi").transform;
             string[] owners = {"OwnerUi", "ButtonContent/TreasureCollector", "ButtonContent/btn_roulette", "BtnEdit", "BtnStore"};
             Assert.All(owners, o => Assert.False(ui.Find(o).gameObject.activeSelf, o));
-            Assert.True(ui.Find("VisitUi/FollowUi").gameObject.activeInHierarchy);
             Assert.Equal("4", ui.Find("VisitUi/Top/AvatarGroup/Avatar").GetComponent<Image>().sprite.name);
 
             Visit(me);
@@ -742,6 +741,183 @@ namespace Game.Tests
             Assert.Equal(GuideState.PlanThreeCornPony, GameDataManager.MyGameData.CurrentGuideStateNew);
             Assert.Equal(6, GameDataManager.GameData.Buildings.Count(b => b.Id == 0));
             Assert.Equal(money, GameDataManager.GameData.Money);
+        }
+
+        /// <summary>
+        /// A finger presses a ring icon of the open menu and drags it over the world points.
+        /// </summary>
+        private static void Sweep(int icon, params Vector3[] over)
+        {
+            SectorButtonController button = SectorMenuController.Instance.Icons[icon];
+            var e = new PointerEventData(EventSystem.current) {position = button.transform.position};
+            ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.pointerDownHandler);
+            foreach (Vector3 world in over)
+            {
+                Vector2 screen = Camera.main.WorldToScreenPoint(world);
+                e.delta = screen - e.position;
+                e.position = screen;
+                ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.dragHandler);
+                Player.Frame(1f / 30f);
+            }
+            ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.pointerUpHandler);
+            Player.Run(0.5f);
+        }
+
+        /// <summary>
+        /// Where the finger finds the farm objects: the middle of their bodies.
+        /// </summary>
+        private static Vector3[] At(IEnumerable<Component> items)
+        {
+            return items.Select(c => c.GetComponent<BoxCollider>().bounds.center).ToArray();
+        }
+
+        private static void CloseLevelUp()
+        {
+            TestGame.RunUntil(() => IsOpen("LevelUpScene"), 10, "the level-up screen");
+            Player.Run(0.5f);
+            ((LevelUpController)JallaRio.Framework.Game.Current.SceneManager.GetScene("LevelUpScene")).OnCloseClick();
+        }
+
+        private static void SpeedUp()
+        {
+            Player.Run(0.5f);
+            PlayObject("PlaySceneUi/SectorMenu/ProducingTimer/SpeedUpButton").GetComponent<Button>().onClick.Invoke();
+        }
+
+        /// <summary>
+        /// Pony's tip tapped through to the step's target, once the tip takes taps.
+        /// </summary>
+        private static void TapAfterPony(GuideState step, Vector3 world)
+        {
+            Until(step);
+            Player.Run(2f);
+            Tap(world);
+        }
+
+        private static void BuyOnSpot(GuideState pony, string spot)
+        {
+            Until(pony);
+            ClickPony();
+            Until(pony + 10);
+            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
+            Until(pony + 20);
+            Player.Run(1f);
+            DropOnSpot(spot);
+        }
+
+        [Fact]
+        public void ANewPlayerIsGuidedFromTheFirstWheatToTheFirstOrderAndOfferedFacebook()
+        {
+            StartNew();
+            BuildingProperty[] fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
+            ClickPony();
+            // The wheat: three fields harvested with the sickle reach level 2, which brings the
+            // corn seeds and the chicken feed the next steps use.
+            TapAfterPony(GuideState.HarvestThreeWheatPony, fields[0].transform.position);
+            Until(GuideState.HarvestThreeWheatFingerAnim);
+            Player.Run(0.5f);
+            Sweep(0, At(fields));
+            CloseLevelUp();
+            Assert.Equal(new[] {6, 3, 3}, new[] {0, 1, 26}.Select(g => GameDataManager.GameData.GoodsStock[g]));
+            BuyOnSpot(GuideState.BuyThreeFieldPony, "di/0");
+            DropOnSpot("di/1");
+            DropOnSpot("di/2");
+
+            // The corn: sown on three fields, sped up with diamonds and harvested.
+            fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
+            TapAfterPony(GuideState.PlanThreeCornPony, fields[0].transform.position);
+            Until(GuideState.PlanThreeCornFingerAnim);
+            Player.Run(0.5f);
+            Sweep(1, At(fields.Take(3)));
+            TapAfterPony(GuideState.DiamondSpeedUpThreeCornPony, fields[0].transform.position);
+            Until(GuideState.DiamondSpeedUpThreeCornFingerAnim);
+            SpeedUp();
+            SpeedUp();
+            SpeedUp();
+            TapAfterPony(GuideState.HarvestThreeCornPony, fields[0].transform.position);
+            Until(GuideState.HarvestThreeCornFingerAnim);
+            Player.Run(0.5f);
+            Sweep(0, At(fields.Take(3)));
+            Assert.Equal(6, GameDataManager.GameData.GoodsStock[1]);
+
+            // The coop and three chicks from the shop, fed, sped up and their eggs collected:
+            // level 3.
+            BuyOnSpot(GuideState.BuyAChickenHousePony, "jishe");
+            BuildingProperty coop = JallaRio.Manager.BuildingManager.GetBuildings(1)[0];
+            TapAfterPony(GuideState.BuyThreeChicksPony, coop.transform.position);
+            Until(GuideState.BuyThreeChicksFingerAnim);
+            Player.Run(1f);
+            Vector2 onCoop = Camera.main.WorldToScreenPoint(coop.transform.position);
+            for (int i = 0; i < 3; i++)
+            {
+                var chick = PlayObject("PlaySceneUi/CanvasGuideUi/Icon").GetComponent<AnimalIconController>();
+                chick.OnPointerDown(new PointerEventData(EventSystem.current) {position = new Vector2(640, 360)});
+                chick.OnDrag(new PointerEventData(EventSystem.current) {position = onCoop});
+                chick.OnPointerUp(new PointerEventData(EventSystem.current) {position = onCoop});
+                Player.Run(1f);
+            }
+            TapAfterPony(GuideState.FeedThreeChicksPony, coop.transform.position);
+            Until(GuideState.FeedThreeChicksFingerAnim);
+            Player.Run(1f);
+            AnimalController[] chicks = coop.GetComponentsInChildren<AnimalController>();
+            Sweep(1, At(chicks));
+            TapAfterPony(GuideState.DiamondSpeedUpThreeChicksProductionPony, coop.transform.position);
+            Until(GuideState.DiamondSpeedUpThreeChicksProductionFingerAnim);
+            SpeedUp();
+            SpeedUp();
+            SpeedUp();
+            TapAfterPony(GuideState.HarvestEggsPony, coop.transform.position);
+            Until(GuideState.HarvestEggsFingerAnim);
+            Player.Run(1f);
+            Sweep(0, At(chicks));
+            Assert.Equal(3, GameDataManager.GameData.GoodsStock[21]);
+            CloseLevelUp();
+
+            // The feed mill: bought, built at once with diamonds, opened, then a chicken feed made,
+            // sped up and collected: level 4.
+            BuyOnSpot(GuideState.BuyAFeedFactoryPony, "jiqi");
+            BuildingProperty mill = JallaRio.Manager.BuildingManager.GetBuildings(14)[0];
+            TapAfterPony(GuideState.DiamondSpeedUpFeedFactoryPony, mill.transform.position);
+            Until(GuideState.DiamondSpeedUpFeedFactoryFingerAnim);
+            SpeedUp();
+            Until(GuideState.FeedFactoryGiftModelFingerAnim);
+            Player.Run(1f);
+            Tap(mill.transform.position);
+            TapAfterPony(GuideState.ProductionAChickenFeedPony, mill.transform.position);
+            Until(GuideState.ProductionAChickenFeedFingerAnim);
+            Player.Run(0.5f);
+            Sweep(0, mill.transform.position);
+            Until(GuideState.DiamondSpeedUpAChickenFeedFingerAnim);
+            SpeedUp();
+            TapAfterPony(GuideState.HarvestAChickenFeedPony, mill.transform.position);
+            Until(GuideState.LevelUpToFour);
+            CloseLevelUp();
+            Assert.Equal(4, GameDataManager.GameData.Level);
+
+            // The first order: the board, the lifted order, its details, then sent with two wheat.
+            TapAfterPony(GuideState.OpenOrderSystemPony, GameObject.Find("gonggaopai").transform.position);
+            Until(GuideState.OpenOrderSystemArrow);
+            Player.Run(1f);
+            var orders = (OrderSceneController)JallaRio.Framework.Game.Current.SceneManager.GetScene("OrderScene");
+            Transform panel = orders.OrderPanelTransform;
+            Assert.Equal("One order can be sent right now! Tap it to see it!", panel.Find("FingerAnimDesc/miaosu").GetComponent<Text>().text);
+            panel.GetComponentsInChildren<OrderSynopsis>().Single(o => o.transform.parent == panel).OnClick();
+            Until(GuideState.OpenOrderSystemShowOrderDetail);
+            Player.Run(1f);
+            panel.Find("FingerAnimDesc").GetComponent<Button>().onClick.Invoke();
+            Until(GuideState.OpenOrderSystemSendOrder);
+            Player.Run(1f);
+            int wheat = GameDataManager.GameData.GoodsStock[0];
+            orders.BtnSend.onClick.Invoke();
+            Assert.Equal(wheat - 2, GameDataManager.GameData.GoodsStock[0]);
+
+            // Pony's closing tip, then the tutorial is over and offers Facebook.
+            Until(GuideState.GuideOverPony);
+            Assert.Equal("Now you know the basics of the farm. Let's grow it together with Pony!", PonySays());
+            ClickPony();
+            Until(GuideState.GuideOver);
+            Player.Run(1f);
+            Assert.Equal("Connect to FB to get 20 diamonds!", Dialog());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ extern alias ServerSide;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
 using BarnStory.ProtoData;
 using JallaRio.Components;
@@ -30,12 +31,16 @@ namespace Game.Tests
         /// <summary>
         /// The farm of a returning player past the tutorial, with a name, signed in to chat.
         /// </summary>
-        private static string Farm()
+        private static string Farm(Action<GameData> prepare = null)
         {
             Facebook.Unity.StandInFacebook.Reset();
             string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             TestGame.StartToFarm(data);
             GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            if (prepare != null)
+            {
+                prepare(GameDataManager.MyGameData);
+            }
             GuideController.CanSaveData = true;
             bool? saved = null;
             GameDataManager.SaveData(true, ok => saved = ok, true);
@@ -69,6 +74,8 @@ namespace Game.Tests
             }
             var client = new GameObject(name).AddComponent<ChatClient>();
             client.Setup("127.0.0.1", TestGame.Server.Addresses.ChatPort, 30, 15, 300);
+            // A client reads the clock in its Update: let it run once before it starts connecting.
+            Player.Frame(1f / 30f);
             client.Connect();
             TestGame.RunUntil(() => client.IsConnected, 20, name + " to connect");
             client.DataReceived += (cmd, payload) =>
@@ -315,6 +322,81 @@ namespace Game.Tests
             Assert.False(visit.gameObject.activeSelf);
         }
 
+        /// <summary>A finger taps the screen over a world point, the camera turned to it first.</summary>
+        private static void Tap(Vector3 world)
+        {
+            TouchController.Init.Focus = world;
+            TouchController.Init.MoveCamera();
+            Player.Frame(1f / 30f);
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            Input.SetMouse(screen, true);
+            Player.Frame(1f / 30f);
+            Input.SetMouse(screen, false);
+            Player.Run(0.1f);
+        }
+
+        /// <summary>The player's experience over all its levels.</summary>
+        private static FruitTreeController Tree(string gid)
+        {
+            return JallaRio.Manager.BuildingManager.BuildingDict[gid].GetComponent<FruitTreeController>();
+        }
+
+        [Fact]
+        public void HelpingAFriendsDeadTreeEarnsTheToolsExpAndTheOwnerConfirmingItReplantsTheTree()
+        {
+            // A dead apple tree after its third harvest, on a free tile; the friend's farm is a copy.
+            string gid = Assets.Farm.Scripts.Helper.GuidHelper.New;
+            string me = Farm(gd =>
+            {
+                Vector2 tile = Enumerable.Range(0, 38 * 28).Select(i => new Vector2(50 + i % 38, 60 + i / 38))
+                    .First(t => Enumerable.Range(0, 9).All(i => GameDataManager.Mapdata[(int)t.y + i / 3 - 1, (int)t.x + i % 3 - 1] == -1));
+                gd.Buildings.Add(new BuildingData {Id = 6, Gid = gid, TPos = tile});
+                gd.FruitTrees.Add(new FruitData {Id = 13, BGid = gid, State = 5, HavestTimes = 3, FruitCounts = new List<int> {0, 0, 0}});
+            });
+            string otherId = NewNamedPlayer("other-device", "Neighbour");
+            OtherFarm(otherId, 5);
+            Server(st => { st.FindPlayer(otherId).HelpItems.Add(new ServerSide::JallaRio.ServiceClient.Models.NeedHelpItem {Guid = gid}); return 0; });
+            int exp = TestGame.TotalExp() + ConfigModel.GoodsConfigs[ConfigModel.BuildingConfigs[6].CleanTool].Exp;
+
+            // The visitor taps the friend's tree tagged for help.
+            Visit(otherId, "Neighbour");
+            FruitTreeController tree = Tree(gid);
+            TestGame.RunUntil(() => tree.NeedHelp, 20, "the help tag");
+            Tap(tree.transform.position);
+            TestGame.RunUntil(() => tree.HelpConfirm, 20, "the help to be given");
+            Assert.False(tree.NeedHelp);
+            Assert.Equal(exp, TestGame.TotalExp());
+            var given = Server(st => st.FindPlayer(otherId).HelpItems.Single());
+            Assert.Equal(me, given.GiverId);
+            Assert.Equal("Farmer", given.GiverName);
+            // Helped once: another tap gives nothing more.
+            Tap(tree.transform.position);
+            Assert.Equal(exp, TestGame.TotalExp());
+
+            // Back home, the own tree helped by the friend shows the helper; a tap confirms it and
+            // the tree is planted again at its second stage, the request withdrawn and saved. A
+            // request left for a tree no longer on the farm is withdrawn when the farm opens.
+            Server(st =>
+            {
+                st.FindPlayer(me).HelpItems.Add(new ServerSide::JallaRio.ServiceClient.Models.NeedHelpItem {Guid = gid, GiverId = otherId, GiverName = "Neighbour"});
+                st.FindPlayer(me).HelpItems.Add(new ServerSide::JallaRio.ServiceClient.Models.NeedHelpItem {Guid = "felled"});
+                return 0;
+            });
+            Visit(me, "Farmer");
+            tree = Tree(gid);
+            TestGame.RunUntil(() => tree.HelpConfirm, 20, "the helper to show");
+            TestGame.RunUntil(() => Server(st => st.FindPlayer(me).HelpItems.Count) == 1, 20, "the stale request to go");
+            Transform collection = GameObject.Find("PlayScene").transform.Find("PlaySceneUi/OwnerUi/CollectionUI");
+            Assert.Contains(collection.GetComponentsInChildren<UIFollowController>(), h => h.GetComponentInChildren<Text>().text == "Neighbour");
+            Tap(tree.transform.position);
+            TestGame.RunUntil(() => !tree.HelpConfirm, 20, "the confirmation");
+            Assert.Equal(2, tree.State);
+            Assert.Empty(Server(st => st.FindPlayer(me).HelpItems));
+            Assert.DoesNotContain(collection.GetComponentsInChildren<UIFollowController>(), h => h.GetComponentInChildren<Text>().text == "Neighbour");
+            FruitData saved = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(JallaRio.Data.CryptoPrefs.GetString("Data")).FruitTrees.Single(f => f.BGid == gid);
+            Assert.Equal(2, saved.State);
+        }
+
         private static T Server<T>(Func<ServerSide::GameServer.ServerState, T> read)
         {
             lock (TestGame.Server.State.SyncRoot)
@@ -369,11 +451,10 @@ namespace Game.Tests
             Server(st => { st.FindPlayer(otherId).HelpItems.Add(new ServerSide::JallaRio.ServiceClient.Models.NeedHelpItem {Guid = "tree"}); return 0; });
             Click("PlaySceneUi/BtnFriends");
             Assert.True(FriendsUiController.IsExpand);
-            FriendButtonController row = null;
-            TestGame.RunUntil(() => (row = FriendsUiController.Instance.Content.GetComponentsInChildren<FriendButtonController>()
-                .FirstOrDefault(r => r.FriendNameText.text == "Neighbour")) != null, 20, "the friend's row");
+            TestGame.RunUntil(() => FriendsUiController.NeedHelp(otherId), 20, "the list fetched again");
+            FriendButtonController row = FriendsUiController.Instance.Content.GetComponentsInChildren<FriendButtonController>()
+                .Single(r => r.FriendNameText.text == "Neighbour");
             Assert.True(row.NeedHelpTag.activeSelf);
-            Assert.True(FriendsUiController.NeedHelp(otherId));
 
             row.RemoveFriend();
             TestGame.RunUntil(() => !FriendsUiController.IsFriend(otherId), 20, "the friend to be removed");
@@ -539,6 +620,49 @@ namespace Game.Tests
             TestGame.RunUntil(TestGame.FarmOpen, 60, "the farm to open again");
             Assert.Equal("", PlayerPrefs.GetString("socialId"));
             TestGame.RunUntil(() => !Facebook.Unity.FB.IsLoggedIn, 20, "the sign-out once saved");
+        }
+
+        [Fact]
+        public void FacebookFriendsPageShowsTheirPicturesAndItsInviteButtonAsksFacebook()
+        {
+            Farm();
+            string friendId = NewNamedPlayer("friend-device", "Neighbour");
+            Facebook.Unity.StandInFacebook.AddFriend(BindSocial(friendId, "20000000002"), "Neighbour");
+            FacebookController.Instance.FacebookLogin();
+            TestGame.RunUntil(() => Dialog() != null, 20, "the reward dialog");
+            ClickYes();
+            TestGame.RunUntil(() => FriendsUiController.FacebookFriendDatas.Any(f => f.Guid == friendId), 20, "the friends sync");
+
+            // On the panel's Facebook page the friend shows its picture.
+            Click("PlaySceneUi/BtnFriends");
+            FriendsUiController.Instance.OnFacebookFriendsButtonClick();
+            FriendButtonController row = null;
+            TestGame.RunUntil(() => (row = FriendsUiController.Instance.Content.GetComponentsInChildren<FriendButtonController>()
+                .FirstOrDefault(r => r.FriendNameText.text == "Neighbour")) != null, 20, "the friend's row");
+            Assert.True(row.FacebookAvatar.transform.parent.gameObject.activeSelf);
+            Assert.False(row.FriendAvatar.transform.parent.gameObject.activeSelf);
+            Assert.Equal(100, row.FacebookAvatar.sprite.texture.width);
+            Assert.False(row.RemoveButton.activeSelf);
+
+            // The invite button ends the list; Facebook closes its request dialog unsent.
+            RectTransform invite = FriendsUiController.Instance.FacebookInviteButton;
+            Assert.True(invite.gameObject.activeSelf);
+            Assert.Same(FriendsUiController.Instance.Content, invite.parent);
+            Assert.Equal(FriendsUiController.Instance.Content.childCount - 1, invite.GetSiblingIndex());
+            var log = new List<string>();
+            LogCallback heard = (text, stack, type) => log.Add(text);
+            Application.logMessageReceived += heard;
+            UUNI.Utilities.Debugger.Setup(true);
+            try
+            {
+                FriendsUiController.Instance.OnFacebookInviteButtonClick();
+            }
+            finally
+            {
+                UUNI.Utilities.Debugger.Setup(false);
+                Application.logMessageReceived -= heard;
+            }
+            Assert.Contains(log, l => l.EndsWith("Invite Request cancelled"));
         }
 
         [Fact]

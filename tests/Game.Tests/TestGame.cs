@@ -54,6 +54,8 @@ namespace Game.Tests
             // And the answers of the old process's requests still waiting for its main loop.
             ((System.Collections.Generic.Queue<Action>)typeof(ProtoCoder.Protodata.UnityThreadHelper)
                 .GetField("_pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            // And the buildings that did not fit the previous farm.
+            typeof(JallaRio.Manager.BuildingManager).GetField("TollBreakdownList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -108,6 +110,20 @@ namespace Game.Tests
             var game = JallaRio.Framework.Game.Current;
             return game != null && game.SceneManager != null && game.SceneManager.IsActivate("PlayScene")
                 && Assets.Farm.Scripts.Data.GameDataManager.Initialized && JallaRio.Controllers.PlaySceneController.Instance != null;
+        }
+
+        /// <summary>
+        /// All the exp the player has earned: the levels passed and the exp into the current one.
+        /// </summary>
+        public static int TotalExp()
+        {
+            var data = GameDataManager.MyGameData;
+            int total = data.Exp;
+            for (int level = 1; level < data.Level; level++)
+            {
+                total += Assets.Farm.Scripts.ValuesManager.GetLevelExp(level);
+            }
+            return total;
         }
 
         public static bool LoadConfig()

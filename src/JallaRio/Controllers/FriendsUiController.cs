@@ -442,6 +442,11 @@ namespace JallaRio.Controllers
 					_facebookFriendsButtonOn.gameObject.SetActive (true);
 					_inGameFriendsButtonOn.gameObject.SetActive (false);
                     friendDatas = _facebookFriendsDatas; 
+                    // The social-network buttons placed after the rows last time are taken out
+                    // first, so they are not reused as friend rows.
+                    FacebookInviteButton.SetParent(this.transform);
+                    FacebookLoginButton.SetParent(this.transform);
+                    FirstBindFacebookTip.SetParent(this.transform);
                 }
                 else if (_pageIndex == 1)
                 {
@@ -496,8 +501,7 @@ namespace JallaRio.Controllers
                     {
                         FacebookInviteButton.gameObject.SetActive(true);
                         // The invite button is parented into Content after the row loops, so it
-                        // sits after the friend rows. On the next Refresh it is still a child, so
-                        // childCount includes it until the in-game page moves it out.
+                        // sits after the friend rows.
                         FacebookInviteButton.SetParent(Content);
                         FacebookInviteButton.SetAsLastSibling();
                         FacebookLoginButton.gameObject.SetActive(false);
