@@ -56,6 +56,8 @@ namespace Game.Tests
                 .GetField("_pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             // And the buildings that did not fit the previous farm.
             typeof(JallaRio.Manager.BuildingManager).GetField("TollBreakdownList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // And the stall it had entered.
+            StallManager.EnteredStall = null;
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
