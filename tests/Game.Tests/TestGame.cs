@@ -1,6 +1,7 @@
 extern alias ServerSide;
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Data;
@@ -56,8 +57,25 @@ namespace Game.Tests
                 .GetField("_pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             // And the buildings that did not fit the previous farm.
             typeof(JallaRio.Manager.BuildingManager).GetField("TollBreakdownList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            // And the stall it had entered.
-            StallManager.EnteredStall = null;
+            // And the stall it had entered or meant to, and the handlers its scenes left on the
+            // stall and network events, which start as empty handlers.
+            foreach (Type type in new[] {typeof(StallManager), typeof(JallaRio.ServiceClient.Gateway)})
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                {
+                    if (typeof(Delegate).IsAssignableFrom(field.FieldType) && field.GetValue(null) != null)
+                    {
+                        var parameters = field.FieldType.GetMethod("Invoke").GetParameters()
+                            .Select(p => System.Linq.Expressions.Expression.Parameter(p.ParameterType)).ToArray();
+                        field.SetValue(null, System.Linq.Expressions.Expression.Lambda(field.FieldType, System.Linq.Expressions.Expression.Empty(), parameters).Compile());
+                    }
+                }
+            }
+            foreach (string name in new[] {"StallId", "EnteredStall", "_stallShown", "_buyingPositions", "_willEnterStall", "_doingReset"})
+            {
+                FieldInfo field = typeof(StallManager).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
