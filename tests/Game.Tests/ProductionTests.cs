@@ -71,18 +71,7 @@ namespace Game.Tests
         /// <summary>A finger presses a ring icon and drags it over the world points, then lifts.</summary>
         private static void Drag(SectorButtonController icon, params Vector3[] over)
         {
-            var e = new PointerEventData(EventSystem.current) { position = icon.transform.position };
-            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerDownHandler);
-            foreach (Vector3 world in over)
-            {
-                Vector2 screen = Camera.main.WorldToScreenPoint(world);
-                e.delta = screen - e.position;
-                e.position = screen;
-                ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.dragHandler);
-                Player.Frame(1f / 30f);
-            }
-            ExecuteEvents.Execute(icon.gameObject, e, ExecuteEvents.pointerUpHandler);
-            Player.Frame(1f / 30f);
+            TestGame.DragIcon(icon, over);
         }
 
         private static List<FieldController> Fields()

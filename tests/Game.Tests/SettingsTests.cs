@@ -748,18 +748,7 @@ namespace Game.Tests
         /// </summary>
         private static void Sweep(int icon, params Vector3[] over)
         {
-            SectorButtonController button = SectorMenuController.Instance.Icons[icon];
-            var e = new PointerEventData(EventSystem.current) {position = button.transform.position};
-            ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.pointerDownHandler);
-            foreach (Vector3 world in over)
-            {
-                Vector2 screen = Camera.main.WorldToScreenPoint(world);
-                e.delta = screen - e.position;
-                e.position = screen;
-                ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.dragHandler);
-                Player.Frame(1f / 30f);
-            }
-            ExecuteEvents.Execute(button.gameObject, e, ExecuteEvents.pointerUpHandler);
+            TestGame.DragIcon(SectorMenuController.Instance.Icons[icon], over);
             Player.Run(0.5f);
         }
 

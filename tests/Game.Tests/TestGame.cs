@@ -146,6 +146,25 @@ namespace Game.Tests
             return total;
         }
 
+        /// <summary>
+        /// A finger presses a ring icon, drags it over the world points and lifts, one frame a step.
+        /// </summary>
+        public static void DragIcon(Assets.Farm.Scripts.Controller.SectorButtonController icon, params Vector3[] over)
+        {
+            var e = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) {position = icon.transform.position};
+            UnityEngine.EventSystems.ExecuteEvents.Execute(icon.gameObject, e, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            foreach (Vector3 world in over)
+            {
+                Vector2 screen = Camera.main.WorldToScreenPoint(world);
+                e.delta = screen - e.position;
+                e.position = screen;
+                UnityEngine.EventSystems.ExecuteEvents.Execute(icon.gameObject, e, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+                Player.Frame(1f / 30f);
+            }
+            UnityEngine.EventSystems.ExecuteEvents.Execute(icon.gameObject, e, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+            Player.Frame(1f / 30f);
+        }
+
         public static bool LoadConfig()
         {
             return ConfigModel.LoadConfig(File.ReadAllText(ConfigPath));
