@@ -147,7 +147,9 @@ namespace Game.Tests
             Order order = scene.SelectedOrderSynopsis.Order;
             var goods = new Dictionary<int, int>(order.Goods);
             int coins = order.Money;
-            // Short of goods: they are bought with diamonds, then the order leaves.
+            // Short of goods (the level gifts may cover a small order, so the barn is emptied of
+            // them): they are bought with diamonds, then the order leaves.
+            Stock(goods.ToDictionary(g => g.Key, g => -GameDataManager.MyGameData.GoodsStock[g.Key]));
             scene.BtnSend.onClick.Invoke();
             var buy = Opened<BuySthSceneController>("BuySomethingScene");
             int cost = Mathf.CeilToInt(goods.Sum(g => ConfigModel.GoodsConfigs[g.Key].Diamond * (g.Value - GameDataManager.MyGameData.GoodsStock[g.Key])));
