@@ -597,12 +597,14 @@ namespace Game.Tests
             foreach (MapTreasureChestController chest in chests)
             {
                 long wealth = Wealth();
+                // A coin chest's roll may come to 0 coins.
+                var amount = (int)typeof(MapTreasureChestController).GetField("_amount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(chest);
                 LookAt(chest.transform.position);
                 Tap(chest.transform.position);
                 Assert.False(GameDataManager.GameData.MapChestActiveOrNot[chest.Index]);
                 Player.Run(3f);
                 Assert.False(chest.gameObject.activeSelf);
-                Assert.True(Wealth() > wealth);
+                Assert.True(Wealth() > wealth || amount == 0);
             }
 
             // Harvests fill the treasure bar (50 at level 1); each full bar rolls an award, and

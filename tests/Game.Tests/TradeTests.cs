@@ -112,7 +112,8 @@ namespace Game.Tests
             var before = goods.ToDictionary(g => g.Key, g => GameDataManager.MyGameData.GoodsStock[g.Key]);
 
             var scene = Open<OrderSceneController>("OrderScene");
-            Assert.Same(order, scene.SelectedOrderSynopsis.Order);
+            OrderSynopsis card = scene.SelectedOrderSynopsis;
+            Assert.Same(order, card.Order);
             scene.BtnSend.onClick.Invoke();
 
             // The goods leave the barn, the balloon takes the reward, the board closes and the card
@@ -120,7 +121,7 @@ namespace Game.Tests
             Assert.All(goods, g => Assert.Equal(before[g.Key] - g.Value, GameDataManager.MyGameData.GoodsStock[g.Key]));
             Assert.Equal(exp, GameDataManager.MyGameData.LastOrderExp);
             Assert.Equal(coins, GameDataManager.MyGameData.LastOrderMoney);
-            TestGame.RunUntil(() => !Scenes.IsActivate("OrderScene") && !order.Goods.SequenceEqual(goods), 5, "the card renewed");
+            TestGame.RunUntil(() => !Scenes.IsActivate("OrderScene") && !card.WaitForRenew, 5, "the card renewed");
 
             // The balloon loads, flies out to trade and back home in the order interval.
             Assert.False(FireBalloonController.Enabled);
