@@ -106,6 +106,8 @@ namespace Host
                     Resources.Register(folder + "/building_" + id, build);
                 }
             }
+            // An animal is given its pen's AI when it is bought or loaded.
+            Placeholders.LeaveEmpty(typeof(AnimalController), "AnimalAiManager");
             foreach (ExcelRow row in book.Sheets["Livestock"].Rows)
             {
                 int id = row.GetInt("ID");

@@ -8,6 +8,17 @@ namespace UnityEngine
 {
     public static class Placeholders
     {
+        private static readonly HashSet<FieldInfo> Empty = new HashSet<FieldInfo>();
+
+        /// <summary>
+        /// A field the editor leaves empty in every prefab, since the game sets it at run time to an
+        /// object outside the prefab.
+        /// </summary>
+        public static void LeaveEmpty(Type type, string field)
+        {
+            Empty.Add(type.GetField(field));
+        }
+
         public static void Fill(Component c)
         {
             Fill(c, new List<Type>());
@@ -21,7 +32,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!IsSerialized(field) || !typeof(Object).IsAssignableFrom(field.FieldType))
+                    if (!IsSerialized(field) || !typeof(Object).IsAssignableFrom(field.FieldType) || Empty.Contains(field))
                     {
                         continue;
                     }
