@@ -364,7 +364,8 @@ namespace Game.Tests
             var signEvent = new JallaRio.ServiceClient.Models.SignEventData
             {
                 Guid = "xmas", StartTime = GameDataManager.LoginServerTime.AddDays(-1), EndTime = GameDataManager.LoginServerTime.AddDays(1),
-                FirstPoint = 5, NormalPoint = 2, Exp = 3, CompletionTimesPerDay = 2
+                FirstPoint = 5, NormalPoint = 2, Exp = 3, CompletionTimesPerDay = 2,
+                GiftPackages = new System.Collections.Generic.List<JallaRio.ServiceClient.Models.GiftPackage>()
             };
             GameDataManager.SignEvents = new System.Collections.Generic.List<JallaRio.ServiceClient.Models.SignEventData> {signEvent};
             Tap(GameObject.Find("PlayScene").transform.Find("ChristmasTree").position);

@@ -43,8 +43,6 @@ namespace Game.Tests
         /// </summary>
         private static void StartFresh(string dataRoot = null)
         {
-            typeof(GameDataManager).GetField("_gameData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            GameDataManager.NoticePopup = false;
             TestGame.StartToFarm(dataRoot);
         }
 

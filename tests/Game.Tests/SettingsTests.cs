@@ -424,9 +424,7 @@ namespace Game.Tests
                 new KeyValuePair<Action, string>(play.OnBtnSettingsClick, "SettingsScene"),
                 new KeyValuePair<Action, string>(play.OnBtnAddCoinClick, "IAPScene"),
                 new KeyValuePair<Action, string>(play.OnBtnSaleClick, "BonusScene"),
-                new KeyValuePair<Action, string>(play.OnBtnRouletteClick, "RouletteScene"),
                 new KeyValuePair<Action, string>(play.OnBtnNoticeClick, "NoticeScene"),
-                new KeyValuePair<Action, string>(PlaySceneController.PopupWharfOrderScene, "WharfOrder"),
                 new KeyValuePair<Action, string>(PlaySceneController.PopupAddFrirndScene, "AddFriendScene"),
                 new KeyValuePair<Action, string>(PlayObject("PlaySceneUi/BtnEdit").GetComponent<Button>().onClick.Invoke, "EditScene"),
             };

@@ -41,12 +41,6 @@ namespace Game.Tests
         /// </summary>
         private static void StartNewFarm()
         {
-            foreach (string field in new[] {"_gameData", "_visitData"})
-            {
-                typeof(GameDataManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            }
-            GameDataManager.MyPlayerData = null;
-            GameDataManager.Initialized = false;
             TestGame.StartToFarm();
         }
 
