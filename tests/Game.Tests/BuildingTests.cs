@@ -34,47 +34,8 @@ namespace Game.Tests
         /// </summary>
         private static void Farm(string data = null, Action<GameData> prepare = null)
         {
-            data = data ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            NewProcess();
-            TestGame.StartToFarm(data);
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
-            if (prepare != null)
-            {
-                prepare(GameDataManager.MyGameData);
-            }
-            Save();
-            NewProcess();
-            TestGame.StartToFarm(data);
+            TestGame.ReturningFarm(prepare, data);
             Player.Run(0.2f, Step);
-        }
-
-        /// <summary>
-        /// What a new process starts without: the gesture handlers of earlier farms' touch
-        /// controllers (TouchController leaves some subscribed), the tutorial's touch bookkeeping,
-        /// the shop's state and the clipboard.
-        /// </summary>
-        private static void NewProcess()
-        {
-            Input.Reset();
-            foreach (System.Reflection.FieldInfo handler in typeof(HedgehogTeam.EasyTouch.EasyTouch).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
-            {
-                if (typeof(Delegate).IsAssignableFrom(handler.FieldType))
-                {
-                    handler.SetValue(null, null);
-                }
-            }
-            GuideController.GuideNow = false;
-            StoreController.IsExpand = false;
-            BuildingProperty.Clipboard = null;
-            BuildingProperty.GoClipboardList = null;
-        }
-
-        private static void Save()
-        {
-            GuideController.CanSaveData = true;
-            bool? saved = null;
-            GameDataManager.SaveData(true, ok => saved = ok, true);
-            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
         }
 
         private static Vector3 Screen(Vector3 world)
@@ -133,7 +94,7 @@ namespace Game.Tests
             }
             // A field saved on a tile the map no longer leaves free.
             GameDataManager.GameData.Buildings.Add(new BuildingData {Id = 0, Gid = "misfit", TPos = new Vector2(10, 10)});
-            Save();
+            TestGame.Save();
 
             TestGame.StartToFarm(data);
             Player.Run(0.2f, Step);

@@ -36,18 +36,7 @@ namespace Game.Tests
         /// </summary>
         private static void OpenFarm(Action<GameData> prepare = null)
         {
-            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            TestGame.StartToFarm(data);
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
-            if (prepare != null)
-            {
-                prepare(GameDataManager.MyGameData);
-            }
-            GuideController.CanSaveData = true;
-            bool? saved = null;
-            GameDataManager.SaveData(true, ok => saved = ok, true);
-            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
-            TestGame.StartToFarm(data);
+            TestGame.ReturningFarm(prepare);
             Player.Run(0.2f);
         }
 

@@ -68,11 +68,7 @@ namespace Game.Tests
         /// </summary>
         private static void Save()
         {
-            GuideController.CanSaveData = true;
-            bool? saved = null;
-            GameDataManager.SaveData(true, ok => saved = ok, true);
-            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
-            Assert.True(saved.Value);
+            TestGame.Save();
             lock (TestGame.Server.State.SyncRoot)
             {
                 TestGame.Server.State.Save();

@@ -34,39 +34,12 @@ namespace Game.Tests
         /// A returning player past the tutorial: the first start saves the finished guide, the
         /// second start loads it.
         /// </summary>
-        private static string StartPastTheGuide(Action prepare = null)
+        private static string StartPastTheGuide(Action<GameData> prepare = null)
         {
-            string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            StartNew(data);
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
-            if (prepare != null)
-            {
-                prepare();
-            }
-            Save();
-            TestGame.StartToFarm(data);
+            string data = TestGame.ReturningFarm(prepare);
             // The farm then opens its friends and chat overlays.
             TestGame.RunUntil(() => IsOpen("ChatScene"), 20, "the chat overlay");
             return data;
-        }
-
-        /// <summary>
-        /// A new player's start. The message box's memory of its last toast belongs to the previous
-        /// player's engine (its clock starts again), so it is forgotten as a new player would have it.
-        /// </summary>
-        private static void StartNew(string data = null)
-        {
-            typeof(MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            TestGame.StartToFarm(data);
-        }
-
-        private static void Save()
-        {
-            GuideController.CanSaveData = true;
-            bool? saved = null;
-            GameDataManager.SaveData(true, ok => saved = ok, true);
-            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
-            Assert.True(saved.Value);
         }
 
         private static T Open<T>(string scene, Dictionary<string, object> parameters = null) where T : BaseSceneController
@@ -169,7 +142,7 @@ namespace Game.Tests
         public void SwitchingTheLanguageChangesTheShownTextsAtOnceAndIsKept()
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            StartNew(data);
+            TestGame.StartToFarm(data);
             var settings = Open<SettingsSceneController>("SettingsScene");
             Text close = Find(settings, "Mask/Panel/BtnClose/Text").GetComponent<Text>();
             // From English.json, in the font of the Latin languages; the ID in the digits font.
@@ -341,7 +314,7 @@ namespace Game.Tests
         [Fact]
         public void NameRules()
         {
-            StartNew();
+            TestGame.StartToFarm();
             Assert.True(ChangeNameSceneController.ValidateName("Bob"));
             Assert.True(ChangeNameSceneController.ValidateName("  Bob  "));
             Assert.True(ChangeNameSceneController.ValidateName(new string('a', 20)));
@@ -370,7 +343,7 @@ namespace Game.Tests
         public void NewPlayerTutorialWelcomesPointsAtTheRipeWheatAndSavesTheStep()
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            StartNew(data);
+            TestGame.StartToFarm(data);
             TestGame.RunUntil(() => PonySays() != null, 10, "Pony");
             Assert.Equal("Welcome to the farm! I'm Pony, your assistant. I'll show you everything about farming!", PonySays());
             // Pony takes taps once its bubble has opened.
@@ -401,7 +374,7 @@ namespace Game.Tests
         [Fact]
         public void TheTutorialLocksTheCameraWhilePlacingAGuidedPurchase()
         {
-            StartNew();
+            TestGame.StartToFarm();
             foreach (GuideState state in new[] {GuideState.BuyThreeFieldFingerAnim, GuideState.BuyAChickenHouseFingerAnim, GuideState.BuyThreeChicksFingerAnim, GuideState.BuyAFeedFactoryFingerAnim})
             {
                 GameDataManager.MyGameData.CurrentGuideStateNew = state;
@@ -509,7 +482,7 @@ namespace Game.Tests
 
             // Two days after the first start the rate prompt is due: it is this start's one prompt.
             GameDataManager.GameData.FirstLoginTime = GameDataManager.LoginServerTime.AddHours(-49);
-            Save();
+            TestGame.Save();
             TestGame.StartToFarm(data);
             TestGame.RunUntil(() => IsOpen("RateUs"), 10, "the rate prompt");
             Player.Run(1f);
@@ -521,7 +494,7 @@ namespace Game.Tests
         [Fact]
         public void ToastsDropTheSameTextWithinOneAndAHalfSecondsAndDialogsRunTheChosenOption()
         {
-            StartNew();
+            TestGame.StartToFarm();
             MessageBox.Show("Barn full");
             MessageBox.Show("Barn full");
             MessageBox.Show("Silo full");
@@ -567,7 +540,7 @@ namespace Game.Tests
         public void APenCallsEveryFewSecondsWhileItHasAnimalsAndSoundIsOn()
         {
             // Two coops in the save, a chick in the first.
-            StartPastTheGuide(() =>
+            StartPastTheGuide(d =>
             {
                 foreach (int x in new[] {60, 69})
                 {
@@ -639,13 +612,13 @@ namespace Game.Tests
         private static string StartInGuide(GuideState step, Action prepare = null)
         {
             string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            StartNew(data);
+            TestGame.StartToFarm(data);
             GameDataManager.MyGameData.CurrentGuideStateNew = step;
             if (prepare != null)
             {
                 prepare();
             }
-            Save();
+            TestGame.Save();
             TestGame.StartToFarm(data);
             Player.Run(0.5f);
             return data;
@@ -795,7 +768,7 @@ namespace Game.Tests
         [Fact]
         public void ANewPlayerIsGuidedFromTheFirstWheatToTheFirstOrderAndOfferedFacebook()
         {
-            StartNew();
+            TestGame.StartToFarm();
             BuildingProperty[] fields = JallaRio.Manager.BuildingManager.GetBuildings(0);
             ClickPony();
             // The wheat: three fields harvested with the sickle reach level 2, which brings the

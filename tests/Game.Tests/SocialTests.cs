@@ -34,18 +34,7 @@ namespace Game.Tests
         private static string Farm(Action<GameData> prepare = null)
         {
             Facebook.Unity.StandInFacebook.Reset();
-            string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-            TestGame.StartToFarm(data);
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
-            if (prepare != null)
-            {
-                prepare(GameDataManager.MyGameData);
-            }
-            GuideController.CanSaveData = true;
-            bool? saved = null;
-            GameDataManager.SaveData(true, ok => saved = ok, true);
-            TestGame.RunUntil(() => saved.HasValue, 20, "the save");
-            TestGame.StartToFarm(data);
+            TestGame.ReturningFarm(prepare);
             // The contacts are kept for the process's life; a test's player starts with none.
             Assets.Farm.Scripts.PrivateChat.ContactController.GetInstance().Clear();
             GameDataManager.MyPlayerData.Name = "Farmer";

@@ -76,6 +76,11 @@ namespace Game.Tests
                 FieldInfo field = typeof(StallManager).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                 field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
+            // And the tutorial's touch bookkeeping, the shop's state and the clipboard.
+            GuideController.GuideNow = false;
+            Assets.Farm.Scripts.Controller.StoreController.IsExpand = false;
+            BuildingProperty.Clipboard = null;
+            BuildingProperty.GoClipboardList = null;
             // So does the last toast the message box remembers, timed by the old engine's clock.
             typeof(JallaRio.Components.MessageBox).GetField("_lastMsg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -123,6 +128,36 @@ namespace Game.Tests
             StartServer(Path.Combine(dataRoot, "server"));
             Host.GameStart.Boot();
             RunUntil(FarmOpen, 60, "the farm to open");
+        }
+
+        /// <summary>
+        /// The farm of a returning player past the tutorial: the first start saves it with the
+        /// tutorial over (and what prepare sets), the second loads that save. Returns its data folder.
+        /// </summary>
+        public static string ReturningFarm(Action<GameData> prepare = null, string dataRoot = null)
+        {
+            dataRoot = dataRoot ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            StartToFarm(dataRoot);
+            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            if (prepare != null)
+            {
+                prepare(GameDataManager.MyGameData);
+            }
+            Save();
+            StartToFarm(dataRoot);
+            return dataRoot;
+        }
+
+        /// <summary>
+        /// Saves the game as one of the tutorial's save points does.
+        /// </summary>
+        public static void Save()
+        {
+            GuideController.CanSaveData = true;
+            bool? saved = null;
+            GameDataManager.SaveData(true, ok => saved = ok, true);
+            RunUntil(() => saved.HasValue, 20, "the save");
+            Assert.True(saved.Value);
         }
 
         public static bool FarmOpen()
