@@ -200,6 +200,28 @@ namespace Game.Tests
             Player.Frame(1f / 30f);
         }
 
+        /// <summary>
+        /// A finger taps what the screen shows: a pointer click through the EventSystem, taken by
+        /// the object or the first parent that handles clicks, as Unity's input module sends it.
+        /// </summary>
+        public static void Click(GameObject go)
+        {
+            Assert.True(go.activeInHierarchy, go.name + " is not shown");
+            var e = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) {position = go.transform.position};
+            Assert.NotNull(UnityEngine.EventSystems.ExecuteEvents.ExecuteHierarchy(go, e, UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler));
+            Player.Frame(1f / 30f);
+        }
+
+        /// <summary>
+        /// Taps the object at the path below the named scene's root.
+        /// </summary>
+        public static void Click(string scene, string path)
+        {
+            Transform t = JallaRio.Framework.Game.Current.SceneManager.GetScene(scene).transform.Find(path);
+            Assert.True(t != null, scene + " has no " + path);
+            Click(t.gameObject);
+        }
+
         public static bool LoadConfig()
         {
             return ConfigModel.LoadConfig(File.ReadAllText(ConfigPath));
