@@ -187,13 +187,24 @@ namespace GameServer
                     byte[] bytes = File.ReadAllBytes(file);
                     string relative = Path.GetRelativePath(_assetsDir, file).Replace('\\', '/');
                     string md5 = Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
-                    list.Append(relative).Append(',').Append(md5).Append(",0,")
+                    list.Append(relative).Append(',').Append(md5).Append(',').Append(Level(relative)).Append(',')
                         .Append((bytes.Length / 1024f).ToString(CultureInfo.InvariantCulture)).Append('\n');
                 }
                 return Cryptography.Encrypt(Encoding.UTF8.GetBytes(list.ToString()));
             }
             string path = AssetFiles().FirstOrDefault(f => Path.GetRelativePath(_assetsDir, f).Replace('\\', '/') == name);
             return path == null ? null : File.ReadAllBytes(path);
+        }
+
+        /// <summary>
+        /// The level a bundle's path names ("level20/animalsprefabs/..." is 20), else 0: files above the
+        /// player's level are left to the game's background download.
+        /// </summary>
+        private static int Level(string relative)
+        {
+            int level;
+            string folder = relative.Split('/')[0];
+            return folder.StartsWith("level", StringComparison.Ordinal) && int.TryParse(folder.Substring(5), out level) ? level : 0;
         }
 
         private IEnumerable<string> AssetFiles()

@@ -165,6 +165,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AQualityChosenInTheSettingsIsTheQualityOfTheNextStart()
+        {
+            string dataRoot = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            BootToFarm(dataRoot);
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            scenes.Popup("SettingsScene", null);
+            TestGame.RunUntil(() => scenes.IsActivate("SettingsScene"), 20, "the settings");
+            // The screen keeps its quality box hidden: the choice is made through its own handler.
+            typeof(SettingsSceneController).GetMethod("OnQualityChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(scenes.GetScene("SettingsScene"), new object[] {2});
+            Assert.Equal(2, QualitySettings.GetQualityLevel());
+
+            Boot(dataRoot);
+            Assert.Equal(2, JallaRio.Framework.Game.Current.QualityLevel);
+            Assert.Equal(2, QualitySettings.GetQualityLevel());
+        }
+
+        [Fact]
         public void StoredQualitySettingsWinOverTheDeviceDefaults()
         {
             Boot(before: data =>
@@ -450,6 +468,21 @@ namespace Game.Tests
             Assert.Equal(new[] {"kept.bin___" + Md5("kept"), "new.bin___" + Md5("new")},
                 Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
             Assert.Equal("new", File.ReadAllText(Path.Combine(cache, "new.bin___" + Md5("new"))));
+        }
+
+        [Fact]
+        public void BundlesAboveTheRequiredLevelAreFetchedInTheBackgroundAfterTheFarmOpens()
+        {
+            string assets = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(assets, "level20"));
+            File.WriteAllText(Path.Combine(assets, "level20", "late.bin"), "late");
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
+            BootToFarm();
+            // A new player needs up to level 10 now; the level-20 bundle follows once the farm is open.
+            string late = Path.Combine(Application.persistentDataPath, "cache", "level20", "late.bin___" + Md5("late"));
+            Assert.False(File.Exists(late));
+            TestGame.RunUntil(() => File.Exists(late), 30, "the background download");
+            Assert.Equal("late", File.ReadAllText(late));
         }
 
         private static string Md5(string text)

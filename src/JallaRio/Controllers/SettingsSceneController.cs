@@ -578,8 +578,9 @@ namespace JallaRio.Controllers
         private void OnQualityChanged(int value)
         {
             GameDataManager.MyGameData.QualityLevel = value;
-            // The level is stored in game data and applied immediately. The second argument allows
-            // the expensive changes to be applied.
+            LocalStorage.SaveObject("QualityLevel", value);
+            // The level is stored in game data and where Game reads it at the start, and applied
+            // immediately. The second argument allows the expensive changes to be applied.
             QualitySettings.SetQualityLevel(value, true);
         }
 

@@ -10,26 +10,24 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        private static string _deviceUniqueIdentifier;
-
         /// <summary>The game runs as its phone build (Application.platform is Android).</summary>
         public static DeviceType deviceType
         {
             get { return DeviceType.Handheld; }
         }
 
-        /// <summary>A hash of /etc/machine-id (else the machine name), the same on every run on this machine.</summary>
+        /// <summary>
+        /// A hash of /etc/machine-id (else the machine name) and the data folder: one device per data
+        /// folder, the same on every run on it, as a phone's id follows the phone.
+        /// </summary>
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (_deviceUniqueIdentifier == null)
-                {
-                    string machineId = ReadFirstLine("/etc/machine-id") ?? Environment.MachineName;
-                    byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(machineId));
-                    _deviceUniqueIdentifier = Convert.ToHexString(hash).ToLowerInvariant();
-                }
-                return _deviceUniqueIdentifier;
+                string machineId = ReadFirstLine("/etc/machine-id") ?? Environment.MachineName;
+                string dataFolder = Path.GetDirectoryName(Application.persistentDataPath);
+                byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(machineId + "\n" + dataFolder));
+                return Convert.ToHexString(hash).ToLowerInvariant();
             }
         }
 
