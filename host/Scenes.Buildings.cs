@@ -21,6 +21,7 @@ namespace Host
         {
             new[] {31, 44, 89, 3}, new[] {32, 48, 89, 3}, new[] {33, 52, 89, 2}, new[] {34, 56, 89, 2},
             new[] {35, 60, 89, 2}, new[] {36, 64, 89, 4}, new[] {300, 70, 89, 2}, new[] {200, 74, 89, 4},
+            new[] {205, 78, 89, 2},
         };
 
         private static void PlaySceneBuildings(GameObject root)

@@ -471,10 +471,16 @@ namespace Game.Tests
             return Server(st => st.Leaderboard.Where(e => e.Category == "ShipOrder" && e.Data.Guid == guid).Select(e => (long?)e.Data.Score).FirstOrDefault());
         }
 
+        private static void ReachLevel4()
+        {
+            GameDataManager.AddExp(Enumerable.Range(1, 3).Sum(l => Assets.Farm.Scripts.ValuesManager.GetLevelExp(l)));
+        }
+
+        /// <summary>A tap on the farm's ranking board, at or above its unlock level.</summary>
         private static NewLeaderBoardSceneController OpenLeaderboards()
         {
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
-            scenes.Popup("LeaderBoards_new");
+            Tap(GameObject.Find("PlayScene").transform.Find("StaticBuildings/building_205").position);
             TestGame.RunUntil(() => scenes.IsActivate("LeaderBoards_new") && NewLeaderBoardSceneController.Instance == scenes.GetScene("LeaderBoards_new"), 20, "the leaderboard");
             TestGame.RunUntil(() => Rows().Any(), 20, "the leaderboard rows");
             return NewLeaderBoardSceneController.Instance;
@@ -500,6 +506,11 @@ namespace Game.Tests
             Score(otherId, "Neighbour", 80);
             GameDataManager.MyGameData.ShippingScore = 50;
 
+            // Below its level the board only tells the level.
+            Tap(GameObject.Find("PlayScene").transform.Find("StaticBuildings/building_205").position);
+            Assert.True(Shown("Leaderboard Unlock on Level 4"));
+            Assert.False(JallaRio.Framework.Game.Current.SceneManager.IsActivate("LeaderBoards_new"));
+            ReachLevel4();
             OpenLeaderboards();
             LeaderboardItemController top = Rows().First();
             Assert.Equal("Neighbour", top.Name.text);
@@ -515,7 +526,7 @@ namespace Game.Tests
             Tab("Left/ShipOrder");
 
             top = Rows().First(r => r.Name.text == "Neighbour");
-            top.BtnVisit.onClick.Invoke();
+            TestGame.Click(top.BtnVisit.gameObject);
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             TestGame.RunUntil(() => GameDataManager.VisitorMode && scenes.IsActivate("PlayScene") && !scenes.IsActivate("VisitorScene"), 30, "the visit");
             Assert.Equal(otherId, GameDataManager.GameData.DataId);
@@ -524,7 +535,7 @@ namespace Game.Tests
         [Fact]
         public void LeaderboardIsCachedFiveMinutesAndKeepsYesterdaysRankForTheTrend()
         {
-            string me = Farm();
+            string me = Farm(data => ReachLevel4());
             string otherId = NewNamedPlayer("other-device", "Neighbour");
             Score(otherId, "Neighbour", 80);
             Score(me, "Farmer", 50);
