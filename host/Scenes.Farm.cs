@@ -38,6 +38,17 @@ namespace Host
                 Child(m.ChangeCropIconPageButton, i + "/On");
                 Child(m.ChangeFormulaIconPageButton, i + "/On");
             }
+            // The countdown of a growing field, animal or fruit tree, a building site or the mine,
+            // with the price and button of its speed-up.
+            m.Bar = Child(root, menu + "/Bar");
+            m.BarImage = Child<Image>(root, menu + "/Bar/BarImage");
+            m.BarText = Child<Text>(root, menu + "/Bar/BarText");
+            m.DiamondConsumeText = Child<Text>(root, menu + "/Bar/SpeedUpButton/DiamondConsumeText");
+            Child<Button>(root, menu + "/Bar/SpeedUpButton", typeof(Image)).onClick.AddListener(m.OnBtnSpeedUpClick);
+            // The rotate ring's edit layout, with the button that stores the selected building.
+            m.RotationBg = Child(root, menu + "/RotationBg");
+            m.Edit = Child(root, menu + "/RotationBg/Edit");
+            Child<Button>(m.Edit, "RecoverButton", typeof(Image)).onClick.AddListener(m.OnRecoverClick);
             // A factory's queue: five slots, each showing its product's icon.
             m.ListBoundPanel = Child(root, menu + "/ListBoundPanel");
             for (int i = 0; i < 5; i++)

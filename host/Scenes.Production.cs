@@ -124,7 +124,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The level-up screen: the new level and a card for each thing it unlocks.
+        /// The level-up screen: the new level, a card for each thing it unlocks, and its close.
         /// </summary>
         private static void LevelUpScene(GameObject root)
         {
@@ -134,6 +134,7 @@ namespace Host
             c.ItemContent = Child(root, "Bg/Items", typeof(GridLayoutGroup)).transform;
             c.BombPrefab = new[] {Resources.Load<ParticleSystem>("Prefabs/LevelUp/Fireworks")};
             c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+            Child<Button>(root, "Bg/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
         }
     }
 }

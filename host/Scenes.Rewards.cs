@@ -39,6 +39,11 @@ namespace Host
                 "PlaySceneUi/ButtonContent/btn_sale/countdown/Time", typeof(Text));
             Child(root, roulette, typeof(RouletteUiButtonController));
             Child(root, "PlaySceneUi/ButtonContent/btn_sale", typeof(Button), typeof(SaleButtonController));
+            var c = root.GetComponent<JallaRio.Controllers.PlaySceneController>();
+            Child<Button>(root, "PlaySceneUi/ButtonContent/btn_notice").onClick.AddListener(c.OnBtnNoticeClick);
+            Child<Button>(root, roulette).onClick.AddListener(c.OnBtnRouletteClick);
+            Child<Button>(root, "PlaySceneUi/ButtonContent/btn_sale").onClick.AddListener(c.OnBtnSaleClick);
+            Child<Button>(root, "PlaySceneUi/OwnerUi/BtnSignPoints", typeof(Image)).onClick.AddListener(c.OnSignPointsClick);
             // The map's chests, one on each of MapChestManager's ten spots (the farm's part, made
             // here only if the farm's content has not made it).
             if (root.GetComponentInChildren<MapChestManager>(true) == null)

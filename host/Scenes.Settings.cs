@@ -154,7 +154,10 @@ namespace Host
             var sector = Child<SectorMenuController>(root, menu);
             sector.ProducingTimer = Child(root, menu + "/ProducingTimer");
             Child<Button>(root, menu + "/ProducingTimer/SpeedUpButton", typeof(Image)).onClick.AddListener(sector.OnBtnSpeedUpClick);
-            Child(root, menu + "/ListBoundPanel/ExpandFactory", typeof(Image), typeof(Button));
+            Child<Button>(root, menu + "/ListBoundPanel/ExpandFactory", typeof(Image)).onClick.AddListener(sector.OnBtnExpandSlotClick);
+            // The expand button shows on the first locked slot, with its price.
+            sector.DiamondAccelerateButton = Child(root, menu + "/ListBoundPanel/ExpandFactory");
+            sector.FactoryExpandCost = Child<Text>(root, menu + "/ListBoundPanel/ExpandFactory/Cost");
             // The order board, and the shop's two pages, under the names the tutorial looks them up by.
             Child(root, "StaticBuildings/building_33").name = "gonggaopai";
             Child(root, "PlaySceneUi/Store/Background/Buildings").name = "BuildingPage";
@@ -179,6 +182,31 @@ namespace Host
             var c = root.GetComponent<DebugSceneController>();
             c.GoodsSelecter = Child<Dropdown>(root, "Dashboard/Goods", typeof(Image));
             c.GoodsSelecter.captionText = Child<Text>(root, "Dashboard/Goods/Label");
+            // The dashboard slides in and out by its switch; one button for each command, those
+            // for the selected goods captioned with its name.
+            c.Dashboard = Child<RectTransform>(root, "Dashboard");
+            DebugButton(root, "BtnSwitch", c.OnSwitchClick);
+            c.TxtAddGoods = DebugButton(root, "AddGoods", c.OnAddGoodsClick);
+            c.TxtSubGoods = DebugButton(root, "SubGoods", c.OnSubGoodsClick);
+            c.TxtCleanGoods = DebugButton(root, "CleanGoods", c.OnCleanGoodsClick);
+            DebugButton(root, "AddSignPoints", c.OnAddSignPointsClick);
+            DebugButton(root, "AddCoins", c.OnAddCoinsClick);
+            DebugButton(root, "AddDiamond", c.OnAddDiamondClick);
+            DebugButton(root, "SubCoins", c.OnSubCoinsClick);
+            DebugButton(root, "SubDiamond", c.OnSubDiamondClick);
+            DebugButton(root, "LevelUp", c.OnLevelUpClick);
+            c.IptFilterMessage = Child<InputField>(root, "Dashboard/FilterMessage", typeof(Image));
+            DebugButton(root, "Filter", c.OnFilterClick);
+            DebugButton(root, "ClearFilter", c.OnClearFilterClick);
+        }
+
+        /// <summary>
+        /// A button of the developer panel's dashboard joined to its command; its caption.
+        /// </summary>
+        private static Text DebugButton(GameObject root, string name, UnityEngine.Events.UnityAction command)
+        {
+            Child<Button>(root, "Dashboard/" + name, typeof(Image)).onClick.AddListener(command);
+            return Child<Text>(root, "Dashboard/" + name + "/Text");
         }
     }
 }

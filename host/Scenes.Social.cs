@@ -13,7 +13,7 @@ namespace Host
 {
     /// <summary>
     /// The social screens: the visit loading screen, add a friend, the leaderboards, the private
-    /// chat, and on the farm the visited farm's add/remove friend button.
+    /// chat, and on the farm the visited farm's add/remove friend and home buttons.
     /// </summary>
     public static partial class Scenes
     {
@@ -145,6 +145,9 @@ namespace Host
                 "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
                 "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
                 "PlaySceneUi/VisitUi/Top/FriendButton/NeedHelpTag");
+            // The way back from a visited farm to the player's own.
+            var c = root.GetComponent<PlaySceneController>();
+            Child<Button>(root, "PlaySceneUi/VisitUi/BtnHome", typeof(Image)).onClick.AddListener(c.OnBtnHomeClick);
         }
     }
 }

@@ -193,6 +193,7 @@ namespace Host
             c.BtnOk.onClick.AddListener(c.OnBtnOkClick);
             c.BtnGoStore = Child<Button>(root, "Bg/BtnGoStore");
             c.BtnGoStore.onClick.AddListener(c.OnBtnGoStoreClick);
+            Child<Button>(root, "Bg/BtnClose", typeof(Image)).onClick.AddListener(c.OnBtnCloseClick);
             c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
         }
 

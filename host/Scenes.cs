@@ -110,6 +110,11 @@ namespace Host
             Child<MoneyDigital>(root, "PlaySceneUi/OwnerUi/Top/MoneyUi/Text", typeof(Text)).currency = CurrencyType.Money;
             hud.DiamondUi = Child<RectTransform>(root, "PlaySceneUi/OwnerUi/Top/DiamondUi");
             Child<MoneyDigital>(root, "PlaySceneUi/OwnerUi/Top/DiamondUi/Text", typeof(Text)).currency = CurrencyType.Diamond;
+            // The settings button, and the "+" beside the coins and diamonds that opens the shop.
+            hud.SettingUi = Child<RectTransform>(root, "PlaySceneUi/OwnerUi/Top/SettingUi");
+            Child<Button>(root, "PlaySceneUi/OwnerUi/Top/SettingUi", typeof(Image)).onClick.AddListener(c.OnBtnSettingsClick);
+            Child<Button>(root, "PlaySceneUi/OwnerUi/Top/MoneyUi/BtnAdd", typeof(Image)).onClick.AddListener(c.OnBtnAddCoinClick);
+            Child<Button>(root, "PlaySceneUi/OwnerUi/Top/DiamondUi/BtnAdd", typeof(Image)).onClick.AddListener(c.OnBtnAddDiamondClick);
 
             // One slot per order the level table allows at most, each showing one of its states.
             c.Orders = new Transform[9];

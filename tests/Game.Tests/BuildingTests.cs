@@ -240,11 +240,6 @@ namespace Game.Tests
             GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").GetComponent<Button>().onClick.Invoke();
         }
 
-        private static void Click(string scene, string path)
-        {
-            JallaRio.Framework.Game.Current.SceneManager.GetScene(scene).transform.Find(path).GetComponent<Button>().onClick.Invoke();
-        }
-
         [Fact]
         public void EditModeCutsBuildingsToTheClipboardRefusesToSaveWithoutThemAndCancelRestoresTheLayout()
         {
@@ -256,18 +251,25 @@ namespace Game.Tests
             TestGame.RunUntil(() => scenes.IsActivate("EditScene"), 10, "edit mode");
             Assert.Equal(GameMode.Edit, GameDataManager.GameMode);
 
+            // A field tapped lifts with the rotate ring, whose store button puts it on the clipboard.
+            Tap(fields[0].transform.position);
+            Player.Run(0.5f, Step);
+            TestGame.Click(SectorMenuController.Instance.Edit.transform.Find("RecoverButton").gameObject);
+            Assert.Equal(1, BuildingProperty.Clipboard[0]);
+            Assert.False(fields[0].gameObject.activeSelf);
+
             // The whole group of fields goes onto the clipboard; the panel lists them.
-            Click("EditScene", "Bottom/BtnInMenu/BtnInGroup0");
+            TestGame.Click("EditScene", "Bottom/BtnInMenu/BtnInGroup0");
             Assert.Equal(3, BuildingProperty.Clipboard[0]);
             Assert.All(fields, f => Assert.False(f.gameObject.activeSelf));
             Assert.Equal(-1, GameDataManager.Mapdata[(int)tile.y, (int)tile.x]);
-            Click("EditScene", "Bottom/BtnSave");
+            TestGame.Click("EditScene", "Bottom/BtnSave");
             Player.Run(0.5f, Step);
             Assert.True(Shown("You need to place all factories and fields on the farm."));
             Assert.Equal("3", scenes.GetScene("EditScene").GetComponentsInChildren<BuildingClipboardButton>().Single().Amount.text);
             Assert.True(scenes.IsActivate("EditScene"));
 
-            Click("EditScene", "Bottom/BtnCancel");
+            TestGame.Click("EditScene", "Bottom/BtnCancel");
             Player.Run(0.5f, Step);
             ClickYes();
             TestGame.RunUntil(() => !scenes.IsActivate("EditScene"), 10, "edit mode to close");
@@ -392,12 +394,13 @@ namespace Game.Tests
             TestGame.RunUntil(() => scenes.IsActivate("UnlockNewModScene"), 10, "the unlock offer");
             Assert.Equal("1000", ((UnlockNewModSceneController)scenes.GetScene("UnlockNewModScene")).Cost.text);
             int money = GameDataManager.MyGameData.Money;
-            Click("UnlockNewModScene", "Panel/BtnUnlock");
+            float time = ConfigModel.BuildingConfigs[201].Time;
+            DateTime built = GameDataManager.LoginServerTime.AddSeconds(time);
+            TestGame.Click("UnlockNewModScene", "Panel/BtnUnlock");
             Assert.Equal(money - 1000, GameDataManager.MyGameData.Money);
             WharfData data = GameDataManager.MyGameData.WharfDatas.Single(w => w.Id == 201);
             Assert.Equal(WharfState.UnderConstruction, data.State);
-            float time = ConfigModel.BuildingConfigs[201].Time;
-            Assert.Equal(GameDataManager.LoginServerTime.AddSeconds(time), data.CTime);
+            Assert.Equal(built, data.CTime);
             Assert.True(wharf.Find("matou/UnderConstruction").gameObject.activeSelf);
             Assert.False(wharf.Find("matou/BeforeConstruction").gameObject.activeSelf);
 

@@ -130,10 +130,10 @@ namespace Game.Tests
 
             // A growing field shows its timer; the speed-up asks once, then spends a diamond.
             Tap(at[0]);
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
             Assert.Equal(1, fields[0].State);
             Assert.Contains("Tap again to confirm", Tips());
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
             Assert.Equal(3, fields[0].State);
             Assert.Equal(diamonds - 2, GameDataManager.GameData.Diamond);
 
@@ -161,7 +161,7 @@ namespace Game.Tests
             var up = Popup<LevelUpController>("LevelUpScene");
             Assert.Equal("3", up.Text_Level.text);
             Assert.Equal("3", HudText("PlaySceneUi/OwnerUi/Top/ExpUi/text_Level"));
-            up.OnCloseClick();
+            TestGame.Click("LevelUpScene", "Bg/BtnClose");
 
             // Paying more coins than the player has spends nothing and offers the store.
             int money = GameDataManager.GameData.Money;
@@ -171,6 +171,8 @@ namespace Game.Tests
             Assert.Equal("Need More Coins", buy.Title.text);
             Assert.True(buy.BtnGoStore.gameObject.activeSelf);
             Assert.False(buy.BtnOk.gameObject.activeSelf);
+            TestGame.Click("BuySomethingScene", "Bg/BtnClose");
+            TestGame.RunUntil(() => !JallaRio.Framework.Game.Current.SceneManager.IsActivate("BuySomethingScene"), 10, "the prompt to close");
 
             // Coins changed behind the ledger's back: the next income finds the hash wrong.
             GameDataManager.GameData.Money += 1000;
@@ -408,8 +410,8 @@ namespace Game.Tests
             Drag(Icon(26, ButtonType.Formula), at);
             Assert.Contains("You need more slots, try expand them by diamonds.", Tips());
             int diamonds = GameDataManager.GameData.Diamond;
-            SectorMenuController.Instance.OnBtnExpandSlotClick();
-            SectorMenuController.Instance.OnBtnExpandSlotClick();
+            TestGame.Click(Ring("ListBoundPanel/ExpandFactory"));
+            TestGame.Click(Ring("ListBoundPanel/ExpandFactory"));
             Assert.Equal(3, data.MaxSlots);
             Assert.Equal(diamonds - 5, GameDataManager.GameData.Diamond);
             // Now the missing wheat and corn are bought with diamonds.
@@ -444,9 +446,9 @@ namespace Game.Tests
             Assert.True(SectorMenuController.Instance.Bar.activeSelf);
             int diamonds = GameDataManager.GameData.Diamond;
             int price = SectorMenuController.GetSpeedUpDiamondCount(SpeedUpType.BuildingInShop);
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
             Assert.Contains("Tap again to confirm", Tips());
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
             Player.Run(0.5f);
             Assert.Equal(diamonds - price, GameDataManager.GameData.Diamond);
             Assert.True(mill.GetComponent<ConstructionController>().IsComplete());
@@ -498,8 +500,8 @@ namespace Game.Tests
                     int diamonds = GameDataManager.GameData.Diamond;
                     Tap(tree.transform.position);
                     int price = SectorMenuController.GetSpeedUpDiamondCount(SpeedUpType.Product);
-                    SectorMenuController.Instance.OnBtnSpeedUpClick();
-                    SectorMenuController.Instance.OnBtnSpeedUpClick();
+                    TestGame.Click(Ring("Bar/SpeedUpButton"));
+                    TestGame.Click(Ring("Bar/SpeedUpButton"));
                     Player.Run(3f);
                     Assert.Equal(4, apple.State);
                     Assert.Equal(diamonds - price, GameDataManager.GameData.Diamond);
@@ -532,7 +534,8 @@ namespace Game.Tests
             GameDataManager.AddExp(Enumerable.Range(1, 9).Sum(l => ValuesManager.GetLevelExp(l)));
             GameDataManager.Income(CurrencyType.Money, 2000, IncomeReason.Gift);
             Player.Run(3f);
-            Popup<LevelUpController>("LevelUpScene").OnCloseClick();
+            Popup<LevelUpController>("LevelUpScene");
+            TestGame.Click("LevelUpScene", "Bg/BtnClose");
             Player.Run(0.5f);
 
             // Unlocked for its price, it is built in an hour, or at once for diamonds.
@@ -545,8 +548,8 @@ namespace Game.Tests
             Assert.Equal(MineState.UnderConstruction, GameDataManager.GameData.MineralsData.State);
             Player.Run(1f);
             Tap(at);
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
-            SectorMenuController.Instance.OnBtnSpeedUpClick();
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
+            TestGame.Click(Ring("Bar/SpeedUpButton"));
             Player.Run(0.5f);
             Assert.Equal(MineState.Idle, mine.State);
             Assert.True(GameDataManager.GameData.HasOpenMine);
@@ -672,6 +675,12 @@ namespace Game.Tests
             TouchController.Init.Focus = world;
             TouchController.Init.MoveCamera();
             Player.Frame(1f / 30f);
+        }
+
+        /// <summary>The ring menu's object at the path.</summary>
+        private static GameObject Ring(string path)
+        {
+            return SectorMenuController.Instance.transform.Find(path).gameObject;
         }
 
         /// <summary>The dialog's message, while it is open.</summary>

@@ -222,7 +222,7 @@ namespace Game.Tests
             Assert.True(button.gameObject.activeSelf);
             Assert.True(button.Find("Button").GetComponent<Animator>().enabled);
 
-            PlaySceneController.Instance.OnBtnRouletteClick();
+            TestGame.Click(button.gameObject);
             var roulette = WaitFor<RouletteSceneController>("RouletteScene");
             Assert.True(roulette.Cost.Find("free").gameObject.activeSelf);
             RouletteData wheel = GameDataManager.MyGameData.RouletteData;
@@ -403,14 +403,15 @@ namespace Game.Tests
         [Fact]
         public void SignPointsBuyAGiftPackageWithTwoTapsAfterTheRulesShowOnce()
         {
-            StartPastTutorial();
+            string data = NewDataRoot();
+            StartPastTutorial(data);
             var package = new GiftPackage
             {
                 Guid = "pkg1",
                 Points = 10,
                 Rewards = new List<RewardItem> { new RewardItem { Type = 100, Id = 2, MinAmount = 7, MaxAmount = 7, Probability = 1, ShowWeight = 1 } }
             };
-            GameDataManager.SignEvents = new List<SignEventData>
+            ServerSet("SignEvents", new List<SignEventData>
             {
                 new SignEventData
                 {
@@ -418,10 +419,14 @@ namespace Game.Tests
                     StartTime = GameDataManager.LoginServerTime.AddDays(-1), EndTime = GameDataManager.LoginServerTime.AddDays(3),
                     GiftPackages = new List<GiftPackage> { package }
                 }
-            };
-            int diamonds = GameDataManager.MyGameData.Diamond;
+            });
+            Save();
 
-            PlaySceneController.Instance.OnSignPointsClick();
+            // The next launch shows the sign points button.
+            StartFresh(data);
+            int diamonds = GameDataManager.MyGameData.Diamond;
+            GameObject points = PlaySceneController.Instance.transform.Find("PlaySceneUi/OwnerUi/BtnSignPoints").gameObject;
+            TestGame.Click(points);
             var help = WaitFor<GiftBoxHelpSceneController>("GiftBoxHelpScene");
             Assert.Equal("Christmas", help.ContentText1.text);
             Assert.Equal("Visit friends' trees", help.ContentText2.text);
@@ -450,7 +455,7 @@ namespace Game.Tests
             box.Close(true);
             Player.Run(1f);
             JallaRio.Framework.Game.Current.SceneManager.GetScene("GiftBoxHelpScene")?.Close(true);
-            PlaySceneController.Instance.OnSignPointsClick();
+            TestGame.Click(points);
             WaitFor<GiftBoxSceneController>("GiftBoxScene");
             Assert.False(IsOpen("GiftBoxHelpScene"));
         }
@@ -517,7 +522,7 @@ namespace Game.Tests
         {
             StartPastTutorial();
             AppsFlyer.ClearCalls();
-            PlaySceneController.Instance.OnBtnAddDiamondClick();
+            TestGame.Click(PlaySceneController.Instance.transform.Find("PlaySceneUi/OwnerUi/Top/DiamondUi/BtnAdd").gameObject);
             var shop = WaitFor<IAPSceneController>("IAPScene");
             Transform slot = Part(shop, "Mask/IAP/zuanshi/jinbi1");
             Assert.True(slot.parent.gameObject.activeSelf);
@@ -583,7 +588,7 @@ namespace Game.Tests
             Transform sale = PlaySceneController.Instance.transform.Find("PlaySceneUi/ButtonContent/btn_sale");
             Assert.True(sale.gameObject.activeSelf);
             Assert.Matches(@"^0[45]:\d\d:\d\d$", sale.Find("countdown/Time").GetComponent<Text>().text);
-            PlaySceneController.Instance.OnBtnSaleClick();
+            TestGame.Click(sale.gameObject);
             var bonus = WaitFor<BonusSceneController>("BonusScene");
             Transform card = bonus.BonusContent.GetChild(0);
             Assert.Equal("100", card.Find("Original/Original_Quantity").GetComponent<Text>().text);

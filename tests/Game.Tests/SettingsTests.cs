@@ -390,16 +390,15 @@ namespace Game.Tests
         public void HudButtonsOpenTheirScreens()
         {
             StartPastTheGuide();
-            var play = PlaySceneController.Instance;
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            // The sale shows only with a promotion, and its test taps it.
             var buttons = new List<KeyValuePair<Action, string>>
             {
-                new KeyValuePair<Action, string>(play.OnBtnSettingsClick, "SettingsScene"),
-                new KeyValuePair<Action, string>(play.OnBtnAddCoinClick, "IAPScene"),
-                new KeyValuePair<Action, string>(play.OnBtnSaleClick, "BonusScene"),
-                new KeyValuePair<Action, string>(play.OnBtnNoticeClick, "NoticeScene"),
+                new KeyValuePair<Action, string>(() => TestGame.Click(PlayObject("PlaySceneUi/OwnerUi/Top/SettingUi")), "SettingsScene"),
+                new KeyValuePair<Action, string>(() => TestGame.Click(PlayObject("PlaySceneUi/OwnerUi/Top/MoneyUi/BtnAdd")), "IAPScene"),
+                new KeyValuePair<Action, string>(() => TestGame.Click(PlayObject("PlaySceneUi/ButtonContent/btn_notice")), "NoticeScene"),
                 new KeyValuePair<Action, string>(PlaySceneController.PopupAddFrirndScene, "AddFriendScene"),
-                new KeyValuePair<Action, string>(PlayObject("PlaySceneUi/BtnEdit").GetComponent<Button>().onClick.Invoke, "EditScene"),
+                new KeyValuePair<Action, string>(() => TestGame.Click(PlayObject("PlaySceneUi/BtnEdit")), "EditScene"),
             };
             foreach (KeyValuePair<Action, string> button in buttons)
             {
@@ -421,6 +420,15 @@ namespace Game.Tests
         {
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             scenes.NavigateTo("VisitorScene", new Dictionary<string, object> {{"VisitID", id}, {"VisitName", "Neighbour"}});
+            Arrive();
+        }
+
+        /// <summary>
+        /// Waits through the visitor loading screen to the farm.
+        /// </summary>
+        private static void Arrive()
+        {
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
             TestGame.RunUntil(() => scenes.IsActivate("VisitorScene"), 20, "the visitor scene");
             TestGame.RunUntil(() => !scenes.IsActivate("VisitorScene") && TestGame.FarmOpen(), 30, "the farm");
             Player.Run(0.5f);
@@ -457,7 +465,8 @@ namespace Game.Tests
             Assert.All(owners, o => Assert.False(ui.Find(o).gameObject.activeSelf, o));
             Assert.Equal("4", ui.Find("VisitUi/Top/AvatarGroup/Avatar").GetComponent<Image>().sprite.name);
 
-            Visit(me);
+            TestGame.Click(PlayObject("PlaySceneUi/VisitUi/BtnHome"));
+            Arrive();
             Assert.False(GameDataManager.VisitorMode);
             // The roulette button stays hidden below its unlock level.
             Assert.All(owners.Where(o => !o.EndsWith("btn_roulette")), o => Assert.True(ui.Find(o).gameObject.activeSelf, o));
@@ -528,11 +537,11 @@ namespace Game.Tests
             Assert.Equal("coins", source.LastOneShot.name);
 
             GameDataManager.MyGameData.Sound = false;
-            PlaySceneController.Instance.OnBtnSettingsClick();
+            TestGame.Click(PlayObject("PlaySceneUi/OwnerUi/Top/SettingUi"));
             Assert.Equal("coins", source.LastOneShot.name);
 
             GameDataManager.MyGameData.Sound = true;
-            PlaySceneController.Instance.OnBtnSettingsClick();
+            TestGame.Click(PlayObject("PlaySceneUi/OwnerUi/Top/SettingUi"));
             Assert.Equal("click", source.LastOneShot.name);
         }
 
@@ -589,20 +598,37 @@ namespace Game.Tests
             var debug = Open<DebugSceneController>("DebugScene");
             var data = GameDataManager.GameData;
             int goods = Assets.Farm.Scripts.Config.ConfigModel.GoodsConfigs.First().Key;
+            Action<string> tap = button => TestGame.Click("DebugScene", "Dashboard/" + button);
 
-            debug.OnAddCoinsClick();
-            debug.OnAddDiamondClick();
+            // The switch slides the dashboard in.
+            tap("BtnSwitch");
+            Player.Run(0.6f);
+            Assert.Equal(-1, debug.Dashboard.anchoredPosition.x);
+
+            tap("AddCoins");
+            tap("AddDiamond");
             Assert.Equal(10300, data.Money);
             Assert.Equal(1035, data.Diamond);
-            debug.OnSubCoinsClick();
-            debug.OnSubCoinsClick();
+            tap("SubCoins");
+            tap("SubCoins");
             Assert.Equal(0, data.Money);
+            tap("SubDiamond");
+            Assert.Equal(35, data.Diamond);
 
-            debug.OnAddGoodsClick();
-            debug.OnAddGoodsClick();
+            tap("AddGoods");
+            tap("AddGoods");
+            tap("AddGoods");
+            tap("SubGoods");
             Assert.Equal(2, data.GoodsStock[goods]);
-            debug.OnCleanGoodsClick();
+            tap("CleanGoods");
             Assert.Equal(0, data.GoodsStock[goods]);
+
+            int points = data.SignPoint;
+            tap("AddSignPoints");
+            Assert.Equal(points + 1, data.SignPoint);
+            int level = data.Level;
+            tap("LevelUp");
+            Assert.Equal(level + 1, data.Level);
         }
 
         /// <summary>
@@ -735,13 +761,17 @@ namespace Game.Tests
         {
             TestGame.RunUntil(() => IsOpen("LevelUpScene"), 10, "the level-up screen");
             Player.Run(0.5f);
-            ((LevelUpController)JallaRio.Framework.Game.Current.SceneManager.GetScene("LevelUpScene")).OnCloseClick();
+            TestGame.Click("LevelUpScene", "Bg/BtnClose");
         }
 
+        /// <summary>
+        /// Taps the ring's speed-up: on the bar of a crop, animal or site, or on a factory's timer.
+        /// </summary>
         private static void SpeedUp()
         {
             Player.Run(0.5f);
-            PlayObject("PlaySceneUi/SectorMenu/ProducingTimer/SpeedUpButton").GetComponent<Button>().onClick.Invoke();
+            GameObject bar = PlayObject("PlaySceneUi/SectorMenu/Bar/SpeedUpButton");
+            TestGame.Click(bar.activeInHierarchy ? bar : PlayObject("PlaySceneUi/SectorMenu/ProducingTimer/SpeedUpButton"));
         }
 
         /// <summary>
