@@ -57,12 +57,50 @@ namespace Host
             c.TxtName = Child<Text>(root, "Mask/Panel/Name");
             c.InputName = Child<InputField>(root, "Mask/Panel/InputName");
             c.BtnEdit = Child<Button>(root, "Mask/Panel/BtnEdit");
+            c.BtnEdit.onClick.AddListener(c.OnEditClick);
             c.InputName.onEndEdit.AddListener(c.OnNameChanged);
+            SettingsSceneButtons(root, c);
             // Labels translated by LanguageText: the close button's caption, and the ID in the
             // digits font every language shares.
             Child<Button>(root, "Mask/Panel/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
             Label(root, "Mask/Panel/BtnClose/Text", "UI", "Close", "Close", Style.TextStyle.Body1);
             c.TxtShortId = Label(root, "Mask/Panel/ShortId", null, null, "ID", Style.TextStyle.Digital);
+        }
+
+        /// <summary>
+        /// The settings panel's switches and buttons: sound and music each lit by its flag, the
+        /// parental box's chat switch showing On or Off, language, support, privacy, rate, the
+        /// package name line, reset, the gift code field with its button, and Facebook.
+        /// </summary>
+        private static void SettingsSceneButtons(GameObject root, SettingsSceneController c)
+        {
+            Children(root,
+                "Mask/Panel/BtnSound", typeof(Image), typeof(Button),
+                "Mask/Panel/BtnSound/SoundFlag", typeof(Image),
+                "Mask/Panel/BtnMusic", typeof(Image), typeof(Button),
+                "Mask/Panel/BtnMusic/MusicFlag", typeof(Image));
+            c.SoundFlag = Child<Image>(root, "Mask/Panel/BtnSound/SoundFlag");
+            c.MusicFlag = Child<Image>(root, "Mask/Panel/BtnMusic/MusicFlag");
+            Child<Button>(root, "Mask/Panel/BtnSound").onClick.AddListener(c.OnSoundToggle);
+            Child<Button>(root, "Mask/Panel/BtnMusic").onClick.AddListener(c.OnMusicToggle);
+            Child<Button>(root, "Mask/Panel/BtnParentalControl", typeof(Image)).onClick.AddListener(c.OnParentalControlClick);
+            Child<Button>(root, "Mask/ParentalControlBox/Panel/Content/Chat", typeof(Image)).onClick.AddListener(c.OnChatSwitchClick);
+            Child<Button>(root, "Mask/Panel/ChangeLanguage", typeof(Image)).onClick.AddListener(c.OnChangeLanguageClick);
+            c.BtnSupport = Child<Button>(root, "Mask/Panel/BtnSupport", typeof(Image));
+            c.BtnSupport.onClick.AddListener(c.OnHelpClick);
+            c.BtnPolicy = Child<Button>(root, "Mask/Panel/BtnPolicy", typeof(Image));
+            c.BtnPolicy.onClick.AddListener(c.OnPrivacyClick);
+            Child<Button>(root, "Mask/Panel/BtnRate", typeof(Image)).onClick.AddListener(c.OnRateClick);
+            Child<Button>(root, "Mask/Panel/PackageName", typeof(Text)).onClick.AddListener(c.OnPackageNameClick);
+            c.BtnReset = Child<Button>(root, "Mask/Panel/BtnReset", typeof(Image));
+            c.BtnReset.onClick.AddListener(c.OnResetClick);
+            Child<Button>(root, "Mask/Panel/Exchange/btn_exchange").onClick.AddListener(c.OnExchangeClick);
+            Child<InputField>(root, "Mask/Panel/Exchange").onEndEdit.AddListener(c.OnCDkeyChanged);
+            c.BtnFacebooklogin = Child<Button>(root, "Mask/Panel/BtnFacebooklogin", typeof(Image));
+            c.BtnFacebooklogin.onClick.AddListener(c.FacebookLogin);
+            c.BtnFacebookLogOut = Child<Button>(root, "Mask/Panel/BtnFacebookLogOut", typeof(Image));
+            c.BtnFacebookLogOut.onClick.AddListener(c.FacebookLogOut);
+            Child<Button>(root, "Mask/Panel/BtnFacebookShare", typeof(Image)).onClick.AddListener(c.FacebookShareLink);
         }
 
         /// <summary>

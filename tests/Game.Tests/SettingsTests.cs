@@ -96,7 +96,7 @@ namespace Game.Tests
 
         private static void ClickDialog(string button)
         {
-            MessageBoxObject.transform.Find("Box/" + button).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(MessageBoxObject.transform.Find("Box/" + button).gameObject);
         }
 
         /// <summary>
@@ -120,9 +120,11 @@ namespace Game.Tests
             var settings = Open<SettingsSceneController>("SettingsScene");
             Assert.Equal(Color.green, settings.SoundFlag.color);
 
-            settings.OnSoundToggle();
-            settings.OnMusicToggle();
-            settings.OnChatSwitchClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnSound");
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnMusic");
+            // The chat switch is in the parental control box.
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnParentalControl");
+            TestGame.Click("SettingsScene", "Mask/ParentalControlBox/Panel/Content/Chat");
 
             Assert.False(GameDataManager.MyGameData.Sound);
             Assert.False(GameDataManager.MyGameData.Music);
@@ -133,7 +135,7 @@ namespace Game.Tests
             Assert.False(Find(settings, "Mask/ParentalControlBox/Panel/Content/Chat/On").activeSelf);
             Assert.False(ChatSceneController.Current.ChatPanel.parent.gameObject.activeSelf);
 
-            settings.OnChatSwitchClick();
+            TestGame.Click("SettingsScene", "Mask/ParentalControlBox/Panel/Content/Chat");
             Assert.True(GameDataManager.MyGameData.ChatEnable);
             Assert.True(ChatSceneController.Current.ChatPanel.parent.gameObject.activeSelf);
         }
@@ -155,8 +157,9 @@ namespace Game.Tests
             LanguageService.Changed += onChanged;
             try
             {
-                // The country button calls OnLanguageClick with itself.
-                Find(settings, "Mask/LanguageBox/LanguageGroup/Country/zh").GetComponent<Button>().onClick.Invoke();
+                // The flag opens the language box; the country button calls OnLanguageClick with itself.
+                TestGame.Click("SettingsScene", "Mask/Panel/ChangeLanguage/national");
+                TestGame.Click("SettingsScene", "Mask/LanguageBox/LanguageGroup/Country/zh");
             }
             finally
             {
@@ -184,7 +187,7 @@ namespace Game.Tests
             var settings = Open<SettingsSceneController>("SettingsScene");
             string oldName = GameDataManager.MyPlayerData.Name;
 
-            settings.OnEditClick();
+            TestGame.Click(settings.BtnEdit.gameObject);
             Assert.True(settings.InputName.gameObject.activeSelf);
             Assert.Equal(oldName, settings.InputName.text);
             settings.InputName.text = "Farmer Joe";
@@ -195,14 +198,14 @@ namespace Game.Tests
             Assert.Equal("Farmer Joe", ServerPlayer().Name);
 
             // A name the rules refuse goes nowhere and says why.
-            settings.OnEditClick();
+            TestGame.Click(settings.BtnEdit.gameObject);
             settings.InputName.text = "Player";
             settings.InputName.onEndEdit.Invoke(settings.InputName.text);
             Assert.Contains("Please enter a valid name, between 3 and 20 length.", Toasts());
             Assert.Equal("Farmer Joe", GameDataManager.MyPlayerData.Name);
 
             // The avatar frame opens the choices; a pick is shown and sent with the name.
-            Find(settings, "Mask/Panel/AvatarGroup/Frame").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click("SettingsScene", "Mask/Panel/AvatarGroup/Frame");
             Assert.True(Find(settings, "Mask/Panel/AvatarGroup/AvatarSelector").activeSelf);
             PickAvatar(settings, "Mask/Panel/AvatarGroup/AvatarSelector", "2");
             Assert.False(Find(settings, "Mask/Panel/AvatarGroup/AvatarSelector").activeSelf);
@@ -216,30 +219,30 @@ namespace Game.Tests
         {
             AvatarItemController item = Find(scene, selector + "/Viewport/Content").GetComponentsInChildren<AvatarItemController>()
                 .Single(i => i.transform.Find("Avatar").GetComponent<Image>().sprite.name == avatar);
-            item.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(item.gameObject);
         }
 
         [Fact]
         public void SupportPrivacyRateAndThePackageNameOnTheTenthTap()
         {
             StartPastTheGuide();
-            var settings = Open<SettingsSceneController>("SettingsScene");
+            Open<SettingsSceneController>("SettingsScene");
 
-            settings.OnHelpClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnSupport");
             Assert.StartsWith("mailto:" + GameDataManager.Email + "?subject=", Application.LastOpenedUrl);
             Assert.Contains(Uri.EscapeDataString("Barn Story Support - " + GameDataManager.MyPlayerData.ShortId + "-"), Application.LastOpenedUrl);
-            settings.OnPrivacyClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnPolicy");
             Assert.Equal("http://www.game-site.example/privacy.html", Application.LastOpenedUrl);
 
             for (int i = 0; i < 9; i++)
             {
-                settings.OnPackageNameClick();
+                TestGame.Click("SettingsScene", "Mask/Panel/PackageName");
             }
             Assert.DoesNotContain(Application.identifier, Toasts());
-            settings.OnPackageNameClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/PackageName");
             Assert.Contains(Application.identifier, Toasts());
 
-            settings.OnRateClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnRate");
             TestGame.RunUntil(() => IsOpen("RateUs"), 20, "the rate screen");
         }
 
@@ -248,9 +251,9 @@ namespace Game.Tests
         {
             StartPastTheGuide();
             GameDataManager.Income(CurrencyType.Money, 500, IncomeReason.Gift);
-            var settings = Open<SettingsSceneController>("SettingsScene");
+            Open<SettingsSceneController>("SettingsScene");
 
-            settings.OnResetClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnReset");
             Assert.Equal("Are you sure to reset your farm data?", Dialog());
             ClickDialog("BtnYes");
             Assert.Null(Dialog());
@@ -267,13 +270,13 @@ namespace Game.Tests
         {
             StartPastTheGuide();
             GameDataManager.Income(CurrencyType.Money, 500, IncomeReason.Gift);
-            var settings = Open<SettingsSceneController>("SettingsScene");
+            Open<SettingsSceneController>("SettingsScene");
             lock (TestGame.Server.State.SyncRoot)
             {
                 TestGame.Server.State.Players.Remove(GameDataManager.MyPlayerData.Guid);
             }
 
-            settings.OnResetClick();
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnReset");
             ClickDialog("BtnYes");
             TestGame.RunUntil(() => Toasts().Contains("Reset your farm data failed, please try again later."), 20, "the failure");
             Assert.True(TestGame.FarmOpen());

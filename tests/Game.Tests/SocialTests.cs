@@ -576,6 +576,19 @@ namespace Game.Tests
             return socialId;
         }
 
+        /// <summary>
+        /// Taps a Facebook button of the settings screen.
+        /// </summary>
+        private static void TapInSettings(string button)
+        {
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            scenes.Popup("SettingsScene");
+            TestGame.RunUntil(() => scenes.IsActivate("SettingsScene"), 20, "the settings");
+            // The login button takes a tap 2 s after the last one, the first counted from the start.
+            TestGame.RunUntil(() => Time.time > 2.1f, 5, "the first two seconds");
+            TestGame.Click("SettingsScene", "Mask/Panel/" + button);
+        }
+
         [Fact]
         public void FacebookLoginBindsOncePaysTwentyDiamondsSyncsFriendsAndLogoutRestartsAsGuest()
         {
@@ -604,7 +617,8 @@ namespace Game.Tests
             Assert.True(loggedIn);
             Assert.Equal(diamonds + 20, GameDataManager.MyGameData.Diamond);
 
-            FacebookController.Instance.FacebookLogout();
+            TapInSettings("BtnFacebookLogOut");
+            ClickYes();
             Player.Run(1);
             TestGame.RunUntil(TestGame.FarmOpen, 60, "the farm to open again");
             Assert.Equal("", PlayerPrefs.GetString("socialId"));
@@ -661,7 +675,7 @@ namespace Game.Tests
             string boundId = NewNamedPlayer("old-device", "Old Farm");
             BindSocial(boundId, Facebook.Unity.StandInFacebook.LocalUserId);
 
-            FacebookController.Instance.FacebookLogin();
+            TapInSettings("BtnFacebooklogin");
             TestGame.RunUntil(() => GameDataManager.MyPlayerData.Guid == boundId, 60, "the restart into the bound player");
             TestGame.RunUntil(TestGame.FarmOpen, 60, "the farm to open");
             Assert.Equal(Facebook.Unity.StandInFacebook.LocalUserId, PlayerPrefs.GetString("socialId"));
