@@ -87,7 +87,7 @@ namespace Host
 
         /// <summary>
         /// The message box's achievement popup (MessageBox.ObtainedAchievement): three trophies,
-        /// title and note.
+        /// title and note; a tap hides it.
         /// </summary>
         internal static ObtainedAchievementMsgController ObtainedAchievement(GameObject messageBox)
         {
@@ -97,6 +97,8 @@ namespace Host
                 popup + "/Title", typeof(Text), typeof(LanguageText),
                 popup + "/Note", typeof(Text), typeof(LanguageText));
             var controller = Child<ObtainedAchievementMsgController>(messageBox, popup);
+            // A tap on the popup puts it away.
+            Child<Button>(messageBox, popup, typeof(Image)).onClick.AddListener(controller.Hide);
             controller.gameObject.SetActive(false);
             return controller;
         }

@@ -59,6 +59,7 @@ namespace Host
             var c = root.GetComponent<AchievementSceneController>();
             Children(root, "Mask/Panel/ScrollView/Viewport/Content");
             c.OrderPanelTransform = Child(root, "Mask/Panel").transform;
+            Child<Button>(root, "Mask/Panel/BtnClose", typeof(Image)).onClick.AddListener(c.OnClose);
         }
 
         private static void RouletteScene(GameObject root)
@@ -72,27 +73,40 @@ namespace Host
             Children(root,
                 "Light", "RunTimeLights",
                 "SpinBar", typeof(Image), typeof(JoystickDragController),
+                "RewardMask", typeof(Image), typeof(Button),
                 "RewardMask/Icon", typeof(Image),
                 "RewardMask/Amount", typeof(Text),
                 "Cost", typeof(Image), typeof(Button), typeof(UISimpleJumpEffects),
                 "Cost/free", "Cost/cost",
                 "TimeText", typeof(Text), typeof(LanguageText),
-                "RefreshButton", typeof(Button));
+                "RefreshButton", typeof(Button),
+                "IapButton", typeof(Image), typeof(Button),
+                "CloseButton", typeof(Image), typeof(Button));
             c.CirclePanel = Child(root, "Circle").transform;
             c.Light = Child(root, "Light").transform;
             c.RunTimeLights = Child(root, "RunTimeLights").transform;
             c.SpinBar = Child(root, "SpinBar").transform;
+            // The lever rests where JoystickDragController lets it go back to: a release there is
+            // no pull.
+            ((RectTransform)c.SpinBar).anchoredPosition = new Vector2(292, 80.5f);
             // The prize shows once the wheel stops.
             c.RewardMask = Child(root, "RewardMask").transform;
             c.RewardMask.gameObject.SetActive(false);
             c.Cost = Child(root, "Cost").transform;
             c.TimeText = Child<Text>(root, "TimeText");
             c.RefreshButton = Child(root, "RefreshButton");
+            // The star spins, the shown prize is claimed by a tap.
+            Child<Button>(root, "Cost").onClick.AddListener(c.OnMidStarClick);
+            Child<Button>(root, "RefreshButton").onClick.AddListener(c.RefreshPayReward);
+            Child<Button>(root, "RewardMask").onClick.AddListener(c.GetReward);
+            Child<Button>(root, "IapButton").onClick.AddListener(c.OnIapButtonClick);
+            Child<Button>(root, "CloseButton").onClick.AddListener(c.OnCloseClick);
         }
 
         private static void NoticeScene(GameObject root)
         {
             root.AddComponent<Canvas>();
+            var c = root.GetComponent<NoticeSceneController>();
             Children(root,
                 "Mask/Notice/Body/Panel", typeof(ScrollRect),
                 "Mask/Notice/Body/Panel/Text", typeof(Text),
@@ -101,13 +115,28 @@ namespace Host
                 "Mask/Notice/btn_reward/Diamond", typeof(Image),
                 "Mask/Notice/btn_reward/Diamond/Amount", typeof(Text),
                 "Mask/Notice/btn_ok", typeof(Button));
+            // The reward button passes itself: its Diamond flies off.
+            GameObject reward = Child(root, "Mask/Notice/btn_reward");
+            reward.GetComponent<Button>().onClick.AddListener(() => c.OnReward(reward));
+            Child<Button>(root, "Mask/Notice/btn_ok").onClick.AddListener(c.OnClose);
+        }
+
+        private static void RateUs(GameObject root)
+        {
+            root.AddComponent<Canvas>();
+            var c = root.GetComponent<RateSceneController>();
+            Child<Button>(root, "Mask/Panel/BtnRate", typeof(Image)).onClick.AddListener(c.OnRateClick);
+            Child<Button>(root, "Mask/Panel/BtnContact", typeof(Image)).onClick.AddListener(c.OnContactClick);
+            Child<Button>(root, "Mask/Panel/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
         }
 
         private static void ExchangeScene(GameObject root)
         {
             root.AddComponent<Canvas>();
+            var c = root.GetComponent<ExchangeSceneController>();
             Child(root, "Mask/Panel/Content");
-            root.GetComponent<ExchangeSceneController>().GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+            c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+            Child<Button>(root, "Mask/Panel/BtnClose", typeof(Image)).onClick.AddListener(c.OnClose);
         }
 
         private static void GiftBoxScene(GameObject root)
@@ -127,6 +156,8 @@ namespace Host
             Child(root, "Mask/Bubble", typeof(Animator));
             c.ContentText1 = Child<Text>(root, "Mask/Bubble/Content1");
             c.ContentText2 = Child<Text>(root, "Mask/Bubble/Content2");
+            // A tap anywhere on the mask closes the rules.
+            Child<Button>(root, "Mask", typeof(Image)).onClick.AddListener(c.OnCloseClick);
         }
 
         private static void VideoScene(GameObject root)
@@ -153,7 +184,7 @@ namespace Host
         {
             root.AddComponent<Canvas>();
             var c = root.GetComponent<IAPSceneController>();
-            Children(root, "Mask/wait", "Mask/IAP/Title", typeof(Text), typeof(LanguageText), "Mask/BtnCoinsOn", "Mask/BtnDiamondsOn");
+            Children(root, "Mask/wait", "Mask/IAP/Title", typeof(Text), typeof(LanguageText));
             foreach (string page in new[] {"Mask/IAP/jinbi", "Mask/IAP/zuanshi"})
             {
                 for (int i = 1; i <= ShopSlots; i++)
@@ -162,8 +193,13 @@ namespace Host
                     Children(root, slot + "/Text_Price", typeof(Text), slot + "/Text_Quantity", typeof(Text), slot + "/Text_Quantity/Text_Quantity", typeof(Text));
                 }
             }
-            c.BtnCoinsOn = Child(root, "Mask/BtnCoinsOn").transform;
-            c.BtnDiamondsOn = Child(root, "Mask/BtnDiamondsOn").transform;
+            // Each page's tab, lit (BtnCoinsOn, BtnDiamondsOn) while its page shows; a tap on the
+            // tab or its light opens the page.
+            c.BtnCoinsOn = Child(root, "Mask/BtnCoins/BtnCoinsOn", typeof(Image)).transform;
+            c.BtnDiamondsOn = Child(root, "Mask/BtnDiamonds/BtnDiamondsOn", typeof(Image)).transform;
+            Child<Button>(root, "Mask/BtnCoins", typeof(Image)).onClick.AddListener(() => c.OnPageClick((int)CurrencyType.Money));
+            Child<Button>(root, "Mask/BtnDiamonds", typeof(Image)).onClick.AddListener(() => c.OnPageClick((int)CurrencyType.Diamond));
+            Child<Button>(root, "Mask/BtnClose", typeof(Image)).onClick.AddListener(c.OnClose);
         }
 
         private static void BonusScene(GameObject root)

@@ -29,7 +29,7 @@ namespace Host
             {"VisitorScene", VisitorScene}, {"AddFriendScene", AddFriendScene}, {"LeaderBoards_new", LeaderBoards_new}, {"PrivateChat", PrivateChat},
             {"OrderScene", OrderScene}, {"WharfOrder", WharfOrder}, {"StallScene", StallScene}, {"SellScene", SellScene}, {"PaperScene", PaperScene}, {"BuySomethingScene", BuySomethingScene},
             {"SettingsScene", SettingsScene}, {"ChangeNameTipScene", ChangeNameTipScene}, {"DebugScene", DebugScene},
-            {"AchievemenetScene", AchievemenetScene}, {"RouletteScene", RouletteScene}, {"NoticeScene", NoticeScene}, {"ExchangeScene", ExchangeScene}, {"GiftBoxScene", GiftBoxScene}, {"GiftBoxHelpScene", GiftBoxHelpScene}, {"VideoScene", VideoScene}, {"IAPScene", IAPScene}, {"BonusScene", BonusScene},
+            {"AchievemenetScene", AchievemenetScene}, {"RouletteScene", RouletteScene}, {"NoticeScene", NoticeScene}, {"ExchangeScene", ExchangeScene}, {"GiftBoxScene", GiftBoxScene}, {"GiftBoxHelpScene", GiftBoxHelpScene}, {"VideoScene", VideoScene}, {"IAPScene", IAPScene}, {"BonusScene", BonusScene}, {"RateUs", RateUs},
         };
 
         private static void FriendScene(GameObject root)

@@ -134,6 +134,9 @@ namespace Game.Tests
             Assert.True(popup.gameObject.activeSelf);
             Assert.True(popup.transform.Find("Trophy/Trophy1").gameObject.activeSelf);
             Assert.False(popup.transform.Find("Trophy/Trophy2").gameObject.activeSelf);
+            // A tap puts the popup away.
+            TestGame.Click(popup.gameObject);
+            Assert.False(popup.gameObject.activeSelf);
 
             var list = Open<AchievementSceneController>("AchievemenetScene");
             Assert.False(tip.gameObject.activeSelf);
@@ -145,12 +148,14 @@ namespace Game.Tests
             Assert.Equal(row, rows.FindIndex(r => r.WaitToGetReword));
             Assert.Equal(175f * row, content.localPosition.y);
 
-            rows[row].transform.Find("btn_Reward").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(rows[row].transform.Find("btn_Reward").gameObject);
             Player.Run(2.5f);
             Assert.Equal(diamonds + 1, GameDataManager.MyGameData.Diamond);
             Assert.Equal(exp + 10, TestGame.TotalExp());
             Assert.False(rows[row].WaitToGetReword);
             Assert.Equal("5/20", rows[row].transform.Find("BarBtn/Text").GetComponent<Text>().text);
+            TestGame.Click("AchievemenetScene", "Mask/Panel/BtnClose");
+            TestGame.RunUntil(() => !IsOpen("AchievemenetScene"), 5, "the list to close");
         }
 
         [Fact]
@@ -228,6 +233,11 @@ namespace Game.Tests
             RouletteData wheel = GameDataManager.MyGameData.RouletteData;
             Assert.Equal(12, wheel.Ids.Count);
 
+            // A tap on the lever without a pull does not spin.
+            var lever = roulette.SpinBar.GetComponent<JoystickDragController>();
+            lever.OnPointerDown(new PointerEventData(EventSystem.current));
+            lever.OnPointerUp(new PointerEventData(EventSystem.current));
+            Assert.True(roulette.Idle);
             PullLever(roulette);
             Assert.False(roulette.Idle);
             TestGame.RunUntil(() => roulette.RewardMask.gameObject.activeSelf, 20, "the wheel to stop");
@@ -238,7 +248,7 @@ namespace Game.Tests
             int diamonds = GameDataManager.MyGameData.Diamond;
             int stock = prize >= 0 ? GameDataManager.MyGameData.GoodsStock[prize] : 0;
 
-            roulette.GetReward();
+            TestGame.Click(roulette.RewardMask.gameObject);
             Player.Run(3f);
             if (prize == -1)
             {
@@ -259,6 +269,8 @@ namespace Game.Tests
             Assert.True(roulette.RefreshButton.activeSelf);
             Assert.Matches(@"^\d\d:\d\d:\d\d$", roulette.TimeText.text);
             Assert.False(button.Find("Button").GetComponent<Animator>().enabled);
+            TestGame.Click("RouletteScene", "CloseButton");
+            TestGame.RunUntil(() => !IsOpen("RouletteScene"), 5, "the wheel to close");
         }
 
         [Fact]
@@ -268,27 +280,30 @@ namespace Game.Tests
             ReachLevel(4);
             var roulette = Open<RouletteSceneController>("RouletteScene");
             // Today's free spin, by a tap on the wheel's star.
-            roulette.OnMidStarClick();
+            TestGame.Click(roulette.Cost.gameObject);
             TestGame.RunUntil(() => roulette.RewardMask.gameObject.activeSelf, 20, "the wheel to stop");
-            roulette.GetReward();
+            TestGame.Click(roulette.RewardMask.gameObject);
             Assert.True(roulette.Cost.Find("cost").gameObject.activeSelf);
 
             int money = GameDataManager.MyGameData.Money;
-            roulette.RefreshPayReward();
+            TestGame.Click(roulette.RefreshButton);
             Assert.Equal(money - 30, GameDataManager.MyGameData.Money);
             Assert.Equal(1, GameDataManager.MyGameData.RouletteData.CoinRefreshCount);
 
             GameDataManager.Consume(CurrencyType.Diamond, GameDataManager.MyGameData.Diamond - 4);
-            roulette.OnMidStarClick();
+            TestGame.Click(roulette.Cost.gameObject);
             Player.Run(1f);
             Assert.True(roulette.Idle);
             Assert.Equal(4, GameDataManager.MyGameData.Diamond);
 
             GameDataManager.Income(CurrencyType.Diamond, 16, IncomeReason.Gift);
-            roulette.OnMidStarClick();
+            TestGame.Click(roulette.Cost.gameObject);
             Player.Run(1f);
             Assert.False(roulette.Idle);
             Assert.Equal(15, GameDataManager.MyGameData.Diamond);
+            // The shop button offers diamonds.
+            TestGame.Click("RouletteScene", "IapButton");
+            Assert.Equal(CurrencyType.Diamond, WaitFor<IAPSceneController>("IAPScene").GetParam<CurrencyType>("Currency"));
         }
 
         // ---- Notice ----
@@ -311,8 +326,8 @@ namespace Game.Tests
             Assert.Equal("Harvest week", TextOf(notice, "Mask/Notice/Body/Panel/Text"));
             Assert.Equal("3", TextOf(notice, "Mask/Notice/btn_reward/Diamond/Amount"));
             int diamonds = GameDataManager.MyGameData.Diamond;
-            notice.OnReward(Part(notice, "Mask/Notice/btn_reward").gameObject);
-            notice.OnReward(Part(notice, "Mask/Notice/btn_reward").gameObject);
+            TestGame.Click("NoticeScene", "Mask/Notice/btn_reward");
+            TestGame.Click("NoticeScene", "Mask/Notice/btn_reward");
             TestGame.RunUntil(() => !IsOpen("NoticeScene"), 5, "the notice to close");
             Assert.Equal(diamonds + 3, GameDataManager.MyGameData.Diamond);
             Save();
@@ -332,7 +347,8 @@ namespace Game.Tests
             Save();
 
             StartFresh(data);
-            WaitFor<NoticeSceneController>("NoticeScene").OnClose();
+            WaitFor<NoticeSceneController>("NoticeScene");
+            TestGame.Click("NoticeScene", "Mask/Notice/btn_ok");
             TestGame.RunUntil(() => !IsOpen("NoticeScene"), 5, "the notice to close");
             Save();
 
@@ -345,8 +361,10 @@ namespace Game.Tests
 
         private static void EnterCode(SettingsSceneController settings, string code)
         {
-            Part(settings, "Mask/Panel/Exchange").GetComponent<InputField>().text = code;
-            settings.OnExchangeClick();
+            var input = Part(settings, "Mask/Panel/Exchange").GetComponent<InputField>();
+            input.text = code;
+            input.onEndEdit.Invoke(code);
+            TestGame.Click("SettingsScene", "Mask/Panel/Exchange/btn_exchange");
         }
 
         [Fact]
@@ -388,7 +406,8 @@ namespace Game.Tests
             TestGame.RunUntil(() => button.enabled, 10, "the server's answer");
             Assert.False(IsOpen("ExchangeScene"));
             EnterCode(settings, "ONCE24");
-            WaitFor<ExchangeSceneController>("ExchangeScene").OnClose();
+            WaitFor<ExchangeSceneController>("ExchangeScene");
+            TestGame.Click("ExchangeScene", "Mask/Panel/BtnClose");
             Player.Run(1f);
 
             settings = Open<SettingsSceneController>("SettingsScene");
@@ -425,7 +444,7 @@ namespace Game.Tests
             var help = WaitFor<GiftBoxHelpSceneController>("GiftBoxHelpScene");
             Assert.Equal("Christmas", help.ContentText1.text);
             Assert.Equal("Visit friends' trees", help.ContentText2.text);
-            help.OnCloseClick();
+            TestGame.Click("GiftBoxHelpScene", "Mask");
             var box = WaitFor<GiftBoxSceneController>("GiftBoxScene");
             Transform card = Part(box, "Mask/BoxContent").GetChild(0);
             Assert.Equal("X10", card.Find("Icon/Amount").GetComponent<Text>().text);
@@ -526,11 +545,11 @@ namespace Game.Tests
             Assert.Equal("150", TextOf(shop, "Mask/IAP/zuanshi/jinbi3/Text_Quantity"));
             int diamonds = GameDataManager.MyGameData.Diamond;
 
-            slot.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(slot.gameObject);
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
 
             StandInStore.ApproveNextPurchase();
-            slot.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(slot.gameObject);
             Assert.Equal(diamonds + 20, GameDataManager.MyGameData.Diamond);
             Assert.Contains("Diamond +20", Tips());
             Assert.False(GameDataManager.Vip);
@@ -546,15 +565,20 @@ namespace Game.Tests
         {
             StartPastTutorial();
             var shop = Open<IAPSceneController>("IAPScene");
-            shop.OnPageClick((int)CurrencyType.Money);
+            TestGame.Click("IAPScene", "Mask/BtnCoins");
             Assert.True(Part(shop, "Mask/IAP/jinbi").gameObject.activeSelf);
+            Assert.True(shop.BtnCoinsOn.gameObject.activeSelf);
             int money = GameDataManager.MyGameData.Money;
             StandInStore.ApproveNextPurchase();
-            Part(shop, "Mask/IAP/jinbi/jinbi2").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click("IAPScene", "Mask/IAP/jinbi/jinbi2");
             Assert.Equal(money + 1200, GameDataManager.MyGameData.Money);
             Assert.True(GameDataManager.Vip);
             Assert.StartsWith("GPA.", GameDataManager.MyGameData.PayOrderId.Single());
             Assert.Equal("vip.android@farmgame.example", GameDataManager.Email);
+            TestGame.Click("IAPScene", "Mask/BtnDiamonds");
+            Assert.True(Part(shop, "Mask/IAP/zuanshi").gameObject.activeSelf);
+            TestGame.Click("IAPScene", "Mask/BtnClose");
+            TestGame.RunUntil(() => !IsOpen("IAPScene"), 5, "the shop to close");
         }
 
         [Fact]
@@ -616,9 +640,9 @@ namespace Game.Tests
             Save();
 
             StartFresh(data);
-            var rate = WaitFor<RateSceneController>("RateUs");
+            WaitFor<RateSceneController>("RateUs");
             Assert.NotEqual(DateTime.MinValue, GameDataManager.MyGameData.PopupRateTime);
-            rate.OnRateClick();
+            TestGame.Click("RateUs", "Mask/Panel/BtnRate");
             Assert.True(GameDataManager.MyGameData.IsRateUs);
             Assert.NotNull(Application.LastOpenedUrl);
             int diamonds = GameDataManager.MyGameData.Diamond;
@@ -627,7 +651,7 @@ namespace Game.Tests
             Player.Pause(true);
             Player.Pause(false);
             var box = UnityEngine.Object.FindObjectOfType<MessageBox>();
-            box.BtnYes.onClick.Invoke();
+            TestGame.Click(box.BtnYes.gameObject);
             Assert.Equal(diamonds + 5, GameDataManager.MyGameData.Diamond);
             Assert.True(GameDataManager.MyGameData.IsRateReward);
             Player.Pause(true);
@@ -639,14 +663,16 @@ namespace Game.Tests
         public void SupportMailFromTheRatePromptTagsVipPlayers()
         {
             StartPastTutorial();
-            var rate = Open<RateSceneController>("RateUs");
-            rate.OnContactClick();
+            Open<RateSceneController>("RateUs");
+            TestGame.Click("RateUs", "Mask/Panel/BtnContact");
             Assert.StartsWith("mailto:support.android@farmgame.example", Application.LastOpenedUrl);
             Assert.DoesNotContain("%5BVIP%5D", Application.LastOpenedUrl);
             GameDataManager.MyGameData.Pay = true;
-            rate.OnContactClick();
+            TestGame.Click("RateUs", "Mask/Panel/BtnContact");
             Assert.StartsWith("mailto:vip.android@farmgame.example?subject=%5BVIP%5D", Application.LastOpenedUrl);
             Assert.True(GameDataManager.MyGameData.CancelRateUs);
+            TestGame.Click("RateUs", "Mask/Panel/BtnClose");
+            TestGame.RunUntil(() => !IsOpen("RateUs"), 5, "the prompt to close");
         }
 
         [Fact]
