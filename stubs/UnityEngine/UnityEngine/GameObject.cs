@@ -445,8 +445,10 @@ namespace UnityEngine
                 {
                     return go;
                 }
+                // As in Unity, the path below the first (active) object is walked as Transform.Find
+                // walks it, whether or not the objects on it are active.
                 Transform found = go.transform.Find(rest);
-                if (found != null && found.gameObject.activeInHierarchy)
+                if (found != null)
                 {
                     return found.gameObject;
                 }
