@@ -31,7 +31,7 @@ namespace Host
 
         /// <summary>
         /// A shop row: the draggable icon, name, description, "n/limit", price with its currency,
-        /// arrow, New tag, unlock level and charm.
+        /// arrow, New tag, unlock level and charm; the row itself is a button.
         /// </summary>
         private static void StoreButtonPrefab(GameObject go)
         {
@@ -50,6 +50,7 @@ namespace Host
             row.Arrow = Child<Image>(go, "Arrow");
             row.NewTag = Child<Image>(go, "NewTag");
             row.CharmText = Child<Text>(go, "Charm");
+            go.AddComponent<Button>().onClick.AddListener(row.OnClick);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Assets.Farm.Scripts.Controller;
+using JallaRio.Components;
 using JallaRio.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,7 +10,8 @@ namespace Host
 {
     /// <summary>
     /// The prefabs of the social screens: a private chat contact, a leaderboard row, a friend's
-    /// row and the name of the friend who helped with a tree.
+    /// row, a recommended player, a world chat line and the name of the friend who helped with a
+    /// tree.
     /// </summary>
     public static partial class Prefabs
     {
@@ -34,6 +36,47 @@ namespace Host
             row.Light = Child(go, "Light");
             row.RemoveButton = Child(go, "RemoveButton", typeof(Button));
             row.NeedHelpTag = Child(go, "NeedHelpTag");
+            // The row opens the private chat with the friend; its remove button deletes the friend.
+            go.AddComponent<Button>().onClick.AddListener(row.ClickEnterFriendsFarm);
+            row.RemoveButton.GetComponent<Button>().onClick.AddListener(row.RemoveFriend);
+        }
+
+        public const string RecommendItemPath = "Prefabs/AddFriend/RecommendItem";
+
+        /// <summary>
+        /// A recommended player on the add friend screen: name, avatar and level; a tap visits it.
+        /// </summary>
+        private static void RecommendItem(GameObject go)
+        {
+            go.AddComponent<RectTransform>();
+            var item = go.AddComponent<RecommendController>();
+            item.Name = Child<Text>(go, "Name");
+            item.Avatar = Child<Image>(go, "Avatar");
+            item.GoLevel = Child(go, "GoLevel");
+            item.Level = Child<Text>(go, "GoLevel/Level");
+            go.AddComponent<Button>().onClick.AddListener(item.OnClick);
+        }
+
+        public const string ChatLinePath = "Prefabs/Chat/ChatLine";
+
+        /// <summary>
+        /// One line of the world chat: its text, the voice button with its states, the loading
+        /// mark, the retry button of a line that failed to send, and the sender name's underline.
+        /// </summary>
+        private static void ChatLinePrefab(GameObject go)
+        {
+            var rect = go.AddComponent<RectTransform>();
+            var line = go.AddComponent<ChatLine>();
+            line.Rect = rect;
+            line.TextComponent = go.AddComponent<Text>();
+            line.AudioSource = go.GetComponent<AudioSource>();
+            line.BtnPlayVoice = Child<Button>(go, "BtnPlayVoice", typeof(Image));
+            line.NormalState = Child<Image>(go, "BtnPlayVoice/NormalState");
+            line.PlayingState = Child(go, "BtnPlayVoice/PlayingState");
+            line.LoadingState = Child(go, "LoadingState");
+            line.BtnFailed = Child<Button>(go, "BtnFailed", typeof(Image));
+            line.BtnFailed.onClick.AddListener(line.OnFailedClick);
+            Child(go, "Underline", typeof(Image));
         }
 
         /// <summary>As bundle/asset: FruitTreeController loads it so.</summary>
@@ -56,6 +99,7 @@ namespace Host
         private static void RecentContact(GameObject go)
         {
             go.AddComponent<ContactItemController>();
+            go.GetComponent<Button>().onClick.AddListener(go.GetComponent<ContactItemController>().OnClick);
             Children(go,
                 "AvatarGroup/Avatar", typeof(Image),
                 "FacebookAvatarGroup/Avatar", typeof(Image),

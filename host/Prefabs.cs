@@ -25,7 +25,7 @@ namespace Host
             {"Prefabs/Global", go => Components(go, typeof(Global), typeof(TrackingManager), typeof(AudioSource), typeof(AudioManager), typeof(FacebookController), typeof(AchievementManager), typeof(AppsFlyerController), typeof(GameDataManager), typeof(StallManager))},
             {"Prefabs/IAPManager", go => Components(go, typeof(MyIAPManager))},
             // The social screens' rows (Prefabs.Social.cs).
-            {LeaderboardItemPath, LeaderboardItem}, {RecentContactPath, RecentContact}, {RecentContactPath + "/Recent", RecentContact}, {HelperInfoPath, HelperInfo}, {FriendButtonPath, FriendButton},
+            {LeaderboardItemPath, LeaderboardItem}, {RecentContactPath, RecentContact}, {RecentContactPath + "/Recent", RecentContact}, {HelperInfoPath, HelperInfo}, {FriendButtonPath, FriendButton}, {RecommendItemPath, RecommendItem}, {ChatLinePath, ChatLinePrefab},
             // The scene manager Game keeps for its life; the phone's low-memory message goes to its object.
             {"Framework/SceneManager", go => Components(go, typeof(JallaRio.Framework.Manager.SceneManager), typeof(JallaRio.Framework.Manager.MemoryManager))},
             // The message box the loading scene instantiates once (LoadingSceneController.MessageBoxGo).

@@ -28,7 +28,8 @@ namespace Host
         }
 
         /// <summary>
-        /// Add a friend: the search result avatar is Content's first child.
+        /// Add a friend: the search result avatar is Content's first child; the id field with its
+        /// add button, the close button, and the recommended players.
         /// </summary>
         private static void AddFriendScene(GameObject root)
         {
@@ -36,6 +37,12 @@ namespace Host
             var c = root.GetComponent<AddFriendSceneController>();
             Child(root, "Background/Content/SearchResultAvatar", typeof(Image));
             c.Content = Child(root, "Background/Content").transform;
+            c.Background = Child(root, "Background").transform;
+            c.InputFriendID = Child<InputField>(root, "Background/InputFriendID");
+            Child<Button>(root, "Background/BtnAdd").onClick.AddListener(c.OnAddClick);
+            Child<Button>(root, "Background/BtnClose").onClick.AddListener(c.OnCloseClick);
+            c.RecommendContent = Child(root, "Background/Recommend/Viewport/Content").transform;
+            c.RecommendPrefab = Resources.Load<RecommendController>(Prefabs.RecommendItemPath);
         }
 
         /// <summary>
@@ -124,18 +131,47 @@ namespace Host
             Child<InputField>(root, box + "InputBox").placeholder = Child<Text>(root, box + "InputBox/Placeholder");
             Child<Image>(root, "Panel/Contact/Title/ContactListBg").sprite = new Sprite();
             Child<Image>(root, "Panel/Contact/Title/IgnoreListBg").sprite = new Sprite();
+            var c = root.GetComponent<PrivateChatSceneController>();
+            Child<Button>(root, "Panel/Contact/Title/ContactListBg").onClick.AddListener(c.BtnRecentOnClick);
+            Child<Button>(root, "Panel/Contact/Title/IgnoreListBg").onClick.AddListener(c.BtnIgnoreOnClick);
             foreach (string side in new[] {"Me", "You"})
             {
                 Child(root, group + "liaotianneirong/" + side, typeof(PrivateChatOwnAndYourItemController));
             }
+            // The templates are hidden; their copies are shown (ContactItemController).
+            foreach (Transform template in Child(root, group + "liaotianneirong").transform)
+            {
+                template.gameObject.SetActive(false);
+            }
         }
 
         /// <summary>
-        /// The friends panel copies its row prefab for each friend.
+        /// The friends panel copies its row prefab for each friend into its list. Its buttons: the
+        /// panel's own toggle, add, refresh, and the Facebook and in-game tabs (each shown on or
+        /// off); the Facebook invite and login buttons and the first-bind tip wait hidden beside
+        /// the panel until a Facebook page puts them after the rows.
         /// </summary>
         private static void FriendSceneSocial(GameObject root)
         {
-            Child<FriendsUiController>(root, "FriendsUi").FriendButton = Resources.Load<FriendButtonController>(Prefabs.FriendButtonPath);
+            var c = Child<FriendsUiController>(root, "FriendsUi");
+            c.FriendButton = Resources.Load<FriendButtonController>(Prefabs.FriendButtonPath);
+            c.Content = Child<RectTransform>(root, "FriendsUi/Panel/FriendList/Viewport/Content");
+            Child<Button>(root, "FriendsUi/Panel/BtnFriends").onClick.AddListener(c.OnBtnFriendsClick);
+            Child<Button>(root, "FriendsUi/Panel/AddButton").onClick.AddListener(c.OnAddButtonClick);
+            Child<Button>(root, "FriendsUi/Panel/RefreshText/Button").onClick.AddListener(c.OnRefreshButtonClick);
+            Child<Button>(root, "FriendsUi/Panel/FacebookFriendsButtonOn").onClick.AddListener(c.OnFacebookFriendsButtonClick);
+            Child<Button>(root, "FriendsUi/Panel/FacebookFriendsButtonOff").onClick.AddListener(c.OnFacebookFriendsButtonClick);
+            Child<Button>(root, "FriendsUi/Panel/InGameFriendsButtonOn").onClick.AddListener(c.OnCommonFriendsButtonClick);
+            Child<Button>(root, "FriendsUi/Panel/InGameFriendsButtonOff").onClick.AddListener(c.OnCommonFriendsButtonClick);
+            c.FacebookInviteButton = Child<RectTransform>(root, "FriendsUi/FacebookInviteButton", typeof(Button));
+            c.FacebookInviteButton.GetComponent<Button>().onClick.AddListener(c.OnFacebookInviteButtonClick);
+            c.FacebookLoginButton = Child<RectTransform>(root, "FriendsUi/FacebookLoginButton", typeof(Button));
+            c.FacebookLoginButton.GetComponent<Button>().onClick.AddListener(c.OnFacebookLoginButtonClick);
+            c.FirstBindFacebookTip = Child<RectTransform>(root, "FriendsUi/FirstBindFacebookTip");
+            foreach (RectTransform parked in new[] {c.FacebookInviteButton, c.FacebookLoginButton, c.FirstBindFacebookTip})
+            {
+                parked.gameObject.SetActive(false);
+            }
         }
 
         private static void PlaySceneSocial(GameObject root)
@@ -145,6 +181,9 @@ namespace Host
                 "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
                 "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
                 "PlaySceneUi/VisitUi/Top/FriendButton/NeedHelpTag");
+            var friend = Child<AddOrRemoveFriendBtnController>(root, "PlaySceneUi/VisitUi/Top/FriendButton");
+            Child<Button>(root, "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend").onClick.AddListener(friend.OnAddClick);
+            Child<Button>(root, "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend").onClick.AddListener(friend.OnRemoveClick);
         }
     }
 }

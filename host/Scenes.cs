@@ -6,6 +6,7 @@ using JallaRio.Controllers;
 using Language;
 using Assets.Farm.Scripts.Controller;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Host.Hierarchy;
 
@@ -49,12 +50,35 @@ namespace Host
 
         private static void ChatScene(GameObject root)
         {
+            var c = root.GetComponent<ChatSceneController>();
             Children(root,
                 "ChatCanvas", typeof(Canvas),
                 "ChatCanvas/ChatPanel/Background/queren", typeof(Button),
                 "ChatCanvas/ChatPanel/Background/queren/gou");
             // The panel sits in its canvas: hiding chat (ChatSceneController.Hide) hides the canvas.
-            root.GetComponent<ChatSceneController>().ChatPanel = Child<RectTransform>(root, "ChatCanvas/ChatPanel");
+            c.ChatPanel = Child<RectTransform>(root, "ChatCanvas/ChatPanel");
+            c.Background = Child<RectTransform>(root, "ChatCanvas/ChatPanel/Background");
+            // The lines stand in the scroll view's content, three levels below the ScrollRect
+            // (ChatLine passes its taps and drags up to it).
+            c.ScrollView = Child<ScrollRect>(root, "ChatCanvas/ChatPanel/ScrollView");
+            c.ChatPanelMessageContainer = Child<RectTransform>(root, "ChatCanvas/ChatPanel/ScrollView/Viewport/Content", typeof(ScrollViewExtension));
+            c.ScrollView.content = c.ChatPanelMessageContainer;
+            c.ScrollViewExtension = c.ChatPanelMessageContainer.GetComponent<ScrollViewExtension>();
+            c.ChatLinePrefab = Resources.Load<ChatLine>(Prefabs.ChatLinePath);
+            // The send row, shown while the panel is expanded; the voice button records while held.
+            const string row = "ChatCanvas/ChatPanel/SendGroup/";
+            c.IptMessage = Child<InputField>(root, row + "IptMessage");
+            c.BtnSend = Child<Button>(root, row + "BtnSend");
+            c.BtnSend.onClick.AddListener(c.SendMsg);
+            c.BtnVoice = Child<Button>(root, row + "BtnVoice");
+            var voice = Child<EventTrigger>(root, row + "BtnVoice");
+            var press = new EventTrigger.Entry {eventID = EventTriggerType.PointerDown};
+            press.callback.AddListener(e => c.StartRecordVoice());
+            var release = new EventTrigger.Entry {eventID = EventTriggerType.PointerUp};
+            release.callback.AddListener(e => c.EndRecordVoice());
+            voice.triggers.Add(press);
+            voice.triggers.Add(release);
+            Child(root, row.TrimEnd('/')).SetActive(false);
         }
 
         private static void LoadingSence(GameObject root)

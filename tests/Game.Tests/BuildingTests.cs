@@ -215,7 +215,10 @@ namespace Game.Tests
             // Fields and the coop are to buy on the first tab: its badge counts them.
             Assert.Equal(StoreController.Init.CanBeBoughtNumbers[0].ToString(), StoreController.Init.NewImages[0].GetComponentInChildren<Text>().text);
 
+            // A tap on a row (StoreButton.OnClick) buys nothing: a building is bought by its icon.
             int money = GameDataManager.GameData.Money;
+            TestGame.Click(Row(0).gameObject);
+            Assert.Equal(money, GameDataManager.GameData.Money);
             int price = ValuesManager.GetBuildingPrice(0, 3);
             Vector2 tile = FreeTile();
             DropFromShop(0, tile);

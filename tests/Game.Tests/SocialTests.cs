@@ -95,6 +95,16 @@ namespace Game.Tests
             return box != null && box.GetComponentsInChildren<Text>(true).Any(t => t.text != null && t.text.Contains(text));
         }
 
+        /// <summary>
+        /// The chat panel, expanded by the farm's chat switch.
+        /// </summary>
+        private static ChatSceneController OpenChat()
+        {
+            Click("PlaySceneUi/ChatSwitch");
+            Player.Run(0.5f);
+            return ChatSceneController.Current;
+        }
+
         private static IEnumerable<string> ChatLines()
         {
             return ChatSceneController.Current.ChatPanelMessageContainer.GetComponentsInChildren<ChatLine>(true)
@@ -109,9 +119,9 @@ namespace Game.Tests
             string otherId;
             ChatClient other = Other("other-device", "Neighbour", heard, out otherId);
 
-            ChatSceneController chat = ChatSceneController.Current;
+            ChatSceneController chat = OpenChat();
             chat.IptMessage.text = "hello farm";
-            chat.SendMsg();
+            TestGame.Click(chat.BtnSend.gameObject);
             TestGame.RunUntil(() => heard.Count > 0, 20, "the line to reach the other player");
             Assert.Equal("hello farm", heard[0].Message);
             Assert.Equal(me, heard[0].FromPlayerId);
@@ -121,6 +131,15 @@ namespace Game.Tests
             Say(other, 2, new MessageToWorldRequest {Message = "hi there"});
             TestGame.RunUntil(() => ChatLines().Any(l => l.Contains("Neighbour") && l.EndsWith("hi there")), 20, "the other line to show");
             Assert.True(GameDataManager.MyGameData.LastReadMessageTimeStamp > heard[0].Timestamp);
+            // A tap on the line, once shown, is passed on to the scroll view.
+            Player.Frame(1f / 30f);
+            TestGame.Click(LastLine().gameObject);
+
+            // Held, the voice button finds no microphone.
+            var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(chat.BtnVoice.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            Assert.True(Shown("There is no valid microphone device, voice chat is disabled."));
+            UnityEngine.EventSystems.ExecuteEvents.Execute(chat.BtnVoice.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
         }
 
         private static ChatLine LastLine()
@@ -141,19 +160,20 @@ namespace Game.Tests
             var heard = new List<MessagePackage>();
             string otherId;
             Other("other-device", "Neighbour", heard, out otherId);
-            ChatSceneController chat = ChatSceneController.Current;
+            ChatSceneController chat = OpenChat();
+            GameObject send = chat.BtnSend.gameObject;
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
 
             // The default name is sent to rename first, and so is a profane one.
             GameDataManager.MyPlayerData.Name = " player ";
             chat.IptMessage.text = "hello";
-            chat.SendMsg();
+            TestGame.Click(send);
             TestGame.RunUntil(() => ChangeNameState() != null, 20, "the rename screen");
             Assert.Equal("Chat", ChangeNameState());
             scenes.GetScene("ChangeNameTipScene").Close(true);
             TestGame.RunUntil(() => ChangeNameState() == null, 20, "the rename screen to close");
             GameDataManager.MyPlayerData.Name = "shit";
-            chat.SendMsg();
+            TestGame.Click(send);
             TestGame.RunUntil(() => ChangeNameState() != null, 20, "the rename screen");
             Assert.Equal("Profanity", ChangeNameState());
             Assert.Empty(heard);
@@ -161,22 +181,22 @@ namespace Game.Tests
             // Text is cleaned by the filter before it is sent.
             GameDataManager.MyPlayerData.Name = "Farmer";
             chat.IptMessage.text = "  what the shit  ";
-            chat.SendMsg();
+            TestGame.Click(send);
             TestGame.RunUntil(() => heard.Count == 1, 20, "the cleaned line");
             Assert.Equal("what the ****", heard[0].Message);
 
             // A second line within 5 s is refused; after it, the same text within a minute too.
             chat.IptMessage.text = "again";
-            chat.SendMsg();
+            TestGame.Click(send);
             Assert.True(Shown("Please don't send twice in 5 seconds."));
             Assert.Equal("again", chat.IptMessage.text);
             WaitRealSeconds(5.1f);
             chat.IptMessage.text = "what the shit";
-            chat.SendMsg();
+            TestGame.Click(send);
             Assert.True(Shown("Please don't send repeat message in 1 minute."));
-            chat.SendMsg();
+            TestGame.Click(send);
             chat.IptMessage.text = "   ";
-            chat.SendMsg();
+            TestGame.Click(send);
             Assert.True(Shown("Can't send empty message."));
             Player.Run(1);
             Assert.Single(heard);
@@ -189,13 +209,13 @@ namespace Game.Tests
             var heard = new List<MessagePackage>();
             string otherId;
             ChatClient other = Other("other-device", "Neighbour", heard, out otherId);
-            ChatSceneController chat = ChatSceneController.Current;
+            ChatSceneController chat = OpenChat();
 
             // Offline, the line shows the retry button; once back, the retry sends it.
             var mine = GameObject.Find("[ChatClient]").GetComponent<ChatClient>();
             mine.Disconnect();
             chat.IptMessage.text = "lost line";
-            chat.SendMsg();
+            TestGame.Click(chat.BtnSend.gameObject);
             ChatLine line = LastLine();
             TestGame.RunUntil(() => line.BtnFailed.gameObject.activeSelf, 20, "the retry button");
             mine.Connect();
@@ -203,7 +223,7 @@ namespace Game.Tests
             Response login = null;
             Gateway.LoginToChat(false, GameDataManager.MyGameData.LastReadMessageTimeStamp, r => login = r);
             TestGame.RunUntil(() => login != null, 20, "the chat login");
-            line.OnFailedClick();
+            TestGame.Click(line.BtnFailed.gameObject);
             TestGame.RunUntil(() => heard.Count == 1, 20, "the retried line");
             Assert.Equal("lost line", heard[0].Message);
             Assert.False(line.BtnFailed.gameObject.activeSelf);
@@ -247,7 +267,7 @@ namespace Game.Tests
             Assert.Equal("Connection Lost", box.Find("Box/Message").GetComponent<Text>().text);
             Assert.Equal("Retry", box.Find("Box/BtnYes/Text").GetComponent<Text>().text);
 
-            box.Find("Box/BtnYes").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(box.Find("Box/BtnYes").gameObject);
             Player.Run(1);
             TestGame.RunUntil(TestGame.FarmOpen, 60, "the farm to open again");
             Assert.Equal(300, GameDataManager.GameData.Money);
@@ -309,6 +329,25 @@ namespace Game.Tests
             Assert.False(GameDataManager.VisitorMode);
             Assert.Equal(me, GameDataManager.GameData.DataId);
             Assert.False(visit.gameObject.activeSelf);
+
+            // From the add friend screen the recommended farm is visited again; there its owner is
+            // added as a friend, leaving the recommendations, and removed.
+            var scenes = JallaRio.Framework.Game.Current.SceneManager;
+            TestGame.RunUntil(() => scenes.IsActivate("FriendScene"), 20, "the friends panel");
+            Click("PlaySceneUi/BtnFriends");
+            TestGame.Click("FriendScene", "FriendsUi/Panel/AddButton");
+            TestGame.RunUntil(() => scenes.IsActivate("AddFriendScene"), 20, "the add friend screen");
+            var add = (AddFriendSceneController)scenes.GetScene("AddFriendScene");
+            TestGame.Click(add.RecommendContent.GetComponentsInChildren<RecommendController>().Single(r => r.Name.text == "Neighbour").gameObject);
+            const string button = "PlaySceneUi/VisitUi/Top/FriendButton/";
+            Func<string, bool> shown = name => TestGame.FarmOpen() && GameObject.Find("PlayScene").transform.Find(button + name).gameObject.activeInHierarchy;
+            TestGame.RunUntil(() => GameDataManager.VisitorMode && !scenes.IsActivate("VisitorScene") && shown("btn_addFriend"), 30, "the visit");
+            Assert.Equal(otherId, GameDataManager.GameData.DataId);
+            Click(button + "btn_addFriend");
+            TestGame.RunUntil(() => FriendsUiController.IsFriend(otherId) && shown("btn_removeFriend"), 20, "the friend to be added");
+            Assert.DoesNotContain(RecommendManager.Recommends, r => r.Guid == otherId);
+            Click(button + "btn_removeFriend");
+            TestGame.RunUntil(() => !FriendsUiController.IsFriend(otherId) && shown("btn_addFriend"), 20, "the friend to be removed");
         }
 
         /// <summary>A finger taps the screen over a world point, the camera turned to it first.</summary>
@@ -403,7 +442,7 @@ namespace Game.Tests
 
         private static void Click(string path)
         {
-            GameObject.Find("PlayScene").transform.Find(path).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click("PlayScene", path);
         }
 
         [Fact]
@@ -415,7 +454,10 @@ namespace Game.Tests
             // A player met on the way is recommended until it becomes a friend.
             RecommendManager.Add(new RecommendData {Guid = otherId, Name = "Neighbour", Level = 3});
 
-            PlaySceneController.PopupAddFrirndScene();
+            // The friends panel's add button opens the add friend screen.
+            Click("PlaySceneUi/BtnFriends");
+            Assert.True(FriendsUiController.IsExpand);
+            TestGame.Click("FriendScene", "FriendsUi/Panel/AddButton");
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             TestGame.RunUntil(() => scenes.IsActivate("AddFriendScene"), 20, "the add friend screen");
             var add = (AddFriendSceneController)scenes.GetScene("AddFriendScene");
@@ -424,20 +466,24 @@ namespace Game.Tests
             Assert.Equal("3", recommended.Level.text);
 
             add.InputFriendID.text = "nobody";
-            add.OnAddClick();
+            TestGame.Click("AddFriendScene", "Background/BtnAdd");
             TestGame.RunUntil(() => Shown("Invalid ID"), 20, "the invalid id message");
             add.InputFriendID.text = shortId;
-            add.OnAddClick();
+            TestGame.Click("AddFriendScene", "Background/BtnAdd");
             TestGame.RunUntil(() => FriendsUiController.IsFriend(otherId), 20, "the friend to be added");
             Assert.True(Shown("Successfully Added!"));
             Assert.Contains(otherId, Server(st => st.FindPlayer(me).Friends));
             Assert.DoesNotContain(RecommendManager.Recommends, r => r.Guid == otherId);
-            add.OnAddClick();
+            TestGame.Click("AddFriendScene", "Background/BtnAdd");
             TestGame.RunUntil(() => Shown("You have already added this friend"), 20, "the repeat message");
-            add.OnCloseClick();
+            TestGame.Click("AddFriendScene", "Background/BtnClose");
+            TestGame.RunUntil(() => !scenes.IsActivate("AddFriendScene"), 20, "the add friend screen to close");
 
-            // The friend asks for help: its row in the panel shows the badge.
+            // The friend asks for help: the panel closed and opened again shows the badge on its row.
             Server(st => { st.FindPlayer(otherId).HelpItems.Add(new ServerSide::JallaRio.ServiceClient.Models.NeedHelpItem {Guid = "tree"}); return 0; });
+            TestGame.Click("FriendScene", "FriendsUi/Panel/BtnFriends");
+            Assert.False(FriendsUiController.IsExpand);
+            Player.Run(0.5f);
             Click("PlaySceneUi/BtnFriends");
             Assert.True(FriendsUiController.IsExpand);
             TestGame.RunUntil(() => FriendsUiController.NeedHelp(otherId), 20, "the list fetched again");
@@ -445,7 +491,17 @@ namespace Game.Tests
                 .Single(r => r.FriendNameText.text == "Neighbour");
             Assert.True(row.NeedHelpTag.activeSelf);
 
-            row.RemoveFriend();
+            // The row opens the private chat with the friend, closing the panel.
+            TestGame.Click(row.gameObject);
+            TestGame.RunUntil(() => scenes.IsActivate("PrivateChat"), 20, "the private chat");
+            Assert.False(FriendsUiController.IsExpand);
+            Assert.Equal(otherId, Assets.Farm.Scripts.PrivateChat.ContactController.GetInstance().CurrentContactId);
+            TestGame.Click("PrivateChat", "Panel/BtnClose");
+            TestGame.RunUntil(() => !scenes.IsActivate("PrivateChat"), 20, "the chat to close");
+            Player.Run(0.5f);
+
+            Click("PlaySceneUi/BtnFriends");
+            TestGame.Click(row.RemoveButton);
             TestGame.RunUntil(() => !FriendsUiController.IsFriend(otherId), 20, "the friend to be removed");
             Assert.True(Shown("Friend deleted."));
             Assert.DoesNotContain(otherId, Server(st => st.FindPlayer(me).Friends));
@@ -487,7 +543,7 @@ namespace Game.Tests
 
         private static void Tab(string path)
         {
-            NewLeaderBoardSceneController.Instance.transform.Find("Panel/" + path).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(NewLeaderBoardSceneController.Instance.transform.Find("Panel/" + path).gameObject);
             Player.Run(0.5f);
         }
 
@@ -515,7 +571,7 @@ namespace Game.Tests
             Tab("Left/ShipOrder");
 
             top = Rows().First(r => r.Name.text == "Neighbour");
-            top.BtnVisit.onClick.Invoke();
+            TestGame.Click(top.BtnVisit.gameObject);
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             TestGame.RunUntil(() => GameDataManager.VisitorMode && scenes.IsActivate("PlayScene") && !scenes.IsActivate("VisitorScene"), 30, "the visit");
             Assert.Equal(otherId, GameDataManager.GameData.DataId);
@@ -562,7 +618,7 @@ namespace Game.Tests
 
         private static void ClickYes()
         {
-            GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").gameObject);
         }
 
         private static string BindSocial(string id, string socialId)
@@ -617,14 +673,19 @@ namespace Game.Tests
             Farm();
             string friendId = NewNamedPlayer("friend-device", "Neighbour");
             Facebook.Unity.StandInFacebook.AddFriend(BindSocial(friendId, "20000000002"), "Neighbour");
-            FacebookController.Instance.FacebookLogin();
+
+            // Signed out, the panel's Facebook page offers the login, which closes the panel.
+            Click("PlaySceneUi/BtnFriends");
+            TestGame.Click("FriendScene", "FriendsUi/Panel/FacebookFriendsButtonOff");
+            TestGame.Click(FriendsUiController.Instance.FacebookLoginButton.gameObject);
+            Assert.False(FriendsUiController.IsExpand);
             TestGame.RunUntil(() => Dialog() != null, 20, "the reward dialog");
             ClickYes();
             TestGame.RunUntil(() => FriendsUiController.FacebookFriendDatas.Any(f => f.Guid == friendId), 20, "the friends sync");
+            Player.Run(0.5f);
 
             // On the panel's Facebook page the friend shows its picture.
             Click("PlaySceneUi/BtnFriends");
-            FriendsUiController.Instance.OnFacebookFriendsButtonClick();
             FriendButtonController row = null;
             TestGame.RunUntil(() => (row = FriendsUiController.Instance.Content.GetComponentsInChildren<FriendButtonController>()
                 .FirstOrDefault(r => r.FriendNameText.text == "Neighbour")) != null, 20, "the friend's row");
@@ -644,7 +705,7 @@ namespace Game.Tests
             UUNI.Utilities.Debugger.Setup(true);
             try
             {
-                FriendsUiController.Instance.OnFacebookInviteButtonClick();
+                TestGame.Click(invite.gameObject);
             }
             finally
             {
@@ -652,6 +713,10 @@ namespace Game.Tests
                 Application.logMessageReceived -= heard;
             }
             Assert.Contains(log, l => l.EndsWith("Invite Request cancelled"));
+
+            // The in-game page leaves the invite button out.
+            TestGame.Click("FriendScene", "FriendsUi/Panel/InGameFriendsButtonOff");
+            Assert.False(invite.gameObject.activeSelf);
         }
 
         [Fact]
@@ -687,7 +752,7 @@ namespace Game.Tests
 
         private static void Press(Component scene, string path)
         {
-            scene.transform.Find(path).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(scene.transform.Find(path).gameObject);
         }
 
         [Fact]
@@ -721,7 +786,7 @@ namespace Game.Tests
             ContactItemController stranger = chat.transform.Find("Panel/Contact/ContactList/Viewport/Content").GetComponentsInChildren<ContactItemController>()
                 .Single(c => c.ContactGuid == thirdId);
             Assert.Equal("1", stranger.transform.Find("NotReadChat/NewNumber").GetComponent<Text>().text);
-            stranger.OnClick();
+            TestGame.Click(stranger.gameObject);
             Assert.Contains("psst", Bubbles(chat));
 
             Press(chat, "Panel/BtnClose");
@@ -744,6 +809,14 @@ namespace Game.Tests
             TestGame.RunUntil(() => contacts.ContactList.ContainsKey(otherId) && contacts.ContactList.ContainsKey(thirdId), 20, "the private lines");
             var chat = OpenPrivateChat(otherId);
 
+            // With none blocked, the blocked tab shows no conversation; the recent tab brings it back.
+            Press(chat, "Panel/Contact/Title/IgnoreListBg");
+            Assert.Null(contacts.CurrentContactId);
+            Assert.False(chat.transform.Find("Panel/ChatBox/MessageGroup").gameObject.activeSelf);
+            Press(chat, "Panel/Contact/Title/ContactListBg");
+            Assert.Equal(otherId, contacts.CurrentContactId);
+            Assert.Contains("hi farmer", Bubbles(chat));
+
             // Blocked: the contact moves to the blocked list and its lines count as read.
             Press(chat, "Panel/ChatBox/Buttons/IgnoreBtn");
             Assert.True(contacts.IgnoreContactList.ContainsKey(otherId));
@@ -751,7 +824,7 @@ namespace Game.Tests
             TestGame.RunUntil(() => contacts.ContactList.getValue(otherId).ChatList.Count == 2, 20, "the blocked line");
             Assert.Equal(0, contacts.ContactList.getValue(otherId).GetNotReadChatCount());
             Assert.Equal(Assets.Farm.Scripts.PrivateChat.ChatSender.BlackList, contacts.ContactList.getValue(otherId).ChatList[1].Sender);
-            chat.BtnIgnoreOnClick();
+            Press(chat, "Panel/Contact/Title/IgnoreListBg");
             Assert.Equal(otherId, contacts.CurrentContactId);
             Assert.Equal("Unignore", chat.transform.Find("Panel/ChatBox/Buttons/IgnoreBtn/Text").GetComponent<Text>().text);
             Press(chat, "Panel/ChatBox/Buttons/IgnoreBtn");

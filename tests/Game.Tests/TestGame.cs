@@ -76,9 +76,10 @@ namespace Game.Tests
                 FieldInfo field = typeof(StallManager).GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
                 field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
-            // And the tutorial's touch bookkeeping, the shop's state and the clipboard.
+            // And the tutorial's touch bookkeeping, the shop's and the friends panel's state and the clipboard.
             GuideController.GuideNow = false;
             Assets.Farm.Scripts.Controller.StoreController.IsExpand = false;
+            FriendsUiController.IsExpand = false;
             BuildingProperty.Clipboard = null;
             BuildingProperty.GoClipboardList = null;
             // So does the last toast the message box remembers, timed by the old engine's clock.
