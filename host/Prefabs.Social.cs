@@ -66,6 +66,12 @@ namespace Host
         private static void ChatLinePrefab(GameObject go)
         {
             var rect = go.AddComponent<RectTransform>();
+            // The line spans its container's width from the top-left, as tall as its wrapped text.
+            rect.anchorMin = new Vector2(0, 1);
+            rect.anchorMax = Vector2.one;
+            rect.pivot = new Vector2(0, 1);
+            rect.sizeDelta = Vector2.zero;
+            go.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             var line = go.AddComponent<ChatLine>();
             line.Rect = rect;
             line.TextComponent = go.AddComponent<Text>();

@@ -62,6 +62,7 @@ namespace Host
             // (ChatLine passes its taps and drags up to it).
             c.ScrollView = Child<ScrollRect>(root, "ChatCanvas/ChatPanel/ScrollView");
             c.ChatPanelMessageContainer = Child<RectTransform>(root, "ChatCanvas/ChatPanel/ScrollView/Viewport/Content", typeof(ScrollViewExtension));
+            c.ChatPanelMessageContainer.sizeDelta = new Vector2(600, 0);
             c.ScrollView.content = c.ChatPanelMessageContainer;
             c.ScrollViewExtension = c.ChatPanelMessageContainer.GetComponent<ScrollViewExtension>();
             c.ChatLinePrefab = Resources.Load<ChatLine>(Prefabs.ChatLinePath);

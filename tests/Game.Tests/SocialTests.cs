@@ -131,15 +131,18 @@ namespace Game.Tests
             Say(other, 2, new MessageToWorldRequest {Message = "hi there"});
             TestGame.RunUntil(() => ChatLines().Any(l => l.Contains("Neighbour") && l.EndsWith("hi there")), 20, "the other line to show");
             Assert.True(GameDataManager.MyGameData.LastReadMessageTimeStamp > heard[0].Timestamp);
-            // A tap on the line, once shown, is passed on to the scroll view.
-            Player.Frame(1f / 30f);
-            TestGame.Click(LastLine().gameObject);
 
             // Held, the voice button finds no microphone.
             var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
             UnityEngine.EventSystems.ExecuteEvents.Execute(chat.BtnVoice.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
             Assert.True(Shown("There is no valid microphone device, voice chat is disabled."));
             UnityEngine.EventSystems.ExecuteEvents.Execute(chat.BtnVoice.gameObject, press, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+
+            // A tap on the sender's name, where the line begins, opens the private chat with it.
+            Player.Frame(1f / 30f);
+            TestGame.Click(LastLine().gameObject);
+            TestGame.RunUntil(() => JallaRio.Framework.Game.Current.SceneManager.IsActivate("PrivateChat"), 20, "the private chat");
+            Assert.Equal(otherId, Assets.Farm.Scripts.PrivateChat.ContactController.GetInstance().CurrentContactId);
         }
 
         private static ChatLine LastLine()

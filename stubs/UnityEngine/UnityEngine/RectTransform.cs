@@ -88,25 +88,42 @@ namespace UnityEngine
         public Vector2 sizeDelta
         {
             get { return _sizeDelta; }
-            set { _sizeDelta = value; }
+            set { Reshape(ref _sizeDelta, value); }
         }
 
         public Vector2 anchorMin
         {
             get { return _anchorMin; }
-            set { _anchorMin = value; }
+            set { Reshape(ref _anchorMin, value); }
         }
 
         public Vector2 anchorMax
         {
             get { return _anchorMax; }
-            set { _anchorMax = value; }
+            set { Reshape(ref _anchorMax, value); }
         }
 
         public Vector2 pivot
         {
             get { return _pivot; }
             set { _pivot = value; }
+        }
+
+        /// <summary>
+        /// Sets one of the values the rect's size follows; as in Unity, the components of an active
+        /// object hear OnRectTransformDimensionsChange when the size changes.
+        /// </summary>
+        private void Reshape(ref Vector2 field, Vector2 value)
+        {
+            Vector2 before = rect.size;
+            field = value;
+            if (rect.size != before && gameObject != null && gameObject.activeInHierarchy)
+            {
+                foreach (Component component in gameObject.GetComponents<Component>())
+                {
+                    Messages.Send(component, "OnRectTransformDimensionsChange");
+                }
+            }
         }
 
         public Rect rect
@@ -145,14 +162,16 @@ namespace UnityEngine
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             Vector2 parentSize = ParentSize();
+            Vector2 sized = _sizeDelta;
             if (axis == Axis.Horizontal)
             {
-                _sizeDelta.x = size - parentSize.x * (_anchorMax.x - _anchorMin.x);
+                sized.x = size - parentSize.x * (_anchorMax.x - _anchorMin.x);
             }
             else
             {
-                _sizeDelta.y = size - parentSize.y * (_anchorMax.y - _anchorMin.y);
+                sized.y = size - parentSize.y * (_anchorMax.y - _anchorMin.y);
             }
+            Reshape(ref _sizeDelta, sized);
         }
 
         private void GetLocalCorners(Vector3[] fourCornersArray)
