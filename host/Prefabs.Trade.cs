@@ -23,6 +23,8 @@ namespace Host
             var card = go.AddComponent<OrderSynopsis>();
             card.CountDownUi = Child(go, "CountDown");
             card.TearingUi = Child(go, "CountDown/Tearing");
+            // Under the discard countdown: renew the order at once for a diamond.
+            Child<Button>(go, "CountDown/BtnSpeedUp", typeof(Image)).onClick.AddListener(card.SpeedUp);
             go.AddComponent<Button>().onClick.AddListener(card.OnClick);
         }
 

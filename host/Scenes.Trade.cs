@@ -1,4 +1,5 @@
 using Assets.Farm.Scripts;
+using Assets.Farm.Scripts.Config;
 using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.Effects;
 using JallaRio.Controllers;
@@ -23,8 +24,13 @@ namespace Host
         /// </summary>
         private static void PlaySceneTrade(GameObject root)
         {
+            // The box stands at the balloon's home (FireBalloonController.OriginalPosition), where
+            // its flights start and end; the balloon's collider is the size of the balloon.
+            Child(root, "StaticBuildings/FireBalloonBox").transform.localPosition = new Vector3(486.61f, 32f, 530.64f);
             GameObject balloon = Child(root, "StaticBuildings/FireBalloonBox/FireBalloon", typeof(Animator), typeof(BoxCollider), typeof(FireBalloonController));
             balloon.tag = "FireBalloon";
+            balloon.GetComponent<BoxCollider>().size = new Vector3(6, 8, 6);
+            balloon.GetComponent<BoxCollider>().center = new Vector3(0, 4, 0);
             Child(balloon, "Coins");
             // The balloon's state machine: loaded at home, out to trade, back to port, unloaded.
             balloon.GetComponent<Animator>().runtimeAnimatorController = Controller("FireBalloon", "Idle",
@@ -56,6 +62,12 @@ namespace Host
             FixedBuilding(wharf, 201, 38, 89, 4);
             Children(wharf, "matou/BeforeConstruction", "matou/UnderConstruction", "matou/CompleteConstructionConfirm", "matou/Completed");
             wharf.GetComponent<WharfController>().Ship = ship.transform;
+            // The ship lies off the wharf's front corner, in sight of the farm's camera and
+            // clear of the farm's ground (TileHelper's free tiles), at the waterline of its own
+            // reset position (ShipController); its collider is the size of the ship.
+            ship.transform.position = wharf.transform.position + new Vector3(-8, 2.03f, -14);
+            ship.GetComponent<BoxCollider>().size = new Vector3(16, 8, 6);
+            ship.GetComponent<BoxCollider>().center = new Vector3(0, 2, 0);
 
             // The HUD's reward flights: an icon with its amount, as the stall's flying coin.
             var collection = Child<CollectionUIAnimationController>(root, "PlaySceneUi/OwnerUi/CollectionUI");
@@ -98,6 +110,7 @@ namespace Host
             c.BtnSend.onClick.AddListener(c.OnSendClick);
             c.BtnDiscard = Child(root, panel + "/BtnDiscard");
             c.BtnDiscard.GetComponent<Button>().onClick.AddListener(c.OnDiscardClick);
+            Child<Button>(root, panel + "/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
             c.OrderSynopsisPrefabs = Resources.Load<OrderSynopsis>(Prefabs.OrderSynopsisPath);
             c.GoodsItemPrefabs = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
         }
@@ -117,12 +130,27 @@ namespace Host
                 "tisheng/RateText", typeof(Text),
                 "ExtraReward", typeof(Image),
                 "ExtraReward/Text", typeof(Text),
+                "BtnOk", typeof(Image), typeof(Button),
                 "BtnOk/Text", typeof(Text), typeof(LanguageText));
             c.RewardPanel = reward;
             c.BtnOkText = Child<Text>(reward, "BtnOk/Text");
+            Child<Button>(reward, "BtnOk").onClick.AddListener(c.OnConfirmRewardClick);
             c.PanelTransform = Child(root, "Panel/Main").transform;
             c.MainPanel = Child(root, "Panel/Main");
             c.NpcWordsText = Child<Text>(root, "Panel/Main/NpcWords", typeof(Text), typeof(LanguageText));
+            c.TradeButton = Child<Button>(root, "Panel/Main/TradeButton", typeof(Image));
+            c.TradeButton.onClick.AddListener(c.OnSendButtonClick);
+            c.DeleteButton = Child<Button>(root, "Panel/Main/DeleteButton", typeof(Image));
+            c.DeleteButton.onClick.AddListener(c.OnDeleteButtonClick);
+            c.CloseButton = Child<Button>(root, "Panel/Main/CloseButton", typeof(Image));
+            c.CloseButton.onClick.AddListener(c.OnCloseClick);
+            // The needed goods' icon shows their description while held, as the order board's cells.
+            var icon = Child<ExtendButton>(root, "Panel/Main/NeedGoodsIcon", typeof(Image));
+            c.NeedGoodsIconImage = icon.GetComponent<Image>();
+            icon.Pressed = new UnityEngine.Events.UnityEvent();
+            icon.Pressed.AddListener(c.ShowGoodsDetail);
+            icon.Released = new UnityEngine.Events.UnityEvent();
+            icon.Released.AddListener(c.CloseGoodsDetail);
         }
 
         private static void StallScene(GameObject root)
@@ -142,6 +170,15 @@ namespace Host
             c.BasketParenTransform = Child(root, "mask/bg/Scroll/Viewport/Baskets").transform;
             c.StallItemPrefab = Resources.Load<StallItemController>(Prefabs.StallItemPath);
             c.FlyCoinPrefab = Resources.Load<GameObject>(Prefabs.FlyCoinPath);
+            Child<Button>(root, "mask/bg/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
+            Child<Button>(root, "Top/MoneyUi", typeof(Image)).onClick.AddListener(c.OnMoneyClick);
+            Child<Button>(root, "Top/DiamondUi", typeof(Image)).onClick.AddListener(c.OnDiamondClick);
+            // The buttons OnButtonClick tells apart by their names.
+            foreach (string name in new[] { "mask/bg/FriendButton/btn_addFriend", "mask/bg/btn_Visit" })
+            {
+                GameObject go = Child(root, name);
+                go.GetComponent<Button>().onClick.AddListener(() => c.OnButtonClick(go.name));
+            }
         }
 
         private static void SellScene(GameObject root)
@@ -172,6 +209,17 @@ namespace Host
             c.BarnButton = Child(root, "Main/BarnButton").transform;
             c.WarehouseButton = Child(root, "Main/WarehouseButton").transform;
             c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
+            // The tabs: the silo (BarnButton, as the screen greys them) and the barn, by their building ids.
+            Child<Button>(root, "Main/BarnButton").onClick.AddListener(() => c.SelectStock(ItemIds.Building.Silo));
+            Child<Button>(root, "Main/WarehouseButton").onClick.AddListener(() => c.SelectStock(ItemIds.Building.Barn));
+            Child<Button>(root, "Main/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
+            Child<Button>(root, "Sell/btn_sell", typeof(Image)).onClick.AddListener(c.Sell);
+            // The advert toggle with its tick, or in the advert's cooldown the button that skips it.
+            c.PostGroup = Child(root, "Sell/PostGroup", typeof(Image), typeof(Button));
+            c.PostSelected = Child(root, "Sell/PostGroup/PostSelected", typeof(Image));
+            c.PostGroup.GetComponent<Button>().onClick.AddListener(c.OnPostToggle);
+            c.SpeedUpPostGroup = Child(root, "Sell/SpeedUpPostGroup");
+            Child<Button>(root, "Sell/SpeedUpPostGroup/BtnSpeedUp", typeof(Image)).onClick.AddListener(c.OnSpeedUpClick);
         }
 
         private static void BuySomethingScene(GameObject root)
@@ -196,9 +244,29 @@ namespace Host
             c.GoodsItemPrefab = Resources.Load<GoodsItem>(Prefabs.GoodsItemPath);
         }
 
+        /// <summary>
+        /// The price, advert and take-back of an unsold item of the own stall.
+        /// </summary>
+        private static void StallModifyScene(GameObject root)
+        {
+            var c = root.GetComponent<StallModifySceneController>();
+            c.BtnSubPrice = Child<Button>(root, "Bg/BtnSubPrice", typeof(Image));
+            c.BtnSubPrice.onClick.AddListener(c.OnSubPriceClick);
+            c.BtnAddPrice = Child<Button>(root, "Bg/BtnAddPrice", typeof(Image));
+            c.BtnAddPrice.onClick.AddListener(c.OnAddPriceClick);
+            c.PostGroup = Child(root, "Bg/PostGroup", typeof(Image), typeof(Button));
+            c.PostSelected = Child(root, "Bg/PostGroup/PostSelected", typeof(Image));
+            c.PostGroup.GetComponent<Button>().onClick.AddListener(c.OnPostToggle);
+            Child<Button>(root, "Bg/BtnConfirm", typeof(Image)).onClick.AddListener(c.OnConfirmClick);
+            Child<Button>(root, "Bg/BtnDelete", typeof(Image)).onClick.AddListener(c.OnDeleteClick);
+            Child<Button>(root, "Bg/BtnClose", typeof(Image)).onClick.AddListener(c.OnCloseClick);
+        }
+
         private static void PaperScene(GameObject root)
         {
-            root.GetComponent<PaperSceneController>().PaperPrefab = Resources.Load<PaperController>(Prefabs.PaperPath);
+            var c = root.GetComponent<PaperSceneController>();
+            c.PaperPrefab = Resources.Load<PaperController>(Prefabs.PaperPath);
+            Child<Button>(root, "BtnClose", typeof(Image)).onClick.AddListener(c.OnBtnCloseClick);
         }
 
         /// <summary>

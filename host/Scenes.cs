@@ -27,7 +27,7 @@ namespace Host
             {"FriendScene", FriendScene},
             {"ChatScene", ChatScene},
             {"VisitorScene", VisitorScene}, {"AddFriendScene", AddFriendScene}, {"LeaderBoards_new", LeaderBoards_new}, {"PrivateChat", PrivateChat},
-            {"OrderScene", OrderScene}, {"WharfOrder", WharfOrder}, {"StallScene", StallScene}, {"SellScene", SellScene}, {"PaperScene", PaperScene}, {"BuySomethingScene", BuySomethingScene},
+            {"OrderScene", OrderScene}, {"WharfOrder", WharfOrder}, {"StallScene", StallScene}, {"SellScene", SellScene}, {"StallModifyScene", StallModifyScene}, {"PaperScene", PaperScene}, {"BuySomethingScene", BuySomethingScene},
             {"SettingsScene", SettingsScene}, {"ChangeNameTipScene", ChangeNameTipScene}, {"DebugScene", DebugScene},
             {"AchievemenetScene", AchievemenetScene}, {"RouletteScene", RouletteScene}, {"NoticeScene", NoticeScene}, {"ExchangeScene", ExchangeScene}, {"GiftBoxScene", GiftBoxScene}, {"GiftBoxHelpScene", GiftBoxHelpScene}, {"VideoScene", VideoScene}, {"IAPScene", IAPScene}, {"BonusScene", BonusScene},
         };

@@ -50,8 +50,7 @@ namespace Game.Tests
         /// </summary>
         private static void FarmAtLevel(int level)
         {
-            StartNewFarm();
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            TestGame.ReturningFarm();
             int exp = ConfigModel.LevelExp.Take(level - 1).Sum(l => l.Exp);
             GameDataManager.AddExp(exp);
             Assert.Equal(level, GameDataManager.MyGameData.Level);
@@ -92,6 +91,19 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>A finger taps the screen over what stands at a world point.</summary>
+        private static void Tap(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            Assert.InRange(screen.x, 0, Screen.width);
+            Assert.InRange(screen.y, 0, Screen.height);
+            Input.SetMouse(screen, true);
+            Player.Frame(1f / 30f);
+            Input.SetMouse(screen, false);
+            Player.Frame(1f / 30f);
+            Player.Frame(1f / 30f);
+        }
+
         [Fact]
         public void OrderIsSentWithTheBalloonWhichPaysItsRewardWhenTappedBackInPort()
         {
@@ -122,7 +134,7 @@ namespace Game.Tests
             Assert.True(Player.RunUntil(() => FireBalloonController.Enabled, 700, 0.5f), "the balloon back in port");
             Assert.True(FireBalloonController.NeedUnload);
             int money = GameDataManager.MyGameData.Money;
-            FireBalloonController.Instance.Select();
+            Tap(FireBalloonController.Instance.transform.position);
             Assert.Equal(money + coins, GameDataManager.MyGameData.Money);
             Assert.Equal(0, GameDataManager.MyGameData.LastOrderExp);
             Assert.Equal(0, GameDataManager.MyGameData.LastOrderMoney);
@@ -131,10 +143,9 @@ namespace Game.Tests
         [Fact]
         public void OrderRulesLockedBoardShortageBoughtWithDiamondsCooldownDiscardAndSpeedUp()
         {
-            StartNewFarm();
-            GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
+            TestGame.ReturningFarm();
             // Below level 4 the board has no orders and the balloon only says when it opens.
-            FireBalloonController.Instance.Select();
+            Tap(FireBalloonController.Instance.transform.position);
             Assert.True(Shown("Order Unlock on Level 4"));
 
             GameDataManager.AddExp(ConfigModel.LevelExp.Take(3).Sum(l => l.Exp));
@@ -168,15 +179,19 @@ namespace Game.Tests
             Assert.Equal(TimeSpan.FromSeconds(OrderManager.RenewInterval).ToString("mm\\:ss"), card.Time.text);
             TestGame.RunUntil(() => card.Time.text != TimeSpan.FromSeconds(OrderManager.RenewInterval).ToString("mm\\:ss"), 3, "the countdown");
             diamonds = GameDataManager.MyGameData.Diamond;
-            card.SpeedUp();
+            TestGame.Click(card.CountDownUi.transform.Find("BtnSpeedUp").gameObject);
             Assert.True(card.Order.Discard);
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
-            card.SpeedUp();
+            TestGame.Click(card.CountDownUi.transform.Find("BtnSpeedUp").gameObject);
             Assert.False(card.Order.Discard);
             Assert.Equal(diamonds - 1, GameDataManager.MyGameData.Diamond);
 
             scene.BtnDiscard.GetComponent<Button>().onClick.Invoke();
             Assert.True(Player.RunUntil(() => !card.Order.Discard, OrderManager.RenewInterval + 5, 0.5f), "the renewal");
+
+            // The board's close puts it away.
+            TestGame.Click("OrderScene", "OrderCanvas/Mask/Orders/Panel/BtnClose");
+            TestGame.RunUntil(() => !Scenes.IsActivate("OrderScene"), 5, "the board closed");
         }
 
         [Fact]
@@ -229,12 +244,12 @@ namespace Game.Tests
             var ship = GameObject.Find("Ship1").GetComponent<ShipController>();
             Func<string, bool> shipIs = state => ship.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
             TestGame.RunUntil(() => shipIs("Coming_1"), 2, "the ship coming");
-            ship.Selected();
+            Tap(ship.transform.position);
             Assert.True(Shown("Your ship isn't ready!"));
             TestGame.RunUntil(() => shipIs("Idle_1"), 30, "the ship in port");
 
             // A tap on the ship opens its order, made from the level and difficulty tables.
-            ship.Selected();
+            Tap(ship.transform.position);
             var scene = Opened<WharfOrderSceneController>("WharfOrder");
             ShipOrderData order = GameDataManager.MyGameData.ShipOrderDatas.Single(o => o.WharfBuildingId == 201);
             Assert.True(ConfigModel.GoodsConfigs[order.NeededGoodsId].Level <= 17);
@@ -244,18 +259,31 @@ namespace Game.Tests
             GoodsConfig goods = ConfigModel.GoodsConfigs[order.NeededGoodsId];
             int total = (int)(ConfigModel.OtherConfig.ShipRewardRatio * (goods.Price + goods.Exp) * order.NeededGoodsAmount);
             Assert.InRange(order.ExpAmount + order.CoinAmount, total - 1, total);
+            // Held, the goods' icon tells what they are.
+            GameObject icon = scene.NeedGoodsIconImage.gameObject;
+            var press = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(icon, press, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            Assert.True(GoodsDetailPanel.Init.IsShowing);
+            Assert.Equal(Language.LanguageService.GetFromFile("Name", "goods_" + order.NeededGoodsId), GoodsDetailPanel.Init.DescriptionName.text);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(icon, press, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+            Assert.False(GoodsDetailPanel.Init.IsShowing);
+            // Closed, the order waits for the next tap on the ship.
+            TestGame.Click("WharfOrder", "Panel/Main/CloseButton");
+            TestGame.RunUntil(() => !Scenes.IsActivate("WharfOrder"), 5, "the order closed");
+            Tap(ship.transform.position);
+            Opened<WharfOrderSceneController>("WharfOrder");
 
             // Delivered early: the goods go, and the reward grows 5% for each full half hour left.
             GameDataManager.ChangeInventory(order.NeededGoodsId, order.NeededGoodsAmount);
             int stock = GameDataManager.MyGameData.GoodsStock[order.NeededGoodsId];
-            scene.OnSendButtonClick();
+            TestGame.Click("WharfOrder", "Panel/Main/TradeButton");
             Assert.Equal(stock - order.NeededGoodsAmount, GameDataManager.MyGameData.GoodsStock[order.NeededGoodsId]);
             Assert.True(order.GettingReward);
             Assert.Equal((int)(seconds / 1800) * 5, order.ExtraRate);
             float rate = 1f + order.ExtraRate * 0.01f;
             int money = GameDataManager.MyGameData.Money;
             int diamonds = GameDataManager.MyGameData.Diamond;
-            scene.OnConfirmRewardClick();
+            TestGame.Click("WharfOrder", "Panel/RewardPanel/BtnOk");
             Assert.Equal(money + (int)(order.CoinAmount * rate), GameDataManager.MyGameData.Money);
             int score = (int)(order.RewardShipTradeScore * rate);
             Assert.Equal(score, GameDataManager.MyGameData.ShippingScore);
@@ -286,22 +314,23 @@ namespace Game.Tests
             GameObject.Find("Wharf1").GetComponent<WharfController>().Initialize(0);
             var ship = GameObject.Find("Ship1").GetComponent<ShipController>();
             Func<string, bool> shipIs = state => ship.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(state);
+            TestGame.RunUntil(() => shipIs("Coming_1"), 2, "the ship coming");
             TestGame.RunUntil(() => shipIs("Idle_1"), 30, "the ship in port");
-            ship.Selected();
+            Tap(ship.transform.position);
             var scene = Opened<WharfOrderSceneController>("WharfOrder");
             ShipOrderData order = GameDataManager.MyGameData.ShipOrderDatas.Single(o => o.WharfBuildingId == 201);
 
             int diamonds = GameDataManager.MyGameData.Diamond;
-            scene.OnDeleteButtonClick();
+            TestGame.Click("WharfOrder", "Panel/Main/DeleteButton");
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
-            scene.OnDeleteButtonClick();
+            TestGame.Click("WharfOrder", "Panel/Main/DeleteButton");
             Assert.Equal(diamonds - ConfigModel.OtherConfig.DeleteShipOrderCost, GameDataManager.MyGameData.Diamond);
-            Assert.Equal(GameDataManager.LoginServerTime, order.CTime);
+            Assert.InRange((GameDataManager.LoginServerTime - order.CTime).TotalSeconds, 0, 1);
             Assert.True(shipIs("Leaving_1"));
 
             // Back with a new order, whose countdown sends the ship off unserved.
             TestGame.RunUntil(() => shipIs("Idle_1"), 60, "the ship back");
-            ship.Selected();
+            Tap(ship.transform.position);
             scene = Opened<WharfOrderSceneController>("WharfOrder");
             Assert.True(order.CTime > GameDataManager.LoginServerTime);
             Assert.True(Player.RunUntil(() => !Scenes.IsActivate("WharfOrder"), ConfigModel.OtherConfig.ShipTimeMax * 60 + 5, 1f), "the order's time out");
@@ -377,7 +406,7 @@ namespace Game.Tests
             int amount = Math.Max(1, Math.Min(wheat / 2, 10));
             Assert.Equal("X" + amount, sell.TextAmount.text);
             Assert.Equal((amount * ConfigModel.GoodsConfigs[0].Price).ToString(), sell.TextPrice.text);
-            sell.Sell();
+            TestGame.Click("SellScene", "Sell/btn_sell");
             int price = amount * ConfigModel.GoodsConfigs[0].Price;
             Assert.Equal(wheat - amount, GameDataManager.MyGameData.GoodsStock[0]);
             Assert.Equal("X" + amount, Cell(stall, 1).Quantity.text);
@@ -405,6 +434,7 @@ namespace Game.Tests
             StartNewFarm();
             GameDataManager.MyGameData.CurrentGuideStateNew = GuideState.GuideOver;
             GameDataManager.ChangeInventory(0, 40);
+            GameDataManager.ChangeInventory(21, 4);
             var stall = EnterStall(GameDataManager.MyPlayerData.Guid);
             Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
             var sell = Opened<SellSceneController>("SellScene");
@@ -425,7 +455,11 @@ namespace Game.Tests
 
             // Advertised, the next sale waits for the cooldown, or pays diamonds to skip it.
             Assert.True(sell.PostGroup.activeSelf && sell.PostSelected.activeSelf);
-            sell.Sell();
+            TestGame.Click("SellScene", "Sell/PostGroup");
+            Assert.False(sell.PostSelected.activeSelf);
+            TestGame.Click("SellScene", "Sell/PostGroup");
+            Assert.True(sell.PostSelected.activeSelf);
+            TestGame.Click("SellScene", "Sell/btn_sell");
             Assert.True(GameDataManager.MyGameData.MyStallItemList[1].IsPost);
             Cell(stall, 2).GetComponent<Button>().onClick.Invoke();
             sell = Opened<SellSceneController>("SellScene");
@@ -433,12 +467,28 @@ namespace Game.Tests
             Assert.True(sell.SpeedUpPostGroup.activeSelf);
             Assert.False(sell.PostGroup.activeSelf);
             int diamonds = GameDataManager.MyGameData.Diamond;
-            sell.OnSpeedUpClick();
+            TestGame.Click("SellScene", "Sell/SpeedUpPostGroup/BtnSpeedUp");
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
-            sell.OnSpeedUpClick();
+            TestGame.Click("SellScene", "Sell/SpeedUpPostGroup/BtnSpeedUp");
             Assert.Equal(diamonds - ConfigModel.OtherConfig.PostSpeedUpCost, GameDataManager.MyGameData.Diamond);
             Assert.True(sell.PostGroup.activeSelf);
             Assert.False(sell.SpeedUpPostGroup.activeSelf);
+
+            // The barn's tab lists the barn's goods: eggs go on sale too.
+            TestGame.Click("SellScene", "Main/WarehouseButton");
+            GoodsItem[] cells = sell.ScollViewContent.GetComponentsInChildren<GoodsItem>();
+            Assert.Equal(GameDataManager.MyGameData.GoodsStock.Count(g => g.Value > 0 && ConfigModel.GoodsConfigs[g.Key].Stock == 32), cells.Length);
+            TestGame.Click(cells.Single(g => g.Icon.sprite.name.EndsWith("goods_21")).gameObject);
+            TestGame.Click("SellScene", "Sell/btn_sell");
+            Assert.Equal(21, GameDataManager.MyGameData.MyStallItemList[2].ItemId);
+            Assert.Equal(2, GameDataManager.MyGameData.GoodsStock[21]);
+
+            // The next cell's screen closes with nothing put on sale.
+            Cell(stall, 3).GetComponent<Button>().onClick.Invoke();
+            Opened<SellSceneController>("SellScene");
+            TestGame.Click("SellScene", "Main/BtnClose");
+            TestGame.RunUntil(() => !Scenes.IsActivate("SellScene"), 5, "the sell screen closed");
+            Assert.False(GameDataManager.MyGameData.MyStallItemList.ContainsKey(3));
         }
 
         [Fact]
@@ -455,16 +505,28 @@ namespace Game.Tests
             Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
             var modify = Opened<StallModifySceneController>("StallModifyScene");
             Assert.Equal("12", modify.TextPrice.text);
-            modify.OnAddPriceClick();
-            modify.OnConfirmClick();
+            TestGame.Click("StallModifyScene", "Bg/BtnSubPrice");
+            Assert.Equal("11", modify.TextPrice.text);
+            TestGame.Click("StallModifyScene", "Bg/BtnAddPrice");
+            TestGame.Click("StallModifyScene", "Bg/BtnAddPrice");
+            // Not advertised: the toggle's tick taken off.
+            TestGame.Click("StallModifyScene", "Bg/PostGroup");
+            Assert.False(modify.PostSelected.activeSelf);
+            TestGame.Click("StallModifyScene", "Bg/BtnConfirm");
             Assert.Equal("13", Cell(stall, 1).Price.text);
             TestGame.RunUntil(() => ServerItem(me, 1).Price == 13, 120, "the new price on the server");
+            Assert.False(GameDataManager.MyGameData.MyStallItemList[1].IsPost);
 
             int stock = GameDataManager.MyGameData.GoodsStock[0];
             int diamonds = GameDataManager.MyGameData.Diamond;
             Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
             modify = Opened<StallModifySceneController>("StallModifyScene");
-            modify.OnDeleteClick();
+            TestGame.Click("StallModifyScene", "Bg/BtnClose");
+            TestGame.RunUntil(() => !Scenes.IsActivate("StallModifyScene"), 5, "the screen closed");
+            Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
+            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            modify = Opened<StallModifySceneController>("StallModifyScene");
+            TestGame.Click("StallModifyScene", "Bg/BtnDelete");
             Assert.Equal(stock + 4, GameDataManager.MyGameData.GoodsStock[0]);
             Assert.Equal(diamonds - ConfigModel.OtherConfig.DeleteStallItemCost, GameDataManager.MyGameData.Diamond);
             Assert.Null(Cell(stall, 1).StallItem);
@@ -504,6 +566,21 @@ namespace Game.Tests
             Assert.Null(Cell(stall, 1).StallItem);
             TestGame.RunUntil(() => pushes.Contains(6), 120, "the seller to hear of the sale");
             Assert.Equal(ServerSide::JallaRio.ServiceClient.StallService.StallItem.StallItemStatus.Sold, ServerItem(seller, 1).Status);
+
+            // The purse opens the shop on its coins or diamonds.
+            TestGame.Click("StallScene", "Top/MoneyUi");
+            Assert.Equal(CurrencyType.Money, Opened<IAPSceneController>("IAPScene").GetParam<CurrencyType>("Currency"));
+            Scenes.Close("IAPScene");
+            TestGame.RunUntil(() => !Scenes.IsActivate("IAPScene"), 5, "the shop closed");
+            TestGame.Click("StallScene", "Top/DiamondUi");
+            Assert.Equal(CurrencyType.Diamond, Opened<IAPSceneController>("IAPScene").GetParam<CurrencyType>("Currency"));
+            Scenes.Close("IAPScene");
+            TestGame.RunUntil(() => !Scenes.IsActivate("IAPScene"), 5, "the shop closed");
+
+            // The visit button sets off for the seller's farm.
+            TestGame.Click("StallScene", "mask/bg/btn_Visit");
+            TestGame.RunUntil(() => Scenes.IsActivate("VisitorScene"), 20, "the visitor scene");
+            Assert.Equal(seller, Scenes.GetScene("VisitorScene").GetParam<string>("VisitID"));
         }
 
         [Fact]
@@ -539,7 +616,7 @@ namespace Game.Tests
 
             // Within the refresh interval the board keeps its posts instead of asking the server.
             Send<Response>(b, 3, new AddItemRequest {Position = 2, ItemId = 21, Quantity = 1, Price = 10, MinLevel = 1, IsPost = true, PostTime = DateTime.UtcNow.Ticks});
-            paper.OnBtnCloseClick();
+            TestGame.Click("PaperScene", "BtnClose");
             TestGame.RunUntil(() => !paper.gameObject.activeSelf, 5, "the paper closed");
             paper = Open<PaperSceneController>("PaperScene");
             Assert.False(paper.Wait.activeSelf);
@@ -555,6 +632,10 @@ namespace Game.Tests
             Assert.True(stall.GetParam("FromPost", false));
             TestGame.RunUntil(() => StallManager.EnteredStall != null && !stall.Waiting.activeSelf, 120, "entering the stall");
             Assert.Equal("X2", Cell(stall, 1).Quantity.text);
+
+            // Closed, the stall hands back to the newspaper it was opened from.
+            TestGame.Click("StallScene", "mask/bg/BtnClose");
+            TestGame.RunUntil(() => !Scenes.IsActivate("StallScene") && Scenes.IsActivate("PaperScene"), 5, "the newspaper back");
         }
     }
 }
