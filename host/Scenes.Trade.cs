@@ -179,6 +179,10 @@ namespace Host
                 GameObject go = Child(root, name);
                 go.GetComponent<Button>().onClick.AddListener(() => c.OnButtonClick(go.name));
             }
+            // The stall owner's add/remove friend button, as on a visited farm.
+            var friend = Child<AddOrRemoveFriendBtnController>(root, "mask/bg/FriendButton");
+            Child<Button>(root, "mask/bg/FriendButton/btn_addFriend").onClick.AddListener(friend.OnAddClick);
+            Child<Button>(root, "mask/bg/FriendButton/btn_removeFriend").onClick.AddListener(friend.OnRemoveClick);
         }
 
         private static void SellScene(GameObject root)
