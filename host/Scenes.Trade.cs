@@ -179,6 +179,10 @@ namespace Host
                 GameObject go = Child(root, name);
                 go.GetComponent<Button>().onClick.AddListener(() => c.OnButtonClick(go.name));
             }
+            // The opening animation, whose last frame hands the screen back to the script.
+            var open = Controller("StallScene", "Open", new[] {"Open", "0.5"});
+            open.animationClips[0].events = new[] {new AnimationEvent {functionName = "AnimatorEnd", time = 0.5f}};
+            root.AddComponent<Animator>().runtimeAnimatorController = open;
             // The stall owner's add/remove friend button, as on a visited farm.
             var friend = Child<AddOrRemoveFriendBtnController>(root, "mask/bg/FriendButton");
             Child<Button>(root, "mask/bg/FriendButton/btn_addFriend").onClick.AddListener(friend.OnAddClick);

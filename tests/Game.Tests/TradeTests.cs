@@ -396,6 +396,8 @@ namespace Game.Tests
             GameDataManager.ChangeInventory(0, 6);
             int wheat = GameDataManager.MyGameData.GoodsStock[0];
             var stall = EnterStall(me);
+            // The opening animation's last frame turns the animator off.
+            TestGame.RunUntil(() => !stall.GetComponent<Animator>().enabled, 5, "the opening animation to end");
 
             // The empty first cell opens the sell screen on the silo; picking wheat offers half
             // the stock at its worth.

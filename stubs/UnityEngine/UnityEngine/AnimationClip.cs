@@ -5,5 +5,8 @@ namespace UnityEngine
     {
         /// <summary>In seconds; settable in the stand-in so the host can give a clip its length (0 for a blank clip).</summary>
         public float length { get; set; }
+
+        /// <summary>The script methods the clip calls as it plays.</summary>
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
     }
 }

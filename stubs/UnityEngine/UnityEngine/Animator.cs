@@ -16,6 +16,9 @@ namespace UnityEngine
         private string _stateName;
         private float _stateStartTime;
         private float _stateStartNormalizedTime;
+        // The state whose clip events have been raised up to _eventTime (seconds into it).
+        private string _eventState;
+        private float _eventTime;
 
         /// <summary>A blank controller until one is set, as if the scene had assigned one.</summary>
         public RuntimeAnimatorController runtimeAnimatorController
@@ -66,6 +69,7 @@ namespace UnityEngine
                 normalizedTime = stateName == _stateName ? CurrentNormalizedTime() : 0f;
             }
             _stateName = stateName;
+            _eventState = null;
             if (!_playedStates.Contains(stateName))
             {
                 _playedStates.Add(stateName);
@@ -131,6 +135,34 @@ namespace UnityEngine
                 }
             }
             return unchecked((int)~crc);
+        }
+
+        /// <summary>
+        /// Each frame, the current clip's events that the state has passed since the last frame call
+        /// their methods on the object's scripts, as Unity's animation events do.
+        /// </summary>
+        private void Update()
+        {
+            FollowTransitions();
+            AnimationClip clip = _stateName != null ? FindClip(_stateName) : null;
+            if (clip == null)
+            {
+                return;
+            }
+            float time = CurrentNormalizedTime() * StateLength(_stateName);
+            float from = _stateName == _eventState ? _eventTime : float.NegativeInfinity;
+            _eventState = _stateName;
+            _eventTime = time;
+            foreach (AnimationEvent e in clip.events)
+            {
+                if (e.time > from && e.time <= time)
+                {
+                    foreach (Component component in GetComponents<Component>())
+                    {
+                        Messages.Send(component, e.functionName);
+                    }
+                }
+            }
         }
 
         /// <summary>
