@@ -203,7 +203,7 @@ namespace Game.Tests
         public void TheShopShowsEachBuildingsPriceCountAndUnlockAndABuildingIsBoughtByDroppingItsIcon()
         {
             Farm();
-            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Scene("PlaySceneUi/BtnStore").gameObject);
             Player.Run(0.5f, Step);
             Assert.True(StoreController.IsExpand);
             int limit, level;
@@ -229,7 +229,7 @@ namespace Game.Tests
 
             // A drop on a taken tile is undone: nothing paid, the shop opens again.
             Player.Run(0.5f, Step);
-            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Scene("PlaySceneUi/BtnStore").gameObject);
             Player.Run(0.5f, Step);
             DropFromShop(0, tile);
             Assert.True(Shown("You can't build here."));
@@ -240,7 +240,7 @@ namespace Game.Tests
 
         private static void ClickYes()
         {
-            GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(GameObject.Find("[MessageBox]").transform.Find("Box/BtnYes").gameObject);
         }
 
         [Fact]
@@ -250,7 +250,7 @@ namespace Game.Tests
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
             var fields = BuildingManager.GetBuildings(0);
             Vector2 tile = fields[0].TilePosition;
-            Scene("PlaySceneUi/BtnEdit").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Scene("PlaySceneUi/BtnEdit").gameObject);
             TestGame.RunUntil(() => scenes.IsActivate("EditScene"), 10, "edit mode");
             Assert.Equal(GameMode.Edit, GameDataManager.GameMode);
 
@@ -343,9 +343,9 @@ namespace Game.Tests
         public void FencesBoughtSideBySideJoinIntoOneRun()
         {
             Farm(null, d => GameDataManager.AddExp(70, 0));
-            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Scene("PlaySceneUi/BtnStore").gameObject);
             Player.Run(0.3f, Step);
-            StoreController.Init.Tabs[4].onClick.Invoke();
+            TestGame.Click(StoreController.Init.Tabs[4].gameObject);
             Player.Run(0.3f, Step);
             int money = GameDataManager.GameData.Money;
             Vector2 middle = FreeTile();
@@ -512,8 +512,8 @@ namespace Game.Tests
             Button rotate = SectorMenuController.Instance.RotationButton;
             Assert.True(rotate.enabled);
             int turned = (field.RotationY + 180) % 360;
-            rotate.onClick.Invoke();
-            rotate.onClick.Invoke();
+            TestGame.Click(rotate.gameObject);
+            TestGame.Click(rotate.gameObject);
             Assert.Equal(turned, field.RotationY);
             Assert.Equal(turned, field.transform.eulerAngles.y, 1);
             // A tap beside it fastens it there.
@@ -526,9 +526,9 @@ namespace Game.Tests
         public void ADecorationsToolSweptOverItStoresItOffTheMap()
         {
             Farm(null, d => GameDataManager.AddExp(70, 0));
-            Scene("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Scene("PlaySceneUi/BtnStore").gameObject);
             Player.Run(0.3f, Step);
-            StoreController.Init.Tabs[4].onClick.Invoke();
+            TestGame.Click(StoreController.Init.Tabs[4].gameObject);
             Player.Run(0.3f, Step);
             Vector2 tile = FreeTile();
             DropFromShop(38, tile);

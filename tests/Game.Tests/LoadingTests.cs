@@ -89,7 +89,7 @@ namespace Game.Tests
 
         private static void ClickYes()
         {
-            MessageBox.BtnYes.onClick.Invoke();
+            TestGame.Click(MessageBox.BtnYes.gameObject);
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace Game.Tests
             Tap(at[1]);
             Drag(Icon(1), at[1]);
             var buy = Popup<BuySthSceneController>("BuySomethingScene");
-            buy.BtnOk.onClick.Invoke();
+            TestGame.Click(buy.BtnOk.gameObject);
             Player.Run(0.5f);
             Assert.Equal(1, fields[1].State);
             Assert.Equal(0, GameDataManager.GameData.GoodsStock[1]);
@@ -194,10 +194,10 @@ namespace Game.Tests
             Assert.Equal((capacity + 25).ToString(), storage.CapacityNextLevel.text);
 
             // Level 1 takes one plank, bolt and adhesive, none in the barn: buy them (5 diamonds each).
-            storage.transform.Find("Bg/Upgrade/BtnUpgrade").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(storage.transform.Find("Bg/Upgrade/BtnUpgrade").gameObject);
             var buy = Popup<BuySthSceneController>("BuySomethingScene");
             Assert.Equal("15", buy.Price.text);
-            buy.BtnOk.onClick.Invoke();
+            TestGame.Click(buy.BtnOk.gameObject);
             Player.Run(0.2f);
             Assert.Equal(1, GameDataManager.GameData.SiloLevel);
             Assert.Equal(capacity + 25, ValuesManager.GetCapacity(true));
@@ -240,7 +240,7 @@ namespace Game.Tests
             LookAt(block.transform.position);
             Tap(block.transform.position + Vector3.up);
             var reclaim = Popup<ReclaimBlockSceneController>("ReclaimBlockScene");
-            reclaim.transform.Find("Bg/BtnOk").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(reclaim.transform.Find("Bg/BtnOk").gameObject);
             Player.Run(0.5f);
             Assert.True(GameDataManager.GameData.NewBlockList[block.Index]);
             Assert.All(ConfigModel.OtherConfig.ExpandMaterial, t => Assert.Equal(0, GameDataManager.GameData.GoodsStock[t]));
@@ -391,7 +391,7 @@ namespace Game.Tests
             Assert.Equal(new[] {26}, data.PIDs);
             int feed = GameDataManager.GameData.GoodsStock[26];
             int exp = TestGame.TotalExp();
-            mill.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(mill.ProductCompletedList[0].gameObject);
             Player.Run(3f);
             Assert.Equal(feed + 3, GameDataManager.GameData.GoodsStock[26]);
             Assert.Equal(exp + ConfigModel.GoodsConfigs[26].Exp, TestGame.TotalExp());
@@ -416,7 +416,7 @@ namespace Game.Tests
             Assert.Equal(diamonds - 5, GameDataManager.GameData.Diamond);
             // Now the missing wheat and corn are bought with diamonds.
             Drag(Icon(26, ButtonType.Formula), at);
-            Popup<BuySthSceneController>("BuySomethingScene").BtnOk.onClick.Invoke();
+            TestGame.Click(Popup<BuySthSceneController>("BuySomethingScene").BtnOk.gameObject);
             Player.Run(0.5f);
             Assert.Equal(new[] {26, 26, 26}, data.PIDs);
 
@@ -543,7 +543,7 @@ namespace Game.Tests
             Tap(at);
             var unlock = Popup<UnlockNewModSceneController>("UnlockNewModScene");
             Assert.Equal("2000", unlock.Cost.text);
-            unlock.transform.Find("Panel/BtnUnlock").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(unlock.transform.Find("Panel/BtnUnlock").gameObject);
             Assert.Equal(money - 2000, GameDataManager.GameData.Money);
             Assert.Equal(MineState.UnderConstruction, GameDataManager.GameData.MineralsData.State);
             Player.Run(1f);
@@ -570,7 +570,7 @@ namespace Game.Tests
             var ores = finds.Where(id => id != 0).Distinct().ToDictionary(id => id, id => GameDataManager.GameData.GoodsStock[id]);
             for (int i = 0; i < 2; i++)
             {
-                mine.ProductCompletedList[0].GetComponent<Button>().onClick.Invoke();
+                TestGame.Click(mine.ProductCompletedList[0].gameObject);
                 Player.Run(3f);
             }
             Assert.Empty(GameDataManager.GameData.MineralsData.GoodsIds);
@@ -609,11 +609,11 @@ namespace Game.Tests
             int award = GameDataManager.GameData.TreasureIDs.Single();
             int stock = GameDataManager.GameData.GoodsStock[award];
             Assert.True(treasure.btn_fullbox.activeSelf);
-            treasure.btn_fullbox.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(treasure.btn_fullbox.gameObject);
             Assert.Equal(stock + 3, GameDataManager.GameData.GoodsStock[award]);
             Assert.Empty(GameDataManager.GameData.TreasureIDs);
             Assert.True(treasure.Open.gameObject.activeSelf);
-            treasure.Open.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(treasure.Open.gameObject);
             Assert.False(treasure.Open.gameObject.activeSelf);
             Assert.True(treasure.btn_box.activeSelf);
         }
@@ -632,9 +632,9 @@ namespace Game.Tests
         private static BuildingProperty Buy(int tab, int id, Vector2 tile)
         {
             LookAt(TileHelper.TileToPosition(tile, new Point(1, 1), false, 0));
-            GameObject.Find("PlayScene").transform.Find("PlaySceneUi/BtnStore").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(GameObject.Find("PlayScene").transform.Find("PlaySceneUi/BtnStore").gameObject);
             Player.Run(0.5f);
-            StoreController.Init.Tabs[tab].onClick.Invoke();
+            TestGame.Click(StoreController.Init.Tabs[tab].gameObject);
             Player.Run(0.5f);
             var icon = GameObject.Find("PlayScene").GetComponentsInChildren<StoreButton>(true).First(b => b.ID == id).icon;
             Vector2 target = Camera.main.WorldToScreenPoint(TileHelper.TileToPosition(tile, new Point(1, 1), false, 0));

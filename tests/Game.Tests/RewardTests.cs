@@ -456,16 +456,16 @@ namespace Game.Tests
             var exchange = card.Find("btn_exchange").GetComponent<Button>();
 
             // Short of points: two taps, then the refusal.
-            exchange.onClick.Invoke();
+            TestGame.Click(exchange.gameObject);
             Assert.Contains("Tap again to confirm", Tips());
-            exchange.onClick.Invoke();
+            TestGame.Click(exchange.gameObject);
             Assert.Contains("Not enough balance.", Tips());
             Assert.False(IsOpen("ExchangeScene"));
 
             // Signing at friends' trees adds points as BuildingProperty does.
             GameDataManager.MyGameData.SignPoint += 9;
-            exchange.onClick.Invoke();
-            exchange.onClick.Invoke();
+            TestGame.Click(exchange.gameObject);
+            TestGame.Click(exchange.gameObject);
             WaitFor<ExchangeSceneController>("ExchangeScene");
             Assert.Equal(2, GameDataManager.MyGameData.SignPoint);
             Assert.Equal(diamonds + 7, GameDataManager.MyGameData.Diamond);
@@ -488,11 +488,11 @@ namespace Game.Tests
             Player.Run(3f);
             Transform entry = PlaySceneController.Instance.transform.Find("PlaySceneUi/ButtonContent/btn_videoAd");
             Assert.True(entry.gameObject.activeSelf);
-            entry.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(entry.gameObject);
             var video = WaitFor<VideoAdSceneController>("VideoScene");
             Assert.True(Part(video, "Root/Info/WillGetRewards").gameObject.activeSelf);
 
-            Part(video, "Root/BtnPlay").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Part(video, "Root/BtnPlay").gameObject);
             TestGame.RunUntil(() => GameDataManager.MyGameData.VideoAdReward != null, 10, "the ad to finish");
             Player.Run(0.2f);
             RewardItem reward = GameDataManager.MyGameData.VideoAdReward;
@@ -502,7 +502,7 @@ namespace Game.Tests
             int money = GameDataManager.MyGameData.Money;
             int diamonds = GameDataManager.MyGameData.Diamond;
 
-            Part(video, "Root/BtnPlay").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Part(video, "Root/BtnPlay").gameObject);
             Player.Run(3f);
             Assert.Null(GameDataManager.MyGameData.VideoAdReward);
             Assert.Equal(money + (reward.Id == 1 ? reward.Amount : 0), GameDataManager.MyGameData.Money);
@@ -516,7 +516,7 @@ namespace Game.Tests
             GameDataManager.MyGameData.VideoAdReward = new RewardItem { Type = 100, Id = 2, Amount = 3 };
             int diamonds = GameDataManager.MyGameData.Diamond;
             var video = Open<VideoAdSceneController>("VideoScene");
-            Part(video, "Root/BtnClose").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Part(video, "Root/BtnClose").gameObject);
             Player.Run(3f);
             Assert.Equal(diamonds + 3, GameDataManager.MyGameData.Diamond);
             Assert.False(IsOpen("VideoScene"));
@@ -528,7 +528,7 @@ namespace Game.Tests
             video = Open<VideoAdSceneController>("VideoScene");
             Assert.True(Part(video, "Root/Info/Message").gameObject.activeSelf);
             Assert.False(Part(video, "Root/BtnPlay/Play").gameObject.activeSelf);
-            Part(video, "Root/BtnPlay").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Part(video, "Root/BtnPlay").gameObject);
             Player.Run(1f);
             Assert.False(IsOpen("VideoScene"));
             Assert.Null(GameDataManager.MyGameData.VideoAdReward);
@@ -625,10 +625,10 @@ namespace Game.Tests
             int wheat = GameDataManager.MyGameData.GoodsStock[0];
 
             var buy = card.Find("btn_buy").GetComponent<Button>();
-            buy.onClick.Invoke();
+            TestGame.Click(buy.gameObject);
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
             StandInStore.ApproveNextPurchase();
-            buy.onClick.Invoke();
+            TestGame.Click(buy.gameObject);
             Assert.Equal(diamonds + 150, GameDataManager.MyGameData.Diamond);
             Assert.Equal(wheat + 5, GameDataManager.MyGameData.GoodsStock[0]);
             Assert.Equal(2, GameDataManager.MyGameData.DecorationStorage.Single(d => d.ID == 42).StorageCount);

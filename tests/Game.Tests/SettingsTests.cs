@@ -294,7 +294,7 @@ namespace Game.Tests
                 Find(rename, "Mask/Content/Horse/Dialog").GetComponent<Text>().text);
 
             const string box = "Mask/Content/NameBox";
-            Find(rename, box + "/AvatarGroup/Frame").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Find(rename, box + "/AvatarGroup/Frame").gameObject);
             PickAvatar(rename, box + "/AvatarGroup/AvatarSelector", "3");
             Assert.Equal("3", Find(rename, box + "/AvatarGroup/Avatar").GetComponent<Image>().sprite.name);
             // Picking alone sends nothing.
@@ -302,11 +302,11 @@ namespace Game.Tests
 
             var input = Find(rename, box + "/InputName").GetComponent<InputField>();
             input.text = "ab";
-            Find(rename, box + "/ConfirmButton").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Find(rename, box + "/ConfirmButton").gameObject);
             Assert.Contains("Please enter a valid name, between 3 and 20 length.", Toasts());
 
             input.text = "Meadow Farm";
-            Find(rename, box + "/ConfirmButton").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Find(rename, box + "/ConfirmButton").gameObject);
             TestGame.RunUntil(() => !IsOpen("ChangeNameTipScene"), 20, "the screen to close");
             Assert.Equal("Meadow Farm", GameDataManager.MyPlayerData.Name);
             Assert.Equal(3, GameDataManager.MyGameData.Avatar);
@@ -352,7 +352,7 @@ namespace Game.Tests
             // Pony takes taps once its bubble has opened.
             Player.Run(1.5f);
 
-            PlayObject("PlaySceneUi/GuidePony").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(PlayObject("PlaySceneUi/GuidePony").gameObject);
             TestGame.RunUntil(() => GameDataManager.MyGameData.CurrentGuideStateNew == GuideState.HarvestThreeWheatPony, 10, "the wheat step");
             Assert.Equal("The wheat is ripe! Tap a field to harvest it!", PonySays());
             Assert.True(PlayObject("PlaySceneUi/GuideUi/Arrow/Field").activeInHierarchy);
@@ -664,7 +664,7 @@ namespace Game.Tests
         private static void ClickPony()
         {
             Player.Run(2f);
-            PlayObject("PlaySceneUi/GuidePony").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(PlayObject("PlaySceneUi/GuidePony").gameObject);
         }
 
         /// <summary>
@@ -706,7 +706,7 @@ namespace Game.Tests
             GameObject store = GuideController.GetInstance().BtnStore;
             Assert.Equal("CanvasGuideUi", store.transform.parent.name);
             Assert.True(PlayObject("PlaySceneUi/GuideUi/Arrow/Buy").activeInHierarchy);
-            store.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(store.gameObject);
             Until(GuideState.BuyThreeFieldFingerAnim);
             Player.Run(1f);
 
@@ -792,7 +792,7 @@ namespace Game.Tests
             Until(pony);
             ClickPony();
             Until(pony + 10);
-            GuideController.GetInstance().BtnStore.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(GuideController.GetInstance().BtnStore.gameObject);
             Until(pony + 20);
             Player.Run(1f);
             DropOnSpot(spot);
@@ -897,11 +897,11 @@ namespace Game.Tests
             panel.GetComponentsInChildren<OrderSynopsis>().Single(o => o.transform.parent == panel).OnClick();
             Until(GuideState.OpenOrderSystemShowOrderDetail);
             Player.Run(1f);
-            panel.Find("FingerAnimDesc").GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(panel.Find("FingerAnimDesc").gameObject);
             Until(GuideState.OpenOrderSystemSendOrder);
             Player.Run(1f);
             int wheat = GameDataManager.GameData.GoodsStock[0];
-            orders.BtnSend.onClick.Invoke();
+            TestGame.Click(orders.BtnSend.gameObject);
             Assert.Equal(wheat - 2, GameDataManager.GameData.GoodsStock[0]);
 
             // Pony's closing tip, then the tutorial is over and offers Facebook.

@@ -120,7 +120,7 @@ namespace Game.Tests
             var scene = Open<OrderSceneController>("OrderScene");
             OrderSynopsis card = scene.SelectedOrderSynopsis;
             Assert.Same(order, card.Order);
-            scene.BtnSend.onClick.Invoke();
+            TestGame.Click(scene.BtnSend.gameObject);
 
             // The goods leave the barn, the balloon takes the reward, the board closes and the card
             // gets a new order.
@@ -156,26 +156,27 @@ namespace Game.Tests
             // Short of goods (the level gifts may cover a small order, so the barn is emptied of
             // them): they are bought with diamonds, then the order leaves.
             Stock(goods.ToDictionary(g => g.Key, g => -GameDataManager.MyGameData.GoodsStock[g.Key]));
-            scene.BtnSend.onClick.Invoke();
+            TestGame.Click(scene.BtnSend.gameObject);
             var buy = Opened<BuySthSceneController>("BuySomethingScene");
             int cost = Mathf.CeilToInt(goods.Sum(g => ConfigModel.GoodsConfigs[g.Key].Diamond * (g.Value - GameDataManager.MyGameData.GoodsStock[g.Key])));
             int diamonds = GameDataManager.MyGameData.Diamond;
-            buy.BtnOk.onClick.Invoke();
+            TestGame.Click(buy.BtnOk.gameObject);
             Assert.Equal(diamonds - cost, GameDataManager.MyGameData.Diamond);
             Assert.Equal(coins, GameDataManager.MyGameData.LastOrderMoney);
             TestGame.RunUntil(() => !Scenes.IsActivate("OrderScene") && !scene.SelectedOrderSynopsis.WaitForRenew, 5, "the board to close and the card renewed");
 
             // While the balloon is away no other order leaves.
             scene = Open<OrderSceneController>("OrderScene");
-            scene.BtnSend.onClick.Invoke();
+            TestGame.Click(scene.BtnSend.gameObject);
             Assert.True(Shown("Fire balloon is not ready yet."));
 
             // A discarded card counts down to its renewal, or is renewed at once for a diamond
             // on the second tap.
             OrderSynopsis card = scene.SelectedOrderSynopsis;
-            scene.BtnDiscard.GetComponent<Button>().onClick.Invoke();
+            DateTime discarded = GameDataManager.LoginServerTime;
+            TestGame.Click(scene.BtnDiscard.gameObject);
             Assert.True(card.Order.Discard);
-            Assert.Equal(GameDataManager.LoginServerTime, card.Order.DiscardTime);
+            Assert.Equal(discarded, card.Order.DiscardTime);
             Assert.Equal(TimeSpan.FromSeconds(OrderManager.RenewInterval).ToString("mm\\:ss"), card.Time.text);
             TestGame.RunUntil(() => card.Time.text != TimeSpan.FromSeconds(OrderManager.RenewInterval).ToString("mm\\:ss"), 3, "the countdown");
             diamonds = GameDataManager.MyGameData.Diamond;
@@ -186,7 +187,7 @@ namespace Game.Tests
             Assert.False(card.Order.Discard);
             Assert.Equal(diamonds - 1, GameDataManager.MyGameData.Diamond);
 
-            scene.BtnDiscard.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(scene.BtnDiscard.gameObject);
             Assert.True(Player.RunUntil(() => !card.Order.Discard, OrderManager.RenewInterval + 5, 0.5f), "the renewal");
 
             // The board's close puts it away.
@@ -401,10 +402,10 @@ namespace Game.Tests
 
             // The empty first cell opens the sell screen on the silo; picking wheat offers half
             // the stock at its worth.
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             var sell = Opened<SellSceneController>("SellScene");
             GoodsItem cell = sell.ScollViewContent.GetComponentsInChildren<GoodsItem>().First(g => g.Amount2.text == wheat.ToString());
-            cell.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(cell.gameObject);
             int amount = Math.Max(1, Math.Min(wheat / 2, 10));
             Assert.Equal("X" + amount, sell.TextAmount.text);
             Assert.Equal((amount * ConfigModel.GoodsConfigs[0].Price).ToString(), sell.TextPrice.text);
@@ -423,7 +424,7 @@ namespace Game.Tests
 
             // Tapping the sold cell collects its coins and empties it.
             int money = GameDataManager.MyGameData.Money;
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             Assert.Equal(money + price, GameDataManager.MyGameData.Money);
             Assert.Null(Cell(stall, 1).StallItem);
             Assert.False(GameDataManager.MyGameData.MyStallItemList.ContainsKey(1));
@@ -438,9 +439,9 @@ namespace Game.Tests
             GameDataManager.ChangeInventory(0, 40);
             GameDataManager.ChangeInventory(21, 4);
             var stall = EnterStall(GameDataManager.MyPlayerData.Guid);
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             var sell = Opened<SellSceneController>("SellScene");
-            sell.ScollViewContent.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(sell.ScollViewContent.GetChild(0).gameObject);
             Assert.Equal("X10", sell.TextAmount.text);
 
             // Holding a button repeats it faster and faster, up to the limit: 3.6 times the worth.
@@ -463,9 +464,9 @@ namespace Game.Tests
             Assert.True(sell.PostSelected.activeSelf);
             TestGame.Click("SellScene", "Sell/btn_sell");
             Assert.True(GameDataManager.MyGameData.MyStallItemList[1].IsPost);
-            Cell(stall, 2).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 2).gameObject);
             sell = Opened<SellSceneController>("SellScene");
-            sell.ScollViewContent.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(sell.ScollViewContent.GetChild(0).gameObject);
             Assert.True(sell.SpeedUpPostGroup.activeSelf);
             Assert.False(sell.PostGroup.activeSelf);
             int diamonds = GameDataManager.MyGameData.Diamond;
@@ -486,7 +487,7 @@ namespace Game.Tests
             Assert.Equal(2, GameDataManager.MyGameData.GoodsStock[21]);
 
             // The next cell's screen closes with nothing put on sale.
-            Cell(stall, 3).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 3).gameObject);
             Opened<SellSceneController>("SellScene");
             TestGame.Click("SellScene", "Main/BtnClose");
             TestGame.RunUntil(() => !Scenes.IsActivate("SellScene"), 5, "the sell screen closed");
@@ -504,7 +505,7 @@ namespace Game.Tests
             StallManager.AddItemToStall(1, 0, 4, 12, 1, false);
             TestGame.RunUntil(() => ServerItem(me, 1) != null, 120, "the item on the server");
 
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             var modify = Opened<StallModifySceneController>("StallModifyScene");
             Assert.Equal("12", modify.TextPrice.text);
             TestGame.Click("StallModifyScene", "Bg/BtnSubPrice");
@@ -521,12 +522,12 @@ namespace Game.Tests
 
             int stock = GameDataManager.MyGameData.GoodsStock[0];
             int diamonds = GameDataManager.MyGameData.Diamond;
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             modify = Opened<StallModifySceneController>("StallModifyScene");
             TestGame.Click("StallModifyScene", "Bg/BtnClose");
             TestGame.RunUntil(() => !Scenes.IsActivate("StallModifyScene"), 5, "the screen closed");
             Assert.Equal(diamonds, GameDataManager.MyGameData.Diamond);
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             modify = Opened<StallModifySceneController>("StallModifyScene");
             TestGame.Click("StallModifyScene", "Bg/BtnDelete");
             Assert.Equal(stock + 4, GameDataManager.MyGameData.GoodsStock[0]);
@@ -553,16 +554,16 @@ namespace Game.Tests
             int money = GameDataManager.MyGameData.Money;
 
             // Too dear for the purse, or no room in the barn: nothing is bought.
-            Cell(stall, 2).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 2).gameObject);
             Assert.True(Shown("Not enough coins"));
             int room = ValuesManager.GetCapacity(false) - GameDataManager.MyGameData.BarnUsed;
             GameDataManager.ChangeInventory(22, room - 2);
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             Assert.True(Shown("You need upgrade your barn."));
             GameDataManager.ChangeInventory(22, -(room - 2));
 
             int eggs = GameDataManager.MyGameData.GoodsStock[21];
-            Cell(stall, 1).GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(Cell(stall, 1).gameObject);
             TestGame.RunUntil(() => GameDataManager.MyGameData.GoodsStock[21] == eggs + 3, 120, "the eggs bought");
             Assert.Equal(money - 30, GameDataManager.MyGameData.Money);
             Assert.Null(Cell(stall, 1).StallItem);
@@ -627,7 +628,7 @@ namespace Game.Tests
 
             // A post opens its seller's stall.
             PaperItemController post = paper.PaperParentTransform.GetComponentsInChildren<PaperItemController>().Single(p => p.PostItem.PlayerId == second);
-            post.GetComponent<Button>().onClick.Invoke();
+            TestGame.Click(post.gameObject);
             var stall = Opened<StallSceneController>("StallScene");
             Assert.False(Scenes.IsActivate("PaperScene"));
             Assert.Equal(second, StallSceneController.StallId);
