@@ -894,7 +894,7 @@ namespace Game.Tests
             var orders = (OrderSceneController)JallaRio.Framework.Game.Current.SceneManager.GetScene("OrderScene");
             Transform panel = orders.OrderPanelTransform;
             Assert.Equal("One order can be sent right now! Tap it to see it!", panel.Find("FingerAnimDesc/miaosu").GetComponent<Text>().text);
-            panel.GetComponentsInChildren<OrderSynopsis>().Single(o => o.transform.parent == panel).OnClick();
+            TestGame.Click(panel.GetComponentsInChildren<OrderSynopsis>().Single(o => o.transform.parent == panel).gameObject);
             Until(GuideState.OpenOrderSystemShowOrderDetail);
             Player.Run(1f);
             TestGame.Click(panel.Find("FingerAnimDesc").gameObject);
