@@ -174,16 +174,21 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// Another player's add/remove friend button (a visited farm's, a stall's): its two buttons
+        /// joined, and its help tag.
+        /// </summary>
+        private static void AddOrRemoveFriend(GameObject root, string path)
+        {
+            Children(root, path + "/btn_addFriend", typeof(Image), typeof(Button), path + "/btn_removeFriend", typeof(Image), typeof(Button), path + "/NeedHelpTag");
+            var friend = Child<AddOrRemoveFriendBtnController>(root, path);
+            Child<Button>(root, path + "/btn_addFriend").onClick.AddListener(friend.OnAddClick);
+            Child<Button>(root, path + "/btn_removeFriend").onClick.AddListener(friend.OnRemoveClick);
+        }
+
         private static void PlaySceneSocial(GameObject root)
         {
-            Children(root,
-                "PlaySceneUi/VisitUi/Top/FriendButton", typeof(AddOrRemoveFriendBtnController),
-                "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
-                "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
-                "PlaySceneUi/VisitUi/Top/FriendButton/NeedHelpTag");
-            var friend = Child<AddOrRemoveFriendBtnController>(root, "PlaySceneUi/VisitUi/Top/FriendButton");
-            Child<Button>(root, "PlaySceneUi/VisitUi/Top/FriendButton/btn_addFriend").onClick.AddListener(friend.OnAddClick);
-            Child<Button>(root, "PlaySceneUi/VisitUi/Top/FriendButton/btn_removeFriend").onClick.AddListener(friend.OnRemoveClick);
+            AddOrRemoveFriend(root, "PlaySceneUi/VisitUi/Top/FriendButton");
             // The way back from a visited farm to the player's own.
             var c = root.GetComponent<PlaySceneController>();
             Child<Button>(root, "PlaySceneUi/VisitUi/BtnHome", typeof(Image)).onClick.AddListener(c.OnBtnHomeClick);

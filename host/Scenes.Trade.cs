@@ -156,11 +156,9 @@ namespace Host
         private static void StallScene(GameObject root)
         {
             var c = root.GetComponent<StallSceneController>();
+            // The stall owner's add/remove friend button, as on a visited farm.
+            AddOrRemoveFriend(root, "mask/bg/FriendButton");
             Children(root,
-                "mask/bg/FriendButton", typeof(AddOrRemoveFriendBtnController),
-                "mask/bg/FriendButton/btn_addFriend", typeof(Image), typeof(Button),
-                "mask/bg/FriendButton/btn_removeFriend", typeof(Image), typeof(Button),
-                "mask/bg/FriendButton/NeedHelpTag",
                 "mask/bg/btn_Visit", typeof(Button),
                 "mask/bg/AvatarGroup/Avatar", typeof(Image),
                 "mask/bg/Title", typeof(Text), typeof(LanguageText),
@@ -183,10 +181,6 @@ namespace Host
             var open = Controller("StallScene", "Open", new[] {"Open", "0.5"});
             open.animationClips[0].events = new[] {new AnimationEvent {functionName = "AnimatorEnd", time = 0.5f}};
             root.AddComponent<Animator>().runtimeAnimatorController = open;
-            // The stall owner's add/remove friend button, as on a visited farm.
-            var friend = Child<AddOrRemoveFriendBtnController>(root, "mask/bg/FriendButton");
-            Child<Button>(root, "mask/bg/FriendButton/btn_addFriend").onClick.AddListener(friend.OnAddClick);
-            Child<Button>(root, "mask/bg/FriendButton/btn_removeFriend").onClick.AddListener(friend.OnRemoveClick);
         }
 
         private static void SellScene(GameObject root)

@@ -503,7 +503,9 @@ namespace Game.Tests
             TestGame.RunUntil(() => !scenes.IsActivate("PrivateChat"), 20, "the chat to close");
             Player.Run(0.5f);
 
+            // Opened again, the panel fetches its list anew; the remove waits for it, as a finger does.
             Click("PlaySceneUi/BtnFriends");
+            WaitRealSeconds(1f);
             TestGame.Click(row.RemoveButton);
             TestGame.RunUntil(() => !FriendsUiController.IsFriend(otherId), 20, "the friend to be removed");
             Assert.True(Shown("Friend deleted."));
