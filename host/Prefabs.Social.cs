@@ -121,6 +121,8 @@ namespace Host
         public static void LeaderboardItem(GameObject go)
         {
             go.AddComponent<RectTransform>();
+            // The board's width; four rows fill the list's view.
+            ((RectTransform)go.transform).sizeDelta = new Vector2(1000, 140);
             var item = go.AddComponent<LeaderboardItemController>();
             Children(go, "RankChange/down", "RankChange/up", "RankChange/stand", "RankChange/New");
             item.RankChange = Child(go, "RankChange");

@@ -152,6 +152,9 @@ namespace Host
             c.TimeText = Child<Text>(root, "Mask/Time");
             c.GiftBoxPrefab = Resources.Load<GameObject>(Prefabs.GiftBoxPath);
             c.GiftBoxItemPrefab = Resources.Load<GameObject>(Prefabs.GiftBoxItemPath);
+            // No close handler of its own: the button calls the base scene's Close; help shows the rules again.
+            Child<Button>(root, "Mask/BtnClose", typeof(Image)).onClick.AddListener(() => c.Close());
+            Child<Button>(root, "Mask/BtnHelp", typeof(Image)).onClick.AddListener(c.OnHelpClick);
         }
 
         private static void GiftBoxHelpScene(GameObject root)

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.Farm.PrivateChat;
+using Assets.Farm.Scripts.LeaderBoards;
 using Assets.Farm.Scripts.PrivateChat;
 using Assets.Farm.Scripts.Tools;
 using JallaRio.Controllers;
@@ -61,6 +62,11 @@ namespace Host
             var scroll = Child<LoopVerticalScrollRect>(root, "Panel/WorldBoard/LoopScroll");
             scroll.content = (RectTransform)Child(root, "Panel/WorldBoard/LoopScroll/Content").transform;
             scroll.prefabSource.prefabName = Prefabs.LeaderboardItemPath;
+            // The list's view holds four rows (Prefabs.LeaderboardItem).
+            scroll.viewport = (RectTransform)scroll.transform;
+            scroll.viewport.sizeDelta = new Vector2(1000, 560);
+            var c = root.GetComponent<NewLeaderBoardSceneController>();
+            Child<Button>(root, "BtnClose").onClick.AddListener(() => c.Close());
             // The tabs as the editor sets them, by the names of the categories and modes (the
             // server stand-in this project references declares the same enums).
             foreach (string category in new[] {"ShipOrder", "Level", "Charm"})

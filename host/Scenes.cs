@@ -121,6 +121,10 @@ namespace Host
             Animated(Child(root, "PlaySceneUi/ButtonContent/btn_videoAd"), "btn_videoAd");
             c.PlaySceneUi = Child<Canvas>(root, "PlaySceneUi");
             c.MainCamera = Child<Camera>(root, "MainCamera");
+            // The farm's music loops (a blank placeholder clip: the art and audio are not here).
+            c.BackgroundAudioSource = Child<AudioSource>(root, "BackgroundMusic");
+            c.BackgroundAudioSource.clip = Resources.Load<AudioClip>("Audios/BackgroundMusic");
+            c.BackgroundAudioSource.loop = true;
 
             // The HUD: level and exp, coins and diamonds, each following the game data.
             var hud = Child<TopUIEffects>(root, "PlaySceneUi/OwnerUi/Top");

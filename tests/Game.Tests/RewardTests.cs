@@ -470,10 +470,15 @@ namespace Game.Tests
             Assert.Equal(2, GameDataManager.MyGameData.SignPoint);
             Assert.Equal(diamonds + 7, GameDataManager.MyGameData.Diamond);
 
+            // The help button shows the rules again; the close button leaves the box.
+            TestGame.Click("ExchangeScene", "Mask/Panel/BtnClose");
+            TestGame.Click("GiftBoxScene", "Mask/BtnHelp");
+            WaitFor<GiftBoxHelpSceneController>("GiftBoxHelpScene");
+            TestGame.Click("GiftBoxHelpScene", "Mask");
+            TestGame.Click("GiftBoxScene", "Mask/BtnClose");
+            TestGame.RunUntil(() => !IsOpen("GiftBoxScene") && !IsOpen("GiftBoxHelpScene"), 10, "the box to close");
+
             // The rules open by themselves only the first time.
-            box.Close(true);
-            Player.Run(1f);
-            JallaRio.Framework.Game.Current.SceneManager.GetScene("GiftBoxHelpScene")?.Close(true);
             TestGame.Click(points);
             WaitFor<GiftBoxSceneController>("GiftBoxScene");
             Assert.False(IsOpen("GiftBoxHelpScene"));

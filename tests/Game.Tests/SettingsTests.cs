@@ -119,6 +119,8 @@ namespace Game.Tests
             StartPastTheGuide();
             var settings = Open<SettingsSceneController>("SettingsScene");
             Assert.Equal(Color.green, settings.SoundFlag.color);
+            AudioSource music = PlaySceneController.Instance.BackgroundAudioSource;
+            Assert.True(music.isPlaying);
 
             TestGame.Click("SettingsScene", "Mask/Panel/BtnSound");
             TestGame.Click("SettingsScene", "Mask/Panel/BtnMusic");
@@ -131,10 +133,13 @@ namespace Game.Tests
             Assert.False(GameDataManager.MyGameData.ChatEnable);
             Assert.Equal(Color.red, settings.SoundFlag.color);
             Assert.Equal(Color.red, settings.MusicFlag.color);
+            Assert.False(music.isPlaying);
             Assert.True(Find(settings, "Mask/ParentalControlBox/Panel/Content/Chat/Off").activeSelf);
             Assert.False(Find(settings, "Mask/ParentalControlBox/Panel/Content/Chat/On").activeSelf);
             Assert.False(ChatSceneController.Current.ChatPanel.parent.gameObject.activeSelf);
 
+            TestGame.Click("SettingsScene", "Mask/Panel/BtnMusic");
+            Assert.True(music.isPlaying);
             TestGame.Click("SettingsScene", "Mask/ParentalControlBox/Panel/Content/Chat");
             Assert.True(GameDataManager.MyGameData.ChatEnable);
             Assert.True(ChatSceneController.Current.ChatPanel.parent.gameObject.activeSelf);

@@ -13,6 +13,7 @@ using JallaRio.ServiceClient.Models;
 using Assets.Farm.Scripts.Controller;
 using Assets.Farm.Scripts.LeaderBoards;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -565,6 +566,11 @@ namespace Game.Tests
             string otherId = NewNamedPlayer("other-device", "Neighbour");
             OtherFarm(otherId, 4);
             Score(otherId, "Neighbour", 80);
+            // Four players above fill the list's view.
+            for (int i = 1; i <= 4; i++)
+            {
+                Score("top-" + i, "Top" + i, 90 + i);
+            }
             GameDataManager.MyGameData.ShippingScore = 50;
 
             // Below its level the board only tells the level.
@@ -574,9 +580,10 @@ namespace Game.Tests
             ReachLevel4();
             OpenLeaderboards();
             LeaderboardItemController top = Rows().First();
-            Assert.Equal("Neighbour", top.Name.text);
-            Assert.Equal("80", top.Score.text);
+            Assert.Equal("Top4", top.Name.text);
+            Assert.Equal("94", top.Score.text);
             Assert.True(top.Rank1.activeSelf);
+            Assert.Equal(4, Rows().Length);
             // The server knew no score of this player: the own 50 is pushed.
             TestGame.RunUntil(() => ServerScore(me) == 50, 20, "the own score to be pushed");
 
@@ -586,6 +593,14 @@ namespace Game.Tests
             TestGame.RunUntil(() => Server(st => st.Leaderboard.Any(e => e.Category == "Level" && e.Data.Guid == me)), 20, "the level to be pushed");
             Tab("Left/ShipOrder");
 
+            // Neighbour's row, the fifth, comes into view as a finger drags the list up.
+            TestGame.RunUntil(() => Rows().Length == 4, 20, "the ship order board");
+            Assert.DoesNotContain(Rows(), r => r.Name.text == "Neighbour");
+            for (int i = 0; i < 4; i++)
+            {
+                ExecuteEvents.ExecuteHierarchy(Rows()[0].gameObject, new PointerEventData(EventSystem.current) {delta = new Vector2(0, 70)}, ExecuteEvents.dragHandler);
+            }
+            Assert.DoesNotContain(Rows(), r => r.Name.text == "Top4");
             top = Rows().First(r => r.Name.text == "Neighbour");
             TestGame.Click(top.BtnVisit.gameObject);
             var scenes = JallaRio.Framework.Game.Current.SceneManager;
@@ -624,6 +639,10 @@ namespace Game.Tests
             Tab("Top/ShipOrder/Global");
             TestGame.RunUntil(() => Rows().Any() && Rows().First().Score.text == "90", 20, "the fresh board");
             Assert.Equal(5, GameDataManager.MyGameData.HistoryRanksDay1[LeaderboardCategory.ShipOrder].Rank);
+
+            TestGame.Click(NewLeaderBoardSceneController.Instance.transform.Find("BtnClose").gameObject);
+            Player.Run(0.5f);
+            Assert.False(JallaRio.Framework.Game.Current.SceneManager.IsActivate("LeaderBoards_new"));
         }
 
         private static string Dialog()

@@ -8,5 +8,16 @@ namespace UnityEngine.UI
         {
             return item != null ? item.rect.height : 0f;
         }
+
+        // Content moving up shows the rows further down.
+        protected override float GetDimension(Vector2 vector)
+        {
+            return vector.y;
+        }
+
+        protected override Vector2 GetVector(float value)
+        {
+            return new Vector2(0f, value);
+        }
     }
 }
