@@ -52,6 +52,13 @@ namespace Game.Tests
             }
             // And the recommended players, loaded again from the new player's storage when asked for.
             typeof(RecommendManager).GetField("_recommends", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // And the log uploader's folder, cache and upload in flight (an upload cut off by the
+            // old engine would hold every later one until its five seconds are up).
+            foreach (string name in new[] {"_initialized", "_uploadingLog", "_instance"})
+            {
+                FieldInfo field = typeof(JallaRio.Manager.LogManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
             // And the answers of the old process's requests still waiting for its main loop.
             ((System.Collections.Generic.Queue<Action>)typeof(ProtoCoder.Protodata.UnityThreadHelper)
                 .GetField("_pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
