@@ -133,7 +133,7 @@ namespace Assets.Farm.Scripts
                     if (rt.anchoredPosition.x >= 300 ||
                         (GameDataManager.MyGameData.CurrentGuideStateNew != GuideState.GuideOver &&
                             (rt.anchoredPosition.x > -255 || rt.anchoredPosition.x < -265 ||
-                                rt.anchoredPosition.y > 70 || rt.anchoredPosition.y < 60)))
+                                y > 70 || y < 60)))
                     {
                         // The parent is saved so the icon can return to its store button on
                         // release.
@@ -164,6 +164,7 @@ namespace Assets.Farm.Scripts
             }
             _preview = false;
             transform.SetParent(_parent, false);
+            GetComponent<Image>().enabled = true;
             TouchController.Init.MoveBuildingEnd();
         }
     }
