@@ -516,12 +516,19 @@ namespace Assets.Farm.Scripts.Controller
         /// </summary>
         public void OnPauseComeBack()
         {
+            GameDataManager.OnServerTimeSyncCompleted -= OnPauseComeBack;
             if (GameDataManager.VisitorMode)
                 return;
 
             LoadFactoryData();
             RefreshMenuUi();
-            StartCoroutine(UpdateProduceState());
+            StopCoroutine("UpdateProduceState");
+            StartCoroutine("UpdateProduceState");
+        }
+
+        void OnDestroy()
+        {
+            GameDataManager.OnServerTimeSyncCompleted -= OnPauseComeBack;
         }
 
         void OnApplicationPause(bool pauseStatus)
@@ -531,7 +538,8 @@ namespace Assets.Farm.Scripts.Controller
                 if (GameDataManager.VisitorMode)
                     return;
                 StopCoroutine("UpdateProduceState");
-                // Subscribes again on every pause, and nothing shown here unsubscribes.
+                // Subscribes once per pause; the handler removes itself when it runs.
+                GameDataManager.OnServerTimeSyncCompleted -= OnPauseComeBack;
                 GameDataManager.OnServerTimeSyncCompleted += OnPauseComeBack;
 			}
         }
