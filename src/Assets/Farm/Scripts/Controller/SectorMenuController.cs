@@ -860,11 +860,11 @@ namespace Assets.Farm.Scripts.Controller
         /// </summary>
         public void OnBtnExpandSlotClick()
         {
-			// The guide message is shown but does not return, so the expand flow continues below
-			// it.
+			// The guide message is shown and the expand flow stops there.
 			if(GameDataManager.MyGameData.CurrentGuideStateNew!=GuideState.GuideOver)
 			{
                 MessageBox.Show("新手指引期间本功能暂不开放");
+                return;
 			}
             if (GameDataManager.VisitorMode)
                 return;
