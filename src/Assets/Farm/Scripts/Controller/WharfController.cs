@@ -90,6 +90,7 @@ namespace Assets.Farm.Scripts.Controller
             }
             else if (GameDataManager.GameData.WharfDatas.Count > 0)
             {
+                _data = null;
                 foreach (var wharfData in GameDataManager.GameData.WharfDatas)
                 {
                     if (wharfData.Id == _buildingProperty.Id)
@@ -127,6 +128,7 @@ namespace Assets.Farm.Scripts.Controller
             }
             else if (GameDataManager.GameData.ShipOrderDatas.Count > 0)
             {
+                _shipData = null;
                 foreach (var shipOrderData in GameDataManager.GameData.ShipOrderDatas)
                 {
                     if (shipOrderData.WharfBuildingId == _buildingProperty.Id)
@@ -170,7 +172,7 @@ namespace Assets.Farm.Scripts.Controller
                         // Elapsed seconds are the total minus the remaining seconds. For example,
                         // Time 600 with 200s left gives 400. The parse uses InvariantCulture so
                         // the round-trip through text works under any locale's decimal separator.
-                        var pastTime = ConfigModel.BuildingConfigs[_buildingProperty.Id].Time - float.Parse(totalUseTime.ToString(CultureInfo.InvariantCulture));
+                        var pastTime = ConfigModel.BuildingConfigs[_buildingProperty.Id].Time - float.Parse(totalUseTime.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                         SectorMenuController.ShowProgressBar(ConfigModel.BuildingConfigs[_buildingProperty.Id].Time,pastTime,
                             _buildingProperty.Id,0,SpeedUpType.BuildingOnMap, false);
                         TouchController.Init.ChangeState(UIState.PopupBuildingMenu);
