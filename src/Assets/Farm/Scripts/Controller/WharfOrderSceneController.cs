@@ -129,11 +129,11 @@ namespace Assets.Farm.Scripts.Controller
                 return;
             }
             
-            // The order is rebuilt when its deadline has passed, which covers both timed-out
-            // orders and ones that set sail. SetNewOrderData must run before ResetNewShipData,
-            // because it fills the fields that method copies. The new deadline is LoginServerTime
-            // plus the needed time, in seconds.
-            if(GameDataManager.LoginServerTime >= shipData.CTime)
+            // The order is rebuilt when its deadline has passed and no delivered reward is
+            // waiting, which covers both timed-out orders and ones that set sail. SetNewOrderData
+            // must run before ResetNewShipData, because it fills the fields that method copies. The
+            // new deadline is LoginServerTime plus the needed time, in seconds.
+            if(GameDataManager.LoginServerTime >= shipData.CTime && !shipData.GettingReward)
             {
                 SetNewOrderData();
                 ResetNewShipData(shipData);
@@ -500,11 +500,12 @@ namespace Assets.Farm.Scripts.Controller
 
         private void SetOrderParameter()
         {
-            // Level is 1-based and LevelExp is 0-based.
-            _exp = ConfigModel.LevelExp[GameDataManager.MyGameData.Level-1].Exp;            
-            _order = ConfigModel.LevelExp[GameDataManager.MyGameData.Level-1].Order;
-            _percent1 = ConfigModel.LevelExp[GameDataManager.MyGameData.Level-1].Percent1;
-            _percent2 = ConfigModel.LevelExp[GameDataManager.MyGameData.Level-1].Percent2;
+            // Level is 1-based and LevelExp is 0-based; a level past the table reads its last row.
+            int levelRow = Mathf.Min(GameDataManager.MyGameData.Level, ConfigModel.LevelExp.Count) - 1;
+            _exp = ConfigModel.LevelExp[levelRow].Exp;            
+            _order = ConfigModel.LevelExp[levelRow].Order;
+            _percent1 = ConfigModel.LevelExp[levelRow].Percent1;
+            _percent2 = ConfigModel.LevelExp[levelRow].Percent2;
         }
 
         public static List<int> FilteredLowDegreeGoodsIds = new List<int>();
