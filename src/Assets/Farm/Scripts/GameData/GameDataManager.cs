@@ -234,7 +234,7 @@ namespace Assets.Farm.Scripts.Data
 
             if (data.Crops != null)
             {
-                var crops = data.Crops.Where(nv => !ConfigModel.GoodsConfigs.ContainsKey(nv.Value.Id));
+                var crops = data.Crops.Where(nv => !ConfigModel.GoodsConfigs.ContainsKey(nv.Value.Id)).ToList();
                 foreach (var crop in crops)
                 {
                     data.Crops.Remove(crop.Key);
