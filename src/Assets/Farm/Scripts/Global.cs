@@ -202,7 +202,7 @@ namespace Assets.Farm.Scripts
         public static void UpdateChatRecord(string targetGuid, ChatData chatData)
         {
             long day = UtcTimestampToDayLong(chatData.Timestamp);
-            LoadCurrentDayChatRecords(targetGuid, day);
+            if(!LoadCurrentDayChatRecords(targetGuid, day)) _curretDayChatRecords[targetGuid] = new List<ChatData>();
             if(!_curretDayChatRecords.ContainsKey(targetGuid)) _curretDayChatRecords[targetGuid] = new List<ChatData>();
             InsertChatRecord(chatData, _curretDayChatRecords[targetGuid]);
             // Relies on the loader having created this player's full history list.
@@ -296,9 +296,9 @@ namespace Assets.Farm.Scripts
                     bool inserted = false;
                     for(int j = startIndex; j < destRecords.Count; j++)
                     {
-                        // Once the scan reaches the last element, all remaining batch items are
-                        // appended without comparing.
-                        if(j == destRecords.Count - 1) checkCompleted = true;
+                        // Once the scan passes the last element without inserting, all remaining
+                        // batch items are appended without comparing.
+                        if(j == destRecords.Count - 1 && destRecords[j].Timestamp <= ascendingRecords[i].Timestamp) checkCompleted = true;
                         if(destRecords[j].Timestamp > ascendingRecords[i].Timestamp)
                         {
                             destRecords.Insert(j, ascendingRecords[i]);
