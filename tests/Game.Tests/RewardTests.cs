@@ -297,6 +297,8 @@ namespace Game.Tests
             Assert.Equal(4, GameDataManager.MyGameData.Diamond);
 
             GameDataManager.Income(CurrencyType.Diamond, 16, IncomeReason.Gift);
+            // A second tap before the first spin starts neither spins nor charges again.
+            TestGame.Click(roulette.Cost.gameObject);
             TestGame.Click(roulette.Cost.gameObject);
             Player.Run(1f);
             Assert.False(roulette.Idle);

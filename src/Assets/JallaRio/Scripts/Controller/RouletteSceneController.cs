@@ -556,7 +556,7 @@ namespace Assets.Farm.Scripts.Controller {
         /// </summary>
         public void OnDragJoystickEnd(float proportion) {
             // 没有转动的比例
-            if ((proportion < 0.1f)) {
+            if ((proportion < 0.1f) || (!this._idle)) {
                 return;
             }
             // 有付费次数
@@ -778,7 +778,7 @@ namespace Assets.Farm.Scripts.Controller {
                     this.TimeText.text = Assets.Farm.Scripts.Helper.TimeFormatter.FormatLongTimeWithoutUnit(this._countDown);
                     this._countDown = (this._countDown - Time.unscaledDeltaTime);
                 }
-                else {
+                else if (this._idle && !Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData.UnGetReward) {
                     this._isCountDown = false;
                     this._spinTime = 0;
                     Assets.Farm.Scripts.Data.GameDataManager.GameData.RouletteData = new RouletteData();
