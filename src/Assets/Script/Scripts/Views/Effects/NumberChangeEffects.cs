@@ -58,6 +58,7 @@ namespace Assets.Farm.Scripts.Effects
             {
                 _numberText.text = _curNumber.ToString();
             }
+            _numberText.DOKill();
             _numberText.color = origColor;
             // Only an increase starts the count-up tween and the particle. Any other target leaves
             // the text at origNumber and turns the particle off.
