@@ -352,7 +352,7 @@ namespace Assets.Farm.Scripts.Config
         };
 
             /// <summary>
-            /// Literal crop ids 0 to 12; Potato (9) is not in this list.
+            /// Literal crop ids 0 to 12, the same values as Wheat through Lettuce.
             /// </summary>
             public static readonly List<int> Crops = new List<int>
         {
@@ -365,6 +365,7 @@ namespace Assets.Farm.Scripts.Config
             6,
             7,
             8,
+            9,
             10,
             11,
             12
