@@ -44,6 +44,10 @@ namespace Assets.Farm.Scripts.Data
 		}
 		private static void clearUp(AchievementConfig item)
 		{
+			if (MyGameData.AchievementData[item.Id].MinCounter == null)
+			{
+				MyGameData.AchievementData[item.Id].MinCounter = new Dictionary<int,int>();
+			}
 			int mins = (int)LoginServerTime.TimeOfDay.TotalMinutes;
             // Keeps only minutes from 0 to 20 before the current minute of the server day; a key
             // later than now (after midnight wraps to 0) is dropped too.
