@@ -118,7 +118,7 @@ namespace Assets.Farm.Scripts
             }
 
             //left
-            if (index - 1 >= 0)
+            if (index - 1 >= 0 && index % _maxSize != 0)
             {
                 if (!InternalTiles[index - 1].HasAnimal)
                 {
@@ -134,7 +134,7 @@ namespace Assets.Farm.Scripts
             }
 
             //right
-            if (index + 1 < _maxSize * _maxSize)
+            if (index + 1 < _maxSize * _maxSize && (index + 1) % _maxSize != 0)
             {
                 if (!InternalTiles[index + 1].HasAnimal)
                 {
@@ -158,8 +158,14 @@ namespace Assets.Farm.Scripts
             {
                 // Each pause adds the handler, so the overlap check runs when the next server time
                 // sync completes.
+                Data.GameDataManager.OnServerTimeSyncCompleted -= HandleAnimalOverlap;
                 Data.GameDataManager.OnServerTimeSyncCompleted += HandleAnimalOverlap;
             }
+        }
+
+        private void OnDestroy()
+        {
+            Data.GameDataManager.OnServerTimeSyncCompleted -= HandleAnimalOverlap;
         }
 
         /// <summary>
