@@ -378,12 +378,14 @@ namespace Assets.Farm.Scripts.LeaderBoards
 
             if (result.Error != null || (result.ErrorCode != 1 && result.ErrorCode != 2))
             {
+                if (_waiting != null) _waiting.gameObject.SetActive(false);
                 return;
             }
         
             //服务器出错
             if (result.State == null)
             {
+                if (_waiting != null) _waiting.gameObject.SetActive(false);
                 return;
             }
 
