@@ -277,8 +277,8 @@ namespace Assets.Farm.Scripts.Manager
             }
 
             // After a pause, only the newly activated chests get spots. Each spot is drawn again
-            // until it differs from the PositionIndex of every chest that was already active.
-            if (IsPauseBack && currentCount < ActiveMapTreasureChestControllers.Count && currentCount != 0)
+            // until it differs from the PositionIndex of every chest that already has a spot.
+            if (IsPauseBack && currentCount <= ActiveMapTreasureChestControllers.Count && currentCount != 0)
             {
                 for (int i = currentCount; i < ActiveMapTreasureChestControllers.Count; i++)
                 {
@@ -291,7 +291,7 @@ namespace Assets.Farm.Scripts.Manager
                         // covers every index.
                         randomIndex = Random.Range(0, 10);
 
-                        for (int j = 0; j < currentCount; j++)
+                        for (int j = 0; j < i; j++)
                         {
                             if (randomIndex == ActiveMapTreasureChestControllers[j].PositionIndex)
                             {
@@ -402,8 +402,14 @@ namespace Assets.Farm.Scripts.Manager
                 IsPauseBack = true;
                 // The refresh is deferred until server time has synced, so the elapsed-time
                 // calculation uses fresh time.
+                GameDataManager.OnServerTimeSyncCompleted -= RefreshChest;
                 GameDataManager.OnServerTimeSyncCompleted += RefreshChest;
             }
+        }
+
+        private void OnDestroy()
+        {
+            GameDataManager.OnServerTimeSyncCompleted -= RefreshChest;
         }
 
         public List<int> GetRandomRawGoods(int count)
