@@ -255,7 +255,12 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
     /// </summary>
     public void Restore(BuildingData data)
     {
-        RemoveBuildingFromTiles();
+        // A hidden (cut) building already freed its tiles, and they may now belong to another
+        // building.
+        if (gameObject.activeSelf)
+        {
+            RemoveBuildingFromTiles();
+        }
         RotationY = data.Ro;
         TilePosition = data.TPos;
         SetTransform();
@@ -1039,8 +1044,8 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
                 if (!GameDataManager.VisitorMode)
                 {
                     // Level is 1-based and LevelExp is 0-based, so this reads the entry for the
-                    // current level.
-                    if (ConfigModel.LevelExp[GameDataManager.GameData.Level - 1].OrderCount > 0)
+                    // current level, or the last entry past the table.
+                    if (ConfigModel.LevelExp[Mathf.Min(GameDataManager.GameData.Level, ConfigModel.LevelExp.Count) - 1].OrderCount > 0)
                     {
                         AudioManager.ButtonClick();
                         JallaRio.Framework.Game.Current.SceneManager.Popup("OrderScene");
@@ -1532,7 +1537,7 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
         {
             // Uses the transform's current angle, not RotationY, so the two have to agree when
             // this runs.
-            if (transform.eulerAngles.y % 180 > 5)
+            if (Mathf.Abs(transform.eulerAngles.y % 180 - 90) < 45)
             {
                 w = b.Size.y;
                 h = b.Size.x;
@@ -1562,7 +1567,7 @@ public class BuildingProperty : MonoBehaviour, ISelectable, IMoveable
         int h = b.Size.y;
         if (h != w)
         {
-            if (transform.eulerAngles.y % 180 > 5)
+            if (Mathf.Abs(transform.eulerAngles.y % 180 - 90) < 45)
             {
                 w = b.Size.y;
                 h = b.Size.x;
