@@ -55,7 +55,7 @@ public class ConstructionController : MonoBehaviour
 
             // Remaining seconds, e.g. config time 600 with 150 left gives 450 passed.
             double diff = (_completeTime - GameDataManager.LoginServerTime).TotalSeconds;
-            float passedTime = bc.Time - float.Parse(diff.ToString(CultureInfo.InvariantCulture));
+            float passedTime = bc.Time - float.Parse(diff.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             SectorMenuController.ShowProgressBar(bc.Time, passedTime,
                 _id, 0, SpeedUpType.BuildingInShop);
 
