@@ -26,7 +26,7 @@ public class CropAnimatorController : MonoBehaviour
     {
         // The particle is stopped as soon as the field leaves state 3, without waiting for the
         // coroutine's next tick.
-        if (_fieldController.State != 3 && _particle.isPlaying)
+        if (_fieldController.State != 3 && _particle != null && _particle.isPlaying)
         {
             _particle.Stop();
         }
@@ -57,12 +57,12 @@ public class CropAnimatorController : MonoBehaviour
             {
                 if (CropAnimatorManager.Particle())
                 {
-                    _particle.Play();
+                    if (_particle != null) _particle.Play();
                     _pTime = 3f;
                 }
             }
             _pTime -= 1f;
-            if (_pTime <= 0)
+            if (_pTime <= 0 && _particle != null)
             {
                 _particle.Stop();
             }
