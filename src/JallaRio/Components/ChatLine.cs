@@ -152,6 +152,11 @@ namespace JallaRio.Components
                 AudioSource.clip.SetData(originalAudio, 0);
                 ChangeState(State.NormalVoice);
             }
+            else
+            {
+                AudioSource.clip = null;
+                ChangeState(State.NormalMessage);
+            }
             if (!_singleMode)
             {
                 if (!gameObject.activeSelf)
@@ -204,6 +209,8 @@ namespace JallaRio.Components
             }
             else
             {
+                _compressedAudio = null;
+                AudioSource.clip = null;
                 ChangeState(State.Loading);
                 Gateway.ChatMessageToWorld(message, res =>
                 {
@@ -524,7 +531,7 @@ namespace JallaRio.Components
 	            // Scales by 1280 over screen width to turn generator pixels into the canvas units
 	            // the rect is compared in.
 	            var scale = 1280f / Screen.width;
-		        _clickableRect = new Rect(textGen.characters[idx].cursorPos.x, 0f,
+		        _clickableRect = new Rect(textGen.characters[idx].cursorPos.x * scale, 0f,
 		            Mathf.Abs(textGen.characters[idx].cursorPos.x - textGen.characters[idxEnd].cursorPos.x) * scale,
 		            textGen.lines[0].height * scale);
 		        if (_underline != null)
