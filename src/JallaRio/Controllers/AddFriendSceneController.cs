@@ -38,14 +38,18 @@ namespace JallaRio.Controllers
         protected override void OnActivated()
         {
             //Calculate the number of items that needs to be instantiated and assign them based on data
-            var items = RecommendContent.GetComponentsInChildren<RecommendController>();
+            var items = RecommendContent.GetComponentsInChildren<RecommendController>(true);
             // Existing child items are reused first; only recommendations beyond that count get
-            // new instances, so items are never destroyed here and surplus old ones keep their
-            // previous data.
+            // new instances, so items are never destroyed here and surplus old ones are hidden.
             var itemCnt = Mathf.Min(RecommendManager.Recommends.Count, items.Length);
             for (var i = 0; i < itemCnt; i++)
             {
+                items[i].gameObject.SetActive(true);
                 items[i].SetData(RecommendManager.Recommends[i]);
+            }
+            for (var i = itemCnt; i < items.Length; i++)
+            {
+                items[i].gameObject.SetActive(false);
             }
             for (var i = itemCnt; i < RecommendManager.Recommends.Count; i++)
             {
