@@ -21,8 +21,8 @@ namespace JallaRio.Controllers
     public class ChangeNameSceneController : BaseSceneController
     {
         /// <summary>
-        /// Starts at 1, so confirming without picking sends avatar 1 even if the current avatar
-        /// differs.
+        /// Starts at 1 and is set to the player's current avatar on each opening, so confirming
+        /// without picking keeps it.
         /// </summary>
         private int _selectedAvatarIndex = 1;
 
@@ -165,6 +165,8 @@ namespace JallaRio.Controllers
             if (_availableAnimation != null)
                 _availableAnimation.enabled = true;
 
+            _selectedAvatarIndex = GameDataManager.MyPlayerData.Avatar;
+            _avatar.sprite = Global.GetAvatar(_selectedAvatarIndex);
             // The selector always starts closed and opens only from the frame button.
             _avatarSelector.gameObject.SetActive(false);
 
