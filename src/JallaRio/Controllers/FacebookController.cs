@@ -366,7 +366,8 @@ namespace JallaRio.Controllers
                 // Compared before the stored id is overwritten. This tells a re-bind of the same
                 // account apart from a switch to another account.
                 var sameId = socialId.Equals(storedSocialId);
-                // Written before Bind answers, so the id stays stored even if the bind fails.
+                // Written before Bind answers. It is put back if the bind fails for any reason other
+                // than an existing binding.
                 PlayerPrefs.SetString("socialId", socialId);
                 Debug.Debug("socialId = " + socialId);
                 Debug.Debug("storedSocialId = " + storedSocialId);
@@ -411,6 +412,13 @@ namespace JallaRio.Controllers
                     else
                     {
                         Debug.Debug("Bind data sync failed by {0}", or.ErrorCode.Translate());
+                        if (or.ErrorCode != 20002)
+                        {
+                            PlayerPrefs.SetString("socialId", storedSocialId);
+                            PlayerPrefs.Save();
+                            if (_fbLoginCallback != null)
+                                _fbLoginCallback(false);
+                        }
                         // 20002 means the account is already bound on the server.
                         if (or.ErrorCode == 20002)          //Has bind.
                         {
@@ -451,6 +459,8 @@ namespace JallaRio.Controllers
             else
             {
                 Debug.Debug("GetBascInformation falied by" + result.Error);
+                if (_fbLoginCallback != null)
+                    _fbLoginCallback(false);
                 return;
             }
 
