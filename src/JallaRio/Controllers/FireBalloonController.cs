@@ -93,6 +93,7 @@ namespace JallaRio.Controllers
             {
                 // DOTween moves are killed on pause, and the position is rebuilt from server time
                 // once it resyncs.
+                GameDataManager.OnServerTimeSyncCompleted -= RestoreState;
                 GameDataManager.OnServerTimeSyncCompleted += RestoreState;
                 transform.parent.DOKill(false);
                 _timeSynced = false;
@@ -175,7 +176,7 @@ namespace JallaRio.Controllers
                 FlyBack();
                 Debugger.Debug("FlyBack in LateUpdate()");
             }
-            if (_needUnload && state.IsName("Idle"))
+            if (_animator.GetBool("Unload") && state.IsName("Idle"))
             {
                 _needUnload = false;
                 _animator.SetBool("Unload", false);
@@ -184,6 +185,7 @@ namespace JallaRio.Controllers
 
         private void OnDestroy()
         {
+            GameDataManager.OnServerTimeSyncCompleted -= RestoreState;
             Instance = null;
             _animator = null;
         }
@@ -216,6 +218,7 @@ namespace JallaRio.Controllers
             {
                 return;
             }
+            Instance._needUnload = false;
             if (IsState("Porting"))
             {
                 _animator.SetBool("Porting", false);
@@ -326,7 +329,7 @@ namespace JallaRio.Controllers
         {
             // Levels are 1-based, so Level - 1 indexes the table; zero orders means orders are
             // still locked.
-            if (Assets.Farm.Scripts.Config.ConfigModel.LevelExp[Assets.Farm.Scripts.Data.GameDataManager.GameData.Level - 1].OrderCount >0)
+            if (Assets.Farm.Scripts.Config.ConfigModel.LevelExp[Mathf.Min(Assets.Farm.Scripts.Data.GameDataManager.GameData.Level, Assets.Farm.Scripts.Config.ConfigModel.LevelExp.Count) - 1].OrderCount >0)
             {
                 if (Enabled && NeedUnload)
                 {
