@@ -499,6 +499,8 @@ namespace JallaRio.Controllers
                     // _shown is cleared so that returning from the visit scene subscribes and
                     // re-enters the stall again.
                     _shown = false;
+                    StallManager.OnStallEntered -= OnStallEntered;
+                    StallManager.OnStallItemChanged -= OnStallItemChanged;
                     NavigateTo("VisitorScene", new Dictionary<string, object>()
                 {
                     { "VisitID",StallId},
