@@ -148,6 +148,7 @@ namespace JallaRio.Controllers
                 // Avoids restarting the hint animation when this is reported more than once.
                 if (!_playableAnimation.IsPlaying(_playableAnimationName))
                 {
+                    RefreshUi();
                     _playableAnimation.Play(_playableAnimationName);
                 }
             }
