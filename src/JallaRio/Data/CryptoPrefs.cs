@@ -47,7 +47,7 @@ namespace JallaRio.Data
         public static float GetFloat(string key, float defaultValue = 0)
         {
             string val = GetString(key, defaultValue.ToString(CultureInfo.InvariantCulture));
-            float.TryParse(val, out float rval);
+            float.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float rval);
             return rval;
         }
 
