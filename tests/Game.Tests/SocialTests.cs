@@ -281,11 +281,15 @@ namespace Game.Tests
         /// The other player's farm on the server: a copy of this farm at another level, uploaded by
         /// the game and put where the other player's own upload goes.
         /// </summary>
-        private static void OtherFarm(string otherId, int level)
+        private static void OtherFarm(string otherId, int level, Action<GameData> edit = null)
         {
             var farm = Newtonsoft.Json.JsonConvert.DeserializeObject<GameData>(Newtonsoft.Json.JsonConvert.SerializeObject(GameDataManager.MyGameData));
             farm.DataId = otherId;
             farm.Level = level;
+            if (edit != null)
+            {
+                edit(farm);
+            }
             OperationResultCheck(cb => Gateway.UploadMapData(farm, cb));
             lock (TestGame.Server.State.SyncRoot)
             {
@@ -316,12 +320,22 @@ namespace Game.Tests
         {
             string me = Farm();
             string otherId = TestGame.NewPlayer("other-device");
-            OtherFarm(otherId, 7);
+            // A pen with an animal, saved last, stands where its first building stands, so it does
+            // not fit.
+            LivestockConfig animal = ConfigModel.LivestockConfigs.Values.First();
+            const string pen = "pen-over-a-building";
+            OtherFarm(otherId, 7, farm =>
+            {
+                farm.Buildings.Add(new BuildingData { Id = animal.Building, Gid = pen, TPos = farm.Buildings[0].TPos });
+                farm.Animals.Add(new AnimalData { Id = animal.Id, BGid = pen, STime = GameDataManager.LoginServerTime });
+            });
 
             Visit(otherId, "Neighbour");
             Assert.True(GameDataManager.VisitorMode);
             Assert.Equal(otherId, GameDataManager.GameData.DataId);
             Assert.Equal(7, GameDataManager.GameData.Level);
+            // The pen that does not fit is left out, with its animals.
+            Assert.False(JallaRio.Manager.BuildingManager.BuildingDict.ContainsKey(pen));
             Transform visit = GameObject.Find("PlayScene").transform.Find("PlaySceneUi/VisitUi");
             Assert.True(visit.gameObject.activeSelf);
             Assert.Equal("Neighbour", visit.Find("Top/Name").GetComponent<Text>().text);

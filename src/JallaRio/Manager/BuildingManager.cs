@@ -182,8 +182,11 @@ namespace JallaRio.Manager
 			{
 				AnimalData data = GameDataManager.GameData.Animals[i];
 				LivestockConfig cfg = ConfigModel.LivestockConfigs[data.Id];
-				// Throws KeyNotFoundException if the animal's pen guid is not among the loaded
-				// buildings.
+				// Animals whose pen was not loaded (a visited pen that did not fit) are skipped.
+				if (!_buildingDict.ContainsKey(data.BGid))
+				{
+					continue;
+				}
 				BuildingProperty bp = _buildingDict[data.BGid];
 				Transform parent = bp.transform.FindChild("AnimalContent");
 				// The first Unlock value selects the asset bundle folder: 20 or more uses level20,
@@ -247,6 +250,10 @@ namespace JallaRio.Manager
 				if (data.FruitCounts == null)
 				{
 					data.FruitCounts = new List<int>();
+				}
+				if (!_buildingDict.ContainsKey(data.BGid))
+				{
+					continue;
 				}
 				FruitTreeController fruitTreeController = _buildingDict[data.BGid].GetComponent<FruitTreeController>();
 				fruitTreeController.Initialzie(data);
@@ -314,6 +321,10 @@ namespace JallaRio.Manager
 								{
 									list2.Remove(list.State.Items[i].Guid);
 									Debug.Debug("NeedHelpItemList" + list.State.Items.Count + list.State.Items[i].GiverName + list.State.Items[i].Guid);
+									if (!_buildingDict.ContainsKey(fruitTreeData.BGid))
+									{
+										continue;
+									}
 									FruitTreeController fruitTreeController2 = _buildingDict[fruitTreeData.BGid].GetComponent<FruitTreeController>();
 									// No giver means the request is still open, so the tree is
 									// forced into state 5 with HavestTimes set to 3 and the help
@@ -493,8 +504,8 @@ namespace JallaRio.Manager
 				{
 					throw new Exception($"Building {data.Id} at {data.TPos} has null Guid");
 				}
-				// The building is registered before the tile check, so it stays in the dictionary
-				// even if the visitor branch destroys its component.
+				// The building is registered before the tile check; the visitor branch removes it
+				// again if it does not fit.
 				_buildingDict[data.Gid] = buildingProperty;
 				buildingProperty.transform.SetParent(gameObject.transform, false);
 				buildingProperty.name = ((cfg.Tool != 0) ? $"building_{data.Gid}|ID_{cfg.Id}|Tool_{cfg.Tool}|" : $"building_{data.Gid}|ID_{cfg.Id}|");
@@ -511,9 +522,9 @@ namespace JallaRio.Manager
 				bool flag = buildingProperty.AddBuildingToTiles();
 				if (!flag && GameDataManager.VisitorMode)
 				{
-					// Only the BuildingProperty component is destroyed; the GameObject and its
-					// dictionary entry remain.
-					UnityEngine.Object.Destroy(buildingProperty);
+					// The GameObject is destroyed and its dictionary entry removed.
+					_buildingDict.Remove(data.Gid);
+					UnityEngine.Object.Destroy(buildingProperty.gameObject);
 					continue;
 				}
 				CreatingBuldingData creatingBuldingData = GameDataManager.GameData.CreatingBuildings.FirstOrDefault((CreatingBuldingData c) => c.BGid == data.Gid);
