@@ -74,6 +74,14 @@ namespace JallaRio.Manager
             // The key hashes type, message, stack, app version and OS version together, so one
             // record exists per distinct error per build and OS. It is also the file name on disk.
             var key = Cryptography.Md5($"{type}|{message}|{stackTrace}|{appVersion}|{osVersion}");
+            var storedPath = Path.Combine(_directoryPath, key);
+            if (!_cache.ContainsKey(key) && File.Exists(storedPath))
+            {
+                using (var fs = File.OpenRead(storedPath))
+                {
+                    _cache[key] = (LogData) _ser.Deserialize(fs, null, _logDataType);
+                }
+            }
             if (!_cache.ContainsKey(key))
             {
                 _cache[key] = new LogData
