@@ -255,8 +255,8 @@ namespace JallaRio.ServiceClient.ChatService
                 }
                 if (!this.IsConnected)
                 {
-                    // Attempts are throttled by _reconnectInterval measured from the last open;
-                    // the interval is 0 until the first open and 5 after each one.
+                    // Attempts are throttled by _reconnectInterval measured from the last open or
+                    // failed attempt; each failed attempt adds 5 up to 30, and each open sets it to 5.
                     if ((this._realtimeSinceStartup - this._lastReconnectTime).LessThan(this._reconnectInterval))
                     {
                         yield return 0;
@@ -272,6 +272,7 @@ namespace JallaRio.ServiceClient.ChatService
                             try
                             {
                                 this.Disconnect();
+                                this.Disconnected(false);
                             }
                             catch (Exception exception2)
                             {
@@ -286,6 +287,8 @@ namespace JallaRio.ServiceClient.ChatService
                         if (connectError != null)
                         {
                             Debugger.Debug("{0} 连接失败了 {1}.", new object[] { this.ClientName, connectError.Message });
+                            this._lastReconnectTime = this._realtimeSinceStartup;
+                            this._reconnectInterval = Math.Min(this._reconnectInterval + 5f, MaxReconnectInterval);
                             this._internalClient_Error(connectError);
                             yield return 0;
                             continue;
