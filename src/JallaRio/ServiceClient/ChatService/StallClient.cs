@@ -24,7 +24,7 @@ namespace JallaRio.ServiceClient.ChatService {
         public string ClientName = "SocketClient";
 
         /// <summary>
-        /// Reconnect backoff: the wait grows by 5 s per successful connect up to 30 s, e.g. 5, 10,
+        /// Reconnect backoff: the wait grows by 5 s per failed connect attempt up to 30 s, e.g. 5, 10,
         /// 15 … 30.
         /// </summary>
         const float InitReconnectInterval = 5f;
@@ -236,8 +236,8 @@ namespace JallaRio.ServiceClient.ChatService {
                 }
 
                 if (!IsConnected) {
-                    // Backoff: skip connect attempts until the interval since the last connect has
-                    // passed.
+                    // Backoff: skip connect attempts until the interval since the last connect or
+                    // failed attempt has passed.
                     if ((_realtimeSinceStartup - _lastReconnectTime) < _reconnectInterval) {
                         yield return 0;
                         continue;
@@ -251,6 +251,9 @@ namespace JallaRio.ServiceClient.ChatService {
 
                             try {
                                 Disconnect();
+                                if (_internalClient != null) {
+                                    Disconnected(true);
+                                }
                             } catch (Exception ex) {
                                 Debugger.Warn("{0} 连接超时后断开连接失败，ex={1}.", ClientName, ex.Message);
                             }
@@ -265,6 +268,8 @@ namespace JallaRio.ServiceClient.ChatService {
 
                         if (connectError != null) {
                             Debugger.Debug("{0} 连接失败了 {1}.", ClientName, connectError.Message);
+                            _lastReconnectTime = _realtimeSinceStartup;
+                            _reconnectInterval = Math.Min(_reconnectInterval + ReconnectIntervalAdd, MaxReconnectInterval);
                             _internalClient_Error(connectError);
                             yield return 0;
                             continue;
