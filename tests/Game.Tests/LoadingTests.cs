@@ -424,6 +424,15 @@ namespace Game.Tests
             Restart();
             Assert.Equal(5000, GameDataManager.GameData.Money);
             Assert.Equal(5000, LocalSave().Money);
+
+            // A server copy that cannot be read is not taken for a new player's missing one: the
+            // start offers a retry and the copy stays as it is.
+            string key = "maps/" + GameDataManager.MyPlayerData.Guid;
+            byte[] broken = System.Text.Encoding.UTF8.GetBytes("not a save");
+            Locked(state => state.Blobs[key] = broken);
+            JallaRio.Framework.Game.Current.Restart();
+            TestGame.RunUntil(() => Dialog() == "Connection failed", 30, "the retry box");
+            Assert.Same(broken, Locked(state => state.Blobs[key]));
         }
 
         [Fact]

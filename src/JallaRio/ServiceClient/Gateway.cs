@@ -989,7 +989,7 @@ namespace JallaRio.ServiceClient
                     catch (Exception e)
                     {
                         Debugger.Debug("Gateway.DownloadMapData failed by {0}", e.Message);
-                        callback(OperationResult.Success(), null);
+                        callback(OperationResult.Failed(0, e), null);
                     }
                 });
         }
