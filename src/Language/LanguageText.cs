@@ -72,7 +72,7 @@ namespace Language
             if (AutoInitialization)
             {
                 // The text authored on the label becomes the fallback.
-                this.lb.text = LanguageService.GetFromFile(File, Key, this.lb.text);
+                this.lb.text = LanguageService.GetFromFile(File, Key, this.lb.text, this.formatArgs);
             }
         }
 
@@ -128,9 +128,10 @@ namespace Language
         {
             // Init runs first because this may be called before Start.
             this.Init();
-            // File and Key are kept so ChangeLanguage can translate the label again later.
+            // File, Key and the arguments are kept so ChangeLanguage can translate the label again later.
             this.File = file;
             this.Key = key;
+            this.formatArgs = args;
             // A null or empty fallback keeps the label's current text.
             this.lb.text = LanguageService.GetFromFile(file, key, string.IsNullOrEmpty(fallback) ? this.lb.text : fallback, args);
             return this.lb.text;
@@ -149,7 +150,7 @@ namespace Language
                 return;
             }
             // If the key is missing, the text from the previous language stays.
-            this.lb.text = LanguageService.GetFromFile(File, Key, lb.text);
+            this.lb.text = LanguageService.GetFromFile(File, Key, lb.text, this.formatArgs);
         }
 
         private void Init()
@@ -162,5 +163,7 @@ namespace Language
 
 
         private Text lb;
+
+        private object[] formatArgs = new object[0];
     }
 }
