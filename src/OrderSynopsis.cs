@@ -104,8 +104,6 @@ public class OrderSynopsis : MonoBehaviour
             GameDataManager.ChangeInventory(good.Key, -good.Value);
         }
 
-        TrackingManager.Init.Order(GameDataManager.MyGameData.Level, Order);
-
         OrderCompletedEffects();
         Game.Current.SceneManager.GetScene<OrderSceneController>().OnCloseClick();
         AchievementManager.Add(AchievementId.Logistics, 1);//累计执行物流订单
