@@ -1182,10 +1182,9 @@ namespace Assets.Farm.Scripts.Controller
             int sizeY = bc.TileSize.y;
             if (sizeX != sizeY)
             {
-                // A non-square footprint is swapped when rotated 90 or 270 degrees; the 5-degree
-                // margin absorbs float drift, so 89.9 % 180 is about 90 and swaps, while 180.0001
-                // % 180 is about 0 and does not.
-                if (bc.transform.eulerAngles.y % 180 > 5)
+                // A non-square footprint is swapped when rotated 90 or 270 degrees; the remainder
+                // is compared with 90 so float drift near 0 or 180 (such as 179.9) does not swap.
+                if (Mathf.Abs(bc.transform.eulerAngles.y % 180 - 90) < 45)
                 {
                     sizeX = bc.TileSize.y;
                     sizeY = bc.TileSize.x;
@@ -1224,7 +1223,7 @@ namespace Assets.Farm.Scripts.Controller
             int sizeY = bc.TileSize.y;
             if (sizeX != sizeY)
             {
-                if (bc.transform.eulerAngles.y % 180 > 5)
+                if (Mathf.Abs(bc.transform.eulerAngles.y % 180 - 90) < 45)
                 {
                     sizeX = bc.TileSize.y;
                     sizeY = bc.TileSize.x;
