@@ -331,6 +331,7 @@ public class StallManager : MonoBehaviour
                 }
                 else
                 {
+                    _doingReset = false;
                     Debugger.Warn("Reset failed by ResetStall, error is {0}", res.ErrorCode.ToString());
                     MessageBox.Show(LanguageService.GetFromFile("UI", "ResetDataFailed", "Reset your farm data failed, please try again later."));
                     GameDataManager.MyGameData.IsChanged = GameDataManager.MyGameData.IsChanged || isChanged;
@@ -400,9 +401,10 @@ public class StallManager : MonoBehaviour
         {
             if (res.ErrorCode == 1)
             {
-                // The item is looked up again by position, so a cell replaced or removed meanwhile
-                // affects the lookup.
-                GameDataManager.MyGameData.MyStallItemList[item.Position].Sync = StallItem.SyncStatus.Sync;
+                // The item is looked up again by position, and only marked synced if the same item
+                // still holds that cell.
+                if (GameDataManager.MyGameData.MyStallItemList.ContainsKey(item.Position) && ReferenceEquals(GameDataManager.MyGameData.MyStallItemList[item.Position], item))
+                    item.Sync = StallItem.SyncStatus.Sync;
                 Debugger.Debug("Add item to stall success");
             }
             else
@@ -466,7 +468,8 @@ public class StallManager : MonoBehaviour
         {
             if (res.ErrorCode == 1)
             {
-                GameDataManager.MyGameData.MyStallItemList[item.Position].Sync = StallItem.SyncStatus.Sync;
+                if (GameDataManager.MyGameData.MyStallItemList.ContainsKey(item.Position) && ReferenceEquals(GameDataManager.MyGameData.MyStallItemList[item.Position], item))
+                    item.Sync = StallItem.SyncStatus.Sync;
                 Debugger.Debug("Modify item from stall success");
             }
             else
