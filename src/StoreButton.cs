@@ -89,6 +89,9 @@ public class StoreButton : MonoBehaviour
 			Amount.gameObject.SetActive (false);
 			if (unlockLevel == 0) {
 				Price.text = Assets.Farm.Scripts.ValuesManager.GetBuildingPrice (ID, 0).ToString ();
+				Price.gameObject.SetActive (true);
+				Currency.gameObject.SetActive (true);
+				Unlock.gameObject.SetActive (false);
 				Note.gameObject.SetActive (true);
 				Arrow.gameObject.SetActive (true);
 				if (Assets.Farm.Scripts.Config.ConfigModel.BuildingConfigs [ID].IsNew) {
@@ -126,6 +129,8 @@ public class StoreButton : MonoBehaviour
 						cost = Assets.Farm.Scripts.Data.GameDataManager.GameData.BuildingCount [ID];
 					}
 					Price.transform.parent.gameObject.SetActive (true);
+					Price.gameObject.SetActive (true);
+					Currency.gameObject.SetActive (true);
 					Price.text = Assets.Farm.Scripts.ValuesManager.GetBuildingPrice (ID, cost).ToString ();
 					Amount.gameObject.SetActive (false);
 					SetCurrencyIcon ();
@@ -141,8 +146,11 @@ public class StoreButton : MonoBehaviour
 					Price.transform.parent.gameObject.SetActive (true);
 					Price.text = Assets.Farm.Scripts.ValuesManager.GetBuildingPrice (ID, cost).ToString ();
 					SetCurrencyIcon ();
+					Price.gameObject.SetActive (true);
+					Currency.gameObject.SetActive (true);
 					Amount.gameObject.SetActive (false);
 				}
+				Unlock.gameObject.SetActive (false);
 				Note.gameObject.SetActive (true);
 				Arrow.gameObject.SetActive (true);
 				if (Assets.Farm.Scripts.Config.ConfigModel.BuildingConfigs [ID].IsNew) {
@@ -173,6 +181,9 @@ public class StoreButton : MonoBehaviour
 			Amount.text = cost + "/" + amount;
 			if (cost < amount) {
 				Price.text = Assets.Farm.Scripts.ValuesManager.GetBuildingPrice (ID, cost).ToString ();
+				Price.gameObject.SetActive (true);
+				Currency.gameObject.SetActive (true);
+				Unlock.gameObject.SetActive (false);
 				Note.gameObject.SetActive (true);
 				Amount.gameObject.SetActive (true);
 				Amount.color = Color.white;
