@@ -86,6 +86,12 @@ public class TreasureCollector : MonoBehaviour
         // Opens only with one to three queued IDs.
         if (Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs.Count == 0||Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs.Count > 3)
             return;
+        // An opening still playing is ended first, so _ids drops its ID before the next opens.
+        if (_playChestPopup)
+        {
+            StopCoroutine("OpenBox");
+            PlayAnimationEnd();
+        }
         // _amount comes from the most recent RandomBox roll, not from the roll that queued this
         // ID.
         Assets.Farm.Scripts.Data.GameDataManager.ChangeInventory(Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0], _amount, true, false);
