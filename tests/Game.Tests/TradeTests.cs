@@ -141,6 +141,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PastTheLastLevelOfTheTableTheBalloonOpensTheBoardAndASentOrderIsRenewed()
+        {
+            TestGame.LoadConfig();
+            FarmAtLevel(ConfigModel.LevelExp.Count + 1);
+            Order order = GameDataManager.MyGameData.OrderList.OrderBy(o => o.Index).First();
+            Stock(new Dictionary<int, int>(order.Goods));
+            Tap(FireBalloonController.Instance.transform.position);
+            var scene = Opened<OrderSceneController>("OrderScene");
+            OrderSynopsis card = scene.SelectedOrderSynopsis;
+            Assert.Same(order, card.Order);
+            TestGame.Click(scene.BtnSend.gameObject);
+            TestGame.RunUntil(() => !Scenes.IsActivate("OrderScene") && !card.WaitForRenew, 5, "the card renewed");
+        }
+
+        [Fact]
         public void OrderRulesLockedBoardShortageBoughtWithDiamondsCooldownDiscardAndSpeedUp()
         {
             TestGame.ReturningFarm();

@@ -120,6 +120,7 @@ namespace Assets.Farm.Scripts
         public static void RenewOrder(Order order)
         {
             int exp = ValuesManager.GetLevelExp(GameDataManager.MyGameData.Level);
+            int levelRow = Mathf.Min(GameDataManager.MyGameData.Level, ConfigModel.LevelExp.Count) - 1;
             // Picks between 1 and _kind distinct goods, since the upper bound of the int overload
             // is exclusive.
             int kind = UnityEngine.Random.Range(1,_kind+1);
@@ -138,7 +139,7 @@ namespace Assets.Farm.Scripts
                     // The quantity cap is the smaller of the experience budget split across order
                     // and kind count, and the good's limit scaled by the level percent; e.g. exp
                     // 1000, _order 2, kind 2, price 10 gives 25.
-                    int max = Mathf.Min(exp/ _order / kindAndPrice, Mathf.CeilToInt(ConfigModel.GoodsConfigs[keys[i]].OrderLimit * ConfigModel.LevelExp[GameDataManager.MyGameData.Level-1].Percent));
+                    int max = Mathf.Min(exp/ _order / kindAndPrice, Mathf.CeilToInt(ConfigModel.GoodsConfigs[keys[i]].OrderLimit * ConfigModel.LevelExp[levelRow].Percent));
                     // The upper bound is exclusive, so quantities run from 1 to max-1; a max of 1
                     // or less yields 1.
                     order.Goods[keys[i]] = UnityEngine.Random.Range(1, max);
@@ -152,7 +153,7 @@ namespace Assets.Farm.Scripts
                     int kindAndPrice = kind * ConfigModel.GoodsConfigs[key].Price;
                     Debugger.Debug("_order={0}, kindAndPrice={1}, goods={2}, kind={3}, price={4}",
                                     _order, kindAndPrice, ConfigModel.GoodsConfigs[key].Name, kind,ConfigModel.GoodsConfigs[key].Price);
-                    int max = Mathf.Min(exp / _order / kindAndPrice, Mathf.CeilToInt(ConfigModel.GoodsConfigs[key].OrderLimit * ConfigModel.LevelExp[GameDataManager.MyGameData.Level - 1].Percent));
+                    int max = Mathf.Min(exp / _order / kindAndPrice, Mathf.CeilToInt(ConfigModel.GoodsConfigs[key].OrderLimit * ConfigModel.LevelExp[levelRow].Percent));
                     order.Goods[key] = UnityEngine.Random.Range(1, max);
                     // Removing the chosen key keeps the loop from picking the same good twice.
                     keys.Remove(key);
