@@ -286,7 +286,7 @@ namespace JallaRio.AssetFrameWork
                     int level;
                     int.TryParse(splits[2], out level);
                     float size;
-                    float.TryParse(splits[3], out size);
+                    float.TryParse(splits[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out size);
                     // Files needed at or below the player's level download now; the rest wait for
                     // StartLagDownload. An unparsable level leaves 0, so that file always
                     // downloads now.
