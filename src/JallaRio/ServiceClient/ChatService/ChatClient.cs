@@ -11,10 +11,6 @@ namespace JallaRio.ServiceClient.ChatService
 
     public class ChatClient : MonoBehaviour
     {
-        /// <summary>
-        /// InitReconnectInterval and ReconnectIntervalAdd go unused; the same 5f values are written
-        /// inline in MainLoop and _internalClient_Opened.
-        /// </summary>
         private const float InitReconnectInterval = 5f;
         private const float ReconnectIntervalAdd = 5f;
         private const float MaxReconnectInterval = 30f;
@@ -288,7 +284,7 @@ namespace JallaRio.ServiceClient.ChatService
                         {
                             Debugger.Debug("{0} 连接失败了 {1}.", new object[] { this.ClientName, connectError.Message });
                             this._lastReconnectTime = this._realtimeSinceStartup;
-                            this._reconnectInterval = Math.Min(this._reconnectInterval + 5f, MaxReconnectInterval);
+                            this._reconnectInterval = Math.Min(this._reconnectInterval + ReconnectIntervalAdd, MaxReconnectInterval);
                             this._internalClient_Error(connectError);
                             yield return 0;
                             continue;
@@ -297,7 +293,7 @@ namespace JallaRio.ServiceClient.ChatService
                         this._reconnectTimes++;
                         // Each success adds 5 seconds to the wait, capped at 30, though
                         // _internalClient_Opened sets it straight back to 5.
-                        this._reconnectInterval = Math.Min(this._reconnectInterval + 5f, MaxReconnectInterval);
+                        this._reconnectInterval = Math.Min(this._reconnectInterval + ReconnectIntervalAdd, MaxReconnectInterval);
                         if (this._reconnectTimes == 0)
                         {
                             Debugger.Debug("{0} 首次连接.", new object[] { this.ClientName });
@@ -437,7 +433,7 @@ namespace JallaRio.ServiceClient.ChatService
             bool reconnected = this._reconnectTimes > 0;
             this._manualDisconnect = false;
             this._reconnectTimes = 0;
-            this._reconnectInterval = 5f;
+            this._reconnectInterval = InitReconnectInterval;
             this._lastReconnectTime = this._realtimeSinceStartup;
             this._lastConnectedTime = this._realtimeSinceStartup;
             Debugger.Debug("{0} Web socket {1}", new object[] { this.ClientName, reconnected ? "reconnected" : "connected" });
