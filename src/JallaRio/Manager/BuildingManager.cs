@@ -73,8 +73,8 @@ namespace JallaRio.Manager
 							// A y rotation whose remainder modulo 180 exceeds 5 degrees is treated
 							// as a quarter turn, so the size's axes are swapped. For example, 90 %
 							// 180 = 90 gives the swapped size, while 180 % 180 = 0 keeps it.
-							Rect item = new Rect(previousBlockData.TilePosition, (previousBlockData.Angle.y % 180f > 5f) ? ConfigModel.BlockConfigs[previousBlockData.PrefabName].Size.ToVector2Anti() : ConfigModel.BlockConfigs[previousBlockData.PrefabName].Size.ToVector2());
-							old_rects.Add(item);
+							Rect previousBlockRect = new Rect(previousBlockData.TilePosition, (previousBlockData.Angle.y % 180f > 5f) ? ConfigModel.BlockConfigs[previousBlockData.PrefabName].Size.ToVector2Anti() : ConfigModel.BlockConfigs[previousBlockData.PrefabName].Size.ToVector2());
+							old_rects.Add(previousBlockRect);
 						}
 					}
 					for (int i = 0; i < ConfigModel.StaticBlockDatas.Count; i++)
@@ -192,8 +192,8 @@ namespace JallaRio.Manager
 				// The first Unlock value selects the asset bundle folder: 20 or more uses level20,
 				// anything lower uses level1.
 				int bLevel = ConfigModel.BuildingConfigs[ConfigModel.LivestockConfigs[data.Id].Building].Unlock[0];
-				GameObject gameObject = PrefabManager.AbInstantiate<GameObject>($"level{((bLevel >= 20) ? 20 : 1)}/animalsprefabs/animal_{data.Id}", "animal_" + data.Id, "AnimalsPrefabs/animal_" + data.Id, null, false);
-				AnimalController animalController = gameObject.GetComponent<AnimalController>();
+				GameObject animalObject = PrefabManager.AbInstantiate<GameObject>($"level{((bLevel >= 20) ? 20 : 1)}/animalsprefabs/animal_{data.Id}", "animal_" + data.Id, "AnimalsPrefabs/animal_" + data.Id, null, false);
+				AnimalController animalController = animalObject.GetComponent<AnimalController>();
 				animalController.transform.SetParent(parent);
 				animalController.transform.localPosition = data.WPos;
 				animalController.transform.localEulerAngles = data.Angle;
@@ -210,10 +210,10 @@ namespace JallaRio.Manager
 			{
 				if (ConfigModel.BuildingConfigs[kv.Value.Id].MenuStyle == MenuStyle.Animal)
 				{
-					AnimalAIManager component = kv.Value.GetComponent<AnimalAIManager>();
-					if (component != null)
+					AnimalAIManager animalAiManager = kv.Value.GetComponent<AnimalAIManager>();
+					if (animalAiManager != null)
 					{
-						component.HandleAnimalOverlap();
+						animalAiManager.HandleAnimalOverlap();
 					}
 				}
 			}
@@ -288,10 +288,10 @@ namespace JallaRio.Manager
 					{
 						// Starts with every returned guid. Guids that match a local fruit tree are
 						// removed below, and whatever remains is sent to DeleteHelp.
-						List<string> list2 = new List<string>();
+						List<string> unmatchedHelpGuids = new List<string>();
 						for (int k = 0; k < list.State.Items.Count; k++)
 						{
-							list2.Add(list.State.Items[k].Guid);
+							unmatchedHelpGuids.Add(list.State.Items[k].Guid);
 						}
 						// NeedHelpTag ends up true only if an item without a giver matches a local
 						// tree; the break stops later items from clearing it. Otherwise it keeps
@@ -319,34 +319,34 @@ namespace JallaRio.Manager
 								FruitData fruitTreeData = GameDataManager.GameData.FruitTrees[j];
 								if (fruitTreeData.BGid == list.State.Items[i].Guid)
 								{
-									list2.Remove(list.State.Items[i].Guid);
+									unmatchedHelpGuids.Remove(list.State.Items[i].Guid);
 									Debug.Debug("NeedHelpItemList" + list.State.Items.Count + list.State.Items[i].GiverName + list.State.Items[i].Guid);
 									if (!_buildingDict.ContainsKey(fruitTreeData.BGid))
 									{
 										continue;
 									}
-									FruitTreeController fruitTreeController2 = _buildingDict[fruitTreeData.BGid].GetComponent<FruitTreeController>();
+									FruitTreeController helpedTreeController = _buildingDict[fruitTreeData.BGid].GetComponent<FruitTreeController>();
 									// No giver means the request is still open, so the tree is
 									// forced into state 5 with HavestTimes set to 3 and the help
 									// tag is shown. Otherwise the helper's name is displayed.
 									if (string.IsNullOrEmpty(list.State.Items[i].GiverName))
 									{
 										fruitTreeData.State = 5;
-										fruitTreeController2.State = 5;
-										fruitTreeController2.HavestTimes = 3;
-										fruitTreeController2.ChangeModel(5);
-										fruitTreeController2.SetHelpTagProperty();
+										helpedTreeController.State = 5;
+										helpedTreeController.HavestTimes = 3;
+										helpedTreeController.ChangeModel(5);
+										helpedTreeController.SetHelpTagProperty();
 									}
 									else
 									{
-										fruitTreeController2.SetHelperUi(list.State.Items[i].GiverName);
+										helpedTreeController.SetHelperUi(list.State.Items[i].GiverName);
 									}
 								}
 							}
 						}
-						if (list2.Count > 0)
+						if (unmatchedHelpGuids.Count > 0)
 						{
-							string[] deleteguids = list2.ToArray();
+							string[] deleteguids = unmatchedHelpGuids.ToArray();
 							Gateway.DeleteHelp(deleteguids, delegate(OperationResult<DeleteHelpResponse> or)
 							{
 								if (or.ErrorCode == 1)
@@ -357,9 +357,9 @@ namespace JallaRio.Manager
 									}
 									else
 									{
-										foreach (string item2 in or.State.FailedList)
+										foreach (string failedGuid in or.State.FailedList)
 										{
-											Debug.Debug("failed uids" + item2);
+											Debug.Debug("failed uids" + failedGuid);
 										}
 									}
 								}
@@ -384,14 +384,14 @@ namespace JallaRio.Manager
 
 		private static void AddFenceProperty()
 		{
-			foreach (FenceData item4 in GameDataManager.GameData.Fences)
+			foreach (FenceData fence in GameDataManager.GameData.Fences)
 			{
 				// Fences whose building is missing are skipped silently, and their data stays in
 				// the save.
-				if (_buildingDict.ContainsKey(item4.BGid))
+				if (_buildingDict.ContainsKey(fence.BGid))
 				{
-					FenceController fenceController = _buildingDict[item4.BGid].GetComponent<FenceController>();
-					fenceController.Initialize(item4);
+					FenceController fenceController = _buildingDict[fence.BGid].GetComponent<FenceController>();
+					fenceController.Initialize(fence);
 					// The sequence is fixed: load the data, clear it, rebuild the parts, then show
 					// the models.
 					fenceController.ClearData();
@@ -405,25 +405,25 @@ namespace JallaRio.Manager
 		{
 			// Destroy is deferred to the end of the frame, so childCount stays constant and
 			// indexing by j visits every child.
-			GameObject gameObject = GameObject.Find("BuildingParent");
-			if (gameObject != null)
+			GameObject buildingParent = GameObject.Find("BuildingParent");
+			if (buildingParent != null)
 			{
-				for (int j = 0; j < gameObject.transform.childCount; j++)
+				for (int j = 0; j < buildingParent.transform.childCount; j++)
 				{
-					UnityEngine.Object.Destroy(gameObject.transform.GetChild(j).gameObject);
+					UnityEngine.Object.Destroy(buildingParent.transform.GetChild(j).gameObject);
 				}
 			}
-			GameObject gameObject2 = GameObject.Find("BarrierParent");
-			if (gameObject2 != null)
+			GameObject barrierParent = GameObject.Find("BarrierParent");
+			if (barrierParent != null)
 			{
-				for (int i = 0; i < gameObject2.transform.childCount; i++)
+				for (int i = 0; i < barrierParent.transform.childCount; i++)
 				{
-					GameObject gameObject3 = gameObject2.transform.GetChild(i).gameObject;
+					GameObject barrier = barrierParent.transform.GetChild(i).gameObject;
 					// Only dynamic barriers are removed. Static ones are kept and reconciled by
 					// AddBarrier on the next load.
-					if (gameObject3.name.StartsWith("Dynamic"))
+					if (barrier.name.StartsWith("Dynamic"))
 					{
-						UnityEngine.Object.Destroy(gameObject3);
+						UnityEngine.Object.Destroy(barrier);
 					}
 				}
 			}
@@ -481,8 +481,8 @@ namespace JallaRio.Manager
 
 		private static void AddBuildings()
 		{
-			GameObject gameObject = GameObject.Find("BuildingParent");
-			if (gameObject == null)
+			GameObject buildingParent = GameObject.Find("BuildingParent");
+			if (buildingParent == null)
 			{
 				throw new Exception("Need create BuildingParent in PlaySceneController first");
 			}
@@ -495,9 +495,9 @@ namespace JallaRio.Manager
 				BuildingConfig cfg = ConfigModel.BuildingConfigs[data.Id];
 				// The threshold here is strictly above 20, unlike the 20-or-more threshold for
 				// animals. An Unlock value of exactly 20 picks level1.
-				int num = ((ConfigModel.BuildingConfigs[cfg.Id].Unlock[0] > 20) ? 20 : 1);
-				GameObject gameObject2 = PrefabManager.AbInstantiate<GameObject>(string.IsNullOrEmpty(ConfigModel.BuildingConfigs[cfg.Id].AssetBundle) ? $"level{num}/BuildingPrefabs/building_{cfg.Id}" : ConfigModel.BuildingConfigs[cfg.Id].AssetBundle, "building_" + cfg.Id, "BuildingPrefabs/building_" + cfg.Id, null, false);
-				BuildingProperty buildingProperty = gameObject2.GetComponent<BuildingProperty>();
+				int bundleLevel = ((ConfigModel.BuildingConfigs[cfg.Id].Unlock[0] > 20) ? 20 : 1);
+				GameObject buildingObject = PrefabManager.AbInstantiate<GameObject>(string.IsNullOrEmpty(ConfigModel.BuildingConfigs[cfg.Id].AssetBundle) ? $"level{bundleLevel}/BuildingPrefabs/building_{cfg.Id}" : ConfigModel.BuildingConfigs[cfg.Id].AssetBundle, "building_" + cfg.Id, "BuildingPrefabs/building_" + cfg.Id, null, false);
+				BuildingProperty buildingProperty = buildingObject.GetComponent<BuildingProperty>();
 				// A null guid throws only in debug builds. In release builds it reaches the
 				// indexer, which throws ArgumentNullException.
 				if (data.Gid == null && UnityEngine.Debug.isDebugBuild)
@@ -507,7 +507,7 @@ namespace JallaRio.Manager
 				// The building is registered before the tile check; the visitor branch removes it
 				// again if it does not fit.
 				_buildingDict[data.Gid] = buildingProperty;
-				buildingProperty.transform.SetParent(gameObject.transform, false);
+				buildingProperty.transform.SetParent(buildingParent.transform, false);
 				buildingProperty.name = ((cfg.Tool != 0) ? $"building_{data.Gid}|ID_{cfg.Id}|Tool_{cfg.Tool}|" : $"building_{data.Gid}|ID_{cfg.Id}|");
 				buildingProperty.RotationY = data.Ro;
 				buildingProperty.TilePosition = data.TPos;
@@ -519,8 +519,8 @@ namespace JallaRio.Manager
 				buildingProperty.Init();
 				buildingProperty.SetTransform();
 				// False means the tiles were occupied or out of bounds for the current map.
-				bool flag = buildingProperty.AddBuildingToTiles();
-				if (!flag && GameDataManager.VisitorMode)
+				bool fits = buildingProperty.AddBuildingToTiles();
+				if (!fits && GameDataManager.VisitorMode)
 				{
 					// The GameObject is destroyed and its dictionary entry removed.
 					_buildingDict.Remove(data.Gid);
@@ -536,21 +536,21 @@ namespace JallaRio.Manager
 					// otherwise the finished-construction model is shown.
 					if (creatingBuldingData.CTime > GameDataManager.LoginServerTime)
 					{
-						GameObject gameObject3 = PrefabManager.AbInstantiate<GameObject>("level1/buildingconstruct", "jianzhao3", "BuildingConstruct/jianzhao3", null, false);
-						gameObject3.transform.SetParent(buildingProperty.transform, false);
-						gameObject3.transform.localPosition = Vector3.zero;
-						gameObject3.name = "Construction";
+						GameObject underConstructionModel = PrefabManager.AbInstantiate<GameObject>("level1/buildingconstruct", "jianzhao3", "BuildingConstruct/jianzhao3", null, false);
+						underConstructionModel.transform.SetParent(buildingProperty.transform, false);
+						underConstructionModel.transform.localPosition = Vector3.zero;
+						underConstructionModel.name = "Construction";
 					}
 					else
 					{
-						GameObject gameObject4 = PrefabManager.AbInstantiate<GameObject>("level1/buildingconstruct", "jianzaowancheng3", "BuildingConstruct/jianzaowancheng3", null, false);
-						gameObject4.transform.SetParent(buildingProperty.transform, false);
-						gameObject4.transform.localPosition = Vector3.zero;
-						gameObject4.name = "Construction";
+						GameObject finishedConstructionModel = PrefabManager.AbInstantiate<GameObject>("level1/buildingconstruct", "jianzaowancheng3", "BuildingConstruct/jianzaowancheng3", null, false);
+						finishedConstructionModel.transform.SetParent(buildingProperty.transform, false);
+						finishedConstructionModel.transform.localPosition = Vector3.zero;
+						finishedConstructionModel.name = "Construction";
 					}
 				}
 				// Fruit trees that fail to fit are never listed for the rearrange prompt.
-				if (!flag && !GameDataManager.VisitorMode && buildingProperty.MenuStyle != MenuStyle.FruitTree)
+				if (!fits && !GameDataManager.VisitorMode && buildingProperty.MenuStyle != MenuStyle.FruitTree)
 				{
 					AddToTollBreakdownList(buildingProperty);
 				}
@@ -559,8 +559,8 @@ namespace JallaRio.Manager
 
 		private static void AddBarrier()
 		{
-			GameObject gameObject = GameObject.Find("BarrierParent");
-			if (gameObject == null)
+			GameObject barrierParent = GameObject.Find("BarrierParent");
+			if (barrierParent == null)
 			{
 				throw new Exception("Need create BarrierParent in PlaySceneController first");
 			}
@@ -569,37 +569,37 @@ namespace JallaRio.Manager
 				BarrierData data = ConfigModel.StaticBarrierDatas[i];
 				try
 				{
-					string text2 = $"{data.PrefabName}_{i}";
-					Transform transform = gameObject.transform.Find(text2);
+					string barrierName = $"{data.PrefabName}_{i}";
+					Transform existingBarrier = barrierParent.transform.Find(barrierName);
 					// A false entry in StaticBarrierList means the barrier is still standing. It
 					// is created if missing; if it already exists, it is put back on the tiles.
 					if (!GameDataManager.GameData.StaticBarrierList[i])
 					{
-						if (transform == null)
+						if (existingBarrier == null)
 						{
-							GameObject gameObject2 = PrefabManager.AbInstantiate<GameObject>("Barrier", data.PrefabName, "Barrier/" + data.PrefabName, null, false);
-							BarrierController component = gameObject2.GetComponent<BarrierController>();
-							component.transform.SetParent(gameObject.transform, false);
-							component.name = text2;
-							component.TileSize = ConfigModel.BarrierConfigs[data.PrefabName].Size.x;
-							component.FellGoodsID = ConfigModel.BarrierConfigs[data.PrefabName].ToolID;
+							GameObject barrierObject = PrefabManager.AbInstantiate<GameObject>("Barrier", data.PrefabName, "Barrier/" + data.PrefabName, null, false);
+							BarrierController barrier = barrierObject.GetComponent<BarrierController>();
+							barrier.transform.SetParent(barrierParent.transform, false);
+							barrier.name = barrierName;
+							barrier.TileSize = ConfigModel.BarrierConfigs[data.PrefabName].Size.x;
+							barrier.FellGoodsID = ConfigModel.BarrierConfigs[data.PrefabName].ToolID;
 							// Static barriers are raised by an extra 6 on top of their configured
 							// Y; dynamic ones are not.
-							component.transform.position = TileHelper.TileToPosition(data.TilePosition, new Point(component.TileSize, component.TileSize), false, data.Y + 6f);
-							component.transform.localEulerAngles = data.Angle;
-							component.transform.localScale = data.Scale;
-							component.Index = i;
-							component.TilePosition = data.TilePosition;
+							barrier.transform.position = TileHelper.TileToPosition(data.TilePosition, new Point(barrier.TileSize, barrier.TileSize), false, data.Y + 6f);
+							barrier.transform.localEulerAngles = data.Angle;
+							barrier.transform.localScale = data.Scale;
+							barrier.Index = i;
+							barrier.TilePosition = data.TilePosition;
 						}
 						else
 						{
-							TouchController.Init.AddBarrierToTiles(transform.GetComponent<BarrierController>());
+							TouchController.Init.AddBarrierToTiles(existingBarrier.GetComponent<BarrierController>());
 						}
 					}
-					else if (transform != null && GameDataManager.GameData.StaticBarrierList[i])
+					else if (existingBarrier != null && GameDataManager.GameData.StaticBarrierList[i])
 					{
-						TouchController.Init.RemoveBarrierFromTiles(transform.GetComponent<BarrierController>());
-						UnityEngine.Object.Destroy(transform.gameObject);
+						TouchController.Init.RemoveBarrierFromTiles(existingBarrier.GetComponent<BarrierController>());
+						UnityEngine.Object.Destroy(existingBarrier.gameObject);
 					}
 				}
 				catch (Exception ex)
@@ -609,34 +609,34 @@ namespace JallaRio.Manager
 			}
 			if (GameDataManager.GameData.DynamicBarrierList != null)
 			{
-				foreach (KeyValuePair<string, BarrierData> item in GameDataManager.GameData.DynamicBarrierList)
+				foreach (KeyValuePair<string, BarrierData> dynamicBarrierEntry in GameDataManager.GameData.DynamicBarrierList)
 				{
-					BarrierData value = item.Value;
+					BarrierData dynamicBarrierData = dynamicBarrierEntry.Value;
 					try
 					{
 						// The name holds the tile coordinates so that a reload finds an existing
 						// dynamic barrier and does not duplicate it. ClearUp relies on the
 						// "Dynamic" prefix.
-						string text = "Dynamic" + value.PrefabName + "_" + value.TilePosition.x + "_" + value.TilePosition.y;
-						Transform transform2 = gameObject.transform.Find(text);
-						if (transform2 == null)
+						string dynamicBarrierName = "Dynamic" + dynamicBarrierData.PrefabName + "_" + dynamicBarrierData.TilePosition.x + "_" + dynamicBarrierData.TilePosition.y;
+						Transform existingDynamicBarrier = barrierParent.transform.Find(dynamicBarrierName);
+						if (existingDynamicBarrier == null)
 						{
-							GameObject gameObject3 = PrefabManager.AbInstantiate<GameObject>("Barrier", value.PrefabName, "Barrier/" + value.PrefabName, null, false);
-							BarrierController component2 = gameObject3.GetComponent<BarrierController>();
-							component2.transform.SetParent(gameObject.transform, false);
-							component2.name = text;
-							component2.TileSize = ConfigModel.BarrierConfigs[value.PrefabName].Size.x;
-							component2.FellGoodsID = ConfigModel.BarrierConfigs[value.PrefabName].ToolID;
-							component2.transform.position = TileHelper.TileToPosition(value.TilePosition, new Point(component2.TileSize, component2.TileSize), false, value.Y);
-							component2.transform.localEulerAngles = value.Angle;
-							component2.transform.localScale = value.Scale;
-							component2.Gid = item.Key;
-							component2.TilePosition = value.TilePosition;
+							GameObject dynamicBarrierObject = PrefabManager.AbInstantiate<GameObject>("Barrier", dynamicBarrierData.PrefabName, "Barrier/" + dynamicBarrierData.PrefabName, null, false);
+							BarrierController dynamicBarrier = dynamicBarrierObject.GetComponent<BarrierController>();
+							dynamicBarrier.transform.SetParent(barrierParent.transform, false);
+							dynamicBarrier.name = dynamicBarrierName;
+							dynamicBarrier.TileSize = ConfigModel.BarrierConfigs[dynamicBarrierData.PrefabName].Size.x;
+							dynamicBarrier.FellGoodsID = ConfigModel.BarrierConfigs[dynamicBarrierData.PrefabName].ToolID;
+							dynamicBarrier.transform.position = TileHelper.TileToPosition(dynamicBarrierData.TilePosition, new Point(dynamicBarrier.TileSize, dynamicBarrier.TileSize), false, dynamicBarrierData.Y);
+							dynamicBarrier.transform.localEulerAngles = dynamicBarrierData.Angle;
+							dynamicBarrier.transform.localScale = dynamicBarrierData.Scale;
+							dynamicBarrier.Gid = dynamicBarrierEntry.Key;
+							dynamicBarrier.TilePosition = dynamicBarrierData.TilePosition;
 						}
 					}
 					catch
 					{
-						Debug.Warn("障碍物添加失败：{0}", value.PrefabName);
+						Debug.Warn("障碍物添加失败：{0}", dynamicBarrierData.PrefabName);
 					}
 				}
 			}
@@ -644,8 +644,8 @@ namespace JallaRio.Manager
 
 		private static void AddBlock()
 		{
-			GameObject gameObject = GameObject.Find("BlockParent");
-			if (gameObject == null)
+			GameObject blockParent = GameObject.Find("BlockParent");
+			if (blockParent == null)
 			{
 				throw new Exception("Need create BlockParent in PlaySceneController first");
 			}
@@ -654,8 +654,8 @@ namespace JallaRio.Manager
 				BlockData data = ConfigModel.StaticBlockDatas[i];
 				try
 				{
-					string text2 = $"{data.PrefabName}_{i}";
-					Transform transform = gameObject.transform.Find(text2);
+					string blockName = $"{data.PrefabName}_{i}";
+					Transform existingBlock = blockParent.transform.Find(blockName);
 					// A true entry in NewBlockList, set by PlanningNewMap, means the block is
 					// replaced by the new map, so an existing instance is removed from the tiles
 					// and destroyed.
@@ -663,34 +663,34 @@ namespace JallaRio.Manager
 					{
 						try
 						{
-							if (transform == null)
+							if (existingBlock == null)
 							{
-								GameObject gameObject2 = PrefabManager.AbInstantiate<GameObject>("Barrier", data.PrefabName, "Barrier/" + data.PrefabName, null, false);
-								BlockController component = gameObject2.GetComponent<BlockController>();
-								component.transform.SetParent(gameObject.transform, false);
-								component.name = text2;
-								component.TileSize = ConfigModel.BlockConfigs[data.PrefabName].Size;
+								GameObject blockObject = PrefabManager.AbInstantiate<GameObject>("Barrier", data.PrefabName, "Barrier/" + data.PrefabName, null, false);
+								BlockController block = blockObject.GetComponent<BlockController>();
+								block.transform.SetParent(blockParent.transform, false);
+								block.name = blockName;
+								block.TileSize = ConfigModel.BlockConfigs[data.PrefabName].Size;
 								// The same quarter-turn rule as in PlanningNewMap decides whether
 								// the tile footprint is swapped.
-								component.transform.position = TileHelper.TileToPosition(data.TilePosition, component.TileSize, data.Angle.y % 180f > 5f, data.Y);
-								component.transform.localEulerAngles = data.Angle;
-								component.Index = i;
-								component.TilePosi = data.TilePosition;
+								block.transform.position = TileHelper.TileToPosition(data.TilePosition, block.TileSize, data.Angle.y % 180f > 5f, data.Y);
+								block.transform.localEulerAngles = data.Angle;
+								block.Index = i;
+								block.TilePosi = data.TilePosition;
 							}
 							else
 							{
-								TouchController.Init.AddBlockToTiles(transform.GetComponent<BlockController>());
+								TouchController.Init.AddBlockToTiles(existingBlock.GetComponent<BlockController>());
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception placementException)
 						{
-							Debug.Error($"区块添加失败：{data.PrefabName} {{0}}", ex2);
+							Debug.Error($"区块添加失败：{data.PrefabName} {{0}}", placementException);
 						}
 					}
-					else if (GameDataManager.GameData.NewBlockList[i] && transform != null)
+					else if (GameDataManager.GameData.NewBlockList[i] && existingBlock != null)
 					{
-						TouchController.Init.RemoveBlockFromTiles(transform.GetComponent<BlockController>());
-						UnityEngine.Object.Destroy(transform.gameObject);
+						TouchController.Init.RemoveBlockFromTiles(existingBlock.GetComponent<BlockController>());
+						UnityEngine.Object.Destroy(existingBlock.gameObject);
 					}
 				}
 				catch (Exception ex)
@@ -702,23 +702,23 @@ namespace JallaRio.Manager
 
 		private static void InitializeWharfData()
 		{
-			GameObject gameObject = GameObject.Find("Wharfs");
-			if (gameObject != null)
+			GameObject wharfParent = GameObject.Find("Wharfs");
+			if (wharfParent != null)
 			{
-				for (int i = 0; i < gameObject.transform.childCount; i++)
+				for (int i = 0; i < wharfParent.transform.childCount; i++)
 				{
-					WharfController component = gameObject.transform.GetChild(i).GetComponent<WharfController>();
-					if (component != null)
+					WharfController wharf = wharfParent.transform.GetChild(i).GetComponent<WharfController>();
+					if (wharf != null)
 					{
 						if (GameDataManager.VisitorMode)
 						{
-							component.VisitModeInitialize();
+							wharf.VisitModeInitialize();
 						}
 						else
 						{
 							// Children get reversed indices: with 3 docks, child 0 gets 2 and
 							// child 2 gets 0.
-							component.Initialize(gameObject.transform.childCount - i - 1);
+							wharf.Initialize(wharfParent.transform.childCount - i - 1);
 						}
 					}
 				}
