@@ -250,10 +250,10 @@ namespace JallaRio.Controllers
             // Delivery needs both the cooldown since the last completed order to have passed and
             // the balloon to be enabled; e.g. interval 60 and 45 seconds since the last order
             // gives false.
-            var flag1 = GameDataManager.LoginServerTime.Subtract(GameDataManager.MyGameData.LastOrderCompletedTime).TotalSeconds >=
+            var cooldownPassed = GameDataManager.LoginServerTime.Subtract(GameDataManager.MyGameData.LastOrderCompletedTime).TotalSeconds >=
                 ConfigModel.OtherConfig.OrderCompleteIntervalSecond;
-            var flag2 = FireBalloonController.Enabled;
-            _canSend = flag1 && flag2;
+            var balloonEnabled = FireBalloonController.Enabled;
+            _canSend = cooldownPassed && balloonEnabled;
             var images = BtnSend.GetComponentsInChildren<Image>();
             foreach (var image in images)
             {
