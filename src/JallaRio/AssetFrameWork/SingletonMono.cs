@@ -16,11 +16,11 @@ namespace JallaRio.AssetFrameWork
                     {
                         // A new host object is always created; an instance already placed in a
                         // scene is not looked up.
-                        GameObject obj2 = new GameObject();
-                        SingletonMono<T>.m_instance = obj2.AddComponent<T>();
+                        GameObject hostObject = new GameObject();
+                        SingletonMono<T>.m_instance = hostObject.AddComponent<T>();
 							// Keeps the host across scene loads.
-							DontDestroyOnLoad (obj2);
-                        obj2.name = "Singleton_" + SingletonMono<T>.m_instance.GetType().Name;
+							DontDestroyOnLoad (hostObject);
+                        hostObject.name = "Singleton_" + SingletonMono<T>.m_instance.GetType().Name;
                     }
                 }
                 return SingletonMono<T>.m_instance;
