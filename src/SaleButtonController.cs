@@ -71,8 +71,8 @@ public class SaleButtonController : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
-        // This adds Init a second time when already subscribed above; the init flag makes the
-        // repeated calls return early.
+        // Taken off first, so Init stays subscribed once and OnDestroy removes it.
+        MyIAPManager.OnIapInitialized -= Init;
         MyIAPManager.OnIapInitialized += Init;
     }
 

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using Language;
 using UUNI.Utilities;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Fills a chest bar from treasure progress. Each full bar rolls a random award, goods awards are
@@ -92,9 +93,10 @@ public class TreasureCollector : MonoBehaviour
             StopCoroutine("OpenBox");
             PlayAnimationEnd();
         }
-        // _amount comes from the most recent RandomBox roll, not from the roll that queued this
-        // ID.
-        Assets.Farm.Scripts.Data.GameDataManager.ChangeInventory(Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0], _amount, true, false);
+        // Only the ID is queued and saved, so the amount is the one its treasure table gives it.
+        Assets.Farm.Scripts.Data.GameDataManager.ChangeInventory(Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0],
+            Assets.Farm.Scripts.Config.ConfigModel.TreasureConfigs.Values.SelectMany(t => t.List)
+                .First(t => t.AwardType == Assets.Farm.Scripts.Config.AwardType.Goods && t.AwardId == Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0]).Amount, true, false);
 		Icon.sprite=JallaRio.Framework.Manager.PrefabManager.AbInstantiate<Sprite> ("GoodsIcon", "goods_"+(Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0]), "Icons/GoodsIcon/goods_"+(Assets.Farm.Scripts.Data.GameDataManager.GameData.TreasureIDs[0]));
 		// Removed from game data now, but _ids loses its front only in PlayAnimationEnd, so the
 		// two differ by one during the animation.

@@ -188,7 +188,7 @@ namespace Game.Tests
                 top.AllMoveOut();
                 Player.Run(0.6f, 1f / 30f);
                 Assert.Equal(48.4f, panels["Exp"].anchoredPosition.y, 3);
-                Assert.Equal(42f, panels["Setting"].anchoredPosition.x, 3);
+                Assert.Equal(-42f, panels["Setting"].anchoredPosition.x, 3);
                 Assert.Equal(42f, panels["Money"].anchoredPosition.y, 3);
                 Assert.Equal(367f, panels["Treasure"].anchoredPosition.x, 3);
 

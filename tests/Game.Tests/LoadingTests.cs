@@ -485,12 +485,24 @@ namespace Game.Tests
             string assets = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(assets, "level20"));
             File.WriteAllText(Path.Combine(assets, "level20", "late.bin"), "late");
+            File.WriteAllText(Path.Combine(assets, "level20", "later.bin"), "later");
             Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets);
             BootToFarm();
-            // A new player needs up to level 10 now; the level-20 bundle follows once the farm is open.
+            // A new player needs up to level 10 now; the level-20 bundles follow once the farm is
+            // open, one at a time.
             string late = Path.Combine(Application.persistentDataPath, "cache", "level20", "late.bin___" + Md5("late"));
+            string later = Path.Combine(Application.persistentDataPath, "cache", "level20", "later.bin___" + Md5("later"));
             Assert.False(File.Exists(late));
-            TestGame.RunUntil(() => File.Exists(late), 30, "the background download");
+            var downloading = (IDictionary)typeof(JallaRio.AssetFrameWork.AssetsDownloader)
+                .GetField("_downloadingBundleList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(JallaRio.AssetFrameWork.AssetsDownloader.Instance);
+            // The servers' answers are held while the queue waits past its second for a free client.
+            lock (typeof(ProtoCoder.Protodata.UnityThreadHelper).GetField("_lock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            {
+                TestGame.RunUntil(() => downloading.Count > 0, 10, "the background download to start");
+                Player.Run(2f, 0.5f);
+                Assert.Equal(1, downloading.Count);
+            }
+            TestGame.RunUntil(() => File.Exists(late) && File.Exists(later), 30, "the background download");
             Assert.Equal("late", File.ReadAllText(late));
         }
 

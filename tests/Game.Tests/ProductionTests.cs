@@ -581,7 +581,18 @@ namespace Game.Tests
         [Fact]
         public void ChestsAppearOnTheMapOverTimeAndATappedChestPaysItsRollAndTheTreasureBarOpensItsAward()
         {
-            OpenFarm(gd => gd.LastRefreshMapChesTime = GameDataManager.LoginServerTime.AddMinutes(-65));
+            OpenFarm(gd =>
+            {
+                gd.LastRefreshMapChesTime = GameDataManager.LoginServerTime.AddMinutes(-65);
+                gd.TreasureIDs.Add(1);
+            });
+            // A chest queued before the restart opens with its table's amount (3 of goods 1).
+            var treasure = GameObject.Find("PlayScene").GetComponentInChildren<TreasureCollector>();
+            int corn = GameDataManager.GameData.GoodsStock[1];
+            TestGame.Click(treasure.btn_fullbox.gameObject);
+            Assert.Equal(corn + 3, GameDataManager.GameData.GoodsStock[1]);
+            TestGame.Click(treasure.Open.gameObject);
+
             // Sixty-five minutes at one chest each half hour: two chests.
             Assert.Equal(2, GameDataManager.GameData.MapChestActiveOrNot.Count(a => a));
             List<MapTreasureChestController> chests = MapChestManager.Instance.GetComponentsInChildren<MapTreasureChestController>().ToList();
@@ -601,7 +612,6 @@ namespace Game.Tests
 
             // Harvests fill the treasure bar (50 at level 1); each full bar rolls an award, and
             // goods awards wait in the full box until it is opened.
-            var treasure = GameObject.Find("PlayScene").GetComponentInChildren<TreasureCollector>();
             for (int i = 0; i < 30 && GameDataManager.GameData.TreasureIDs.Count == 0; i++)
             {
                 GameDataManager.ChangeInventory(0, 50, true, true);

@@ -526,6 +526,24 @@ namespace Game.Tests
             Assert.True(Shown("Friend deleted."));
             Assert.DoesNotContain(otherId, Server(st => st.FindPlayer(me).Friends));
             Assert.False(row.gameObject.activeSelf);
+
+            // Added while the list is not fetched (its fetch failed): it leaves the recommendations,
+            // and the panel opened again fetches it.
+            string laterId = NewNamedPlayer("later-device", "Later");
+            RecommendManager.Add(new RecommendData {Guid = laterId, Name = "Later", Level = 2});
+            FriendsUiController.Instance.FriendDatas = null;
+            TestGame.Click("FriendScene", "FriendsUi/Panel/AddButton");
+            TestGame.RunUntil(() => scenes.IsActivate("AddFriendScene"), 20, "the add friend screen");
+            add.InputFriendID.text = Server(st => st.FindPlayer(laterId).Data.ShortId);
+            TestGame.Click("AddFriendScene", "Background/BtnAdd");
+            TestGame.RunUntil(() => RecommendManager.Recommends.All(r => r.Guid != laterId), 20, "the friend to be added");
+            Assert.Contains(laterId, Server(st => st.FindPlayer(me).Friends));
+            TestGame.Click("AddFriendScene", "Background/BtnClose");
+            TestGame.RunUntil(() => !scenes.IsActivate("AddFriendScene"), 20, "the add friend screen to close");
+            TestGame.Click("FriendScene", "FriendsUi/Panel/BtnFriends");
+            Player.Run(0.5f);
+            Click("PlaySceneUi/BtnFriends");
+            TestGame.RunUntil(() => FriendsUiController.IsFriend(laterId), 20, "the list fetched again");
         }
 
         private static void Score(string guid, string name, long score)

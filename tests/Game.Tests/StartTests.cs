@@ -82,10 +82,32 @@ namespace Game.Tests
             Assert.Equal("test", settings.GetParam<string>("From"));
             Assert.Equal("none", settings.GetParam("Missing", "none"));
 
+            // Closed and opened again before the close is handled, it stays shown.
+            settings.Close();
+            scenes.Popup("SettingsScene");
+            Player.Run(0.5f);
+            Assert.True(scenes.IsActivate("SettingsScene") && settings.gameObject.activeSelf);
+
             settings.Close(true);
             TestGame.RunUntil(() => scenes.GetScene("SettingsScene") == null, 20, "the popup to unload");
             Assert.False(scenes.IsActivate("SettingsScene"));
             Assert.True(scenes.IsActivate("PlayScene"));
+
+            // A restart while a popup loads: the popup is unloaded once it lands.
+            scenes.Popup("SettingsScene");
+            for (int i = 0; i < 3; i++)
+            {
+                Player.Frame(1f / 30f);
+            }
+            JallaRio.Framework.Game.Current.Restart();
+            TestGame.RunUntil(() => scenes.IsActivate("LoadingSence"), 20, "the restart");
+            Player.Run(0.5f);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("SettingsScene").IsValid());
+
+            // With no scene shown, a scene navigated to without auto activation still opens.
+            scenes.UnloadAll();
+            scenes.NavigateTo("LoadingSence");
+            TestGame.RunUntil(() => scenes.IsActivate("LoadingSence"), 20, "the loading scene");
         }
 
         private class Manager : IManager

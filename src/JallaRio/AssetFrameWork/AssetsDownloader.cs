@@ -348,6 +348,8 @@ namespace JallaRio.AssetFrameWork
                     {
                         yield return null;
                     }
+                    // No download starts until a client slot is free.
+                    continue;
                 }
                 var bundle = filelist.FirstOrDefault();
                 if (bundle != null)

@@ -379,7 +379,13 @@ namespace JallaRio.Controllers
         private static bool AddFriendToList(FriendData friendData)
         {
             // Duplicates are detected by Guid. A new friend is also removed from the
-            // recommendations, and both page lists and the rows are rebuilt.
+            // recommendations, and both page lists and the rows are rebuilt. With the list not
+            // fetched yet, the server has the friend and the next fetch brings it in.
+            if (Instance.FriendDatas == null)
+            {
+                RecommendManager.Remove(friendData.Guid);
+                return true;
+            }
             if (Instance.FriendDatas.FirstOrDefault(friend => friend.Guid == friendData.Guid) == null)
             {
                 Instance.FriendDatas.Add(friendData);

@@ -178,12 +178,16 @@ namespace JallaRio.Framework.Manager
         /// </summary>
         public void UnloadAll()
         {
-            // Closing scenes and preloaded bundles are left as they are; only active, waiting,
-            // loading and cached state is dropped.
+            // Preloaded bundles are left as they are; closing scenes are cached, so they are
+            // unloaded below with the rest.
             _activatedScenes.Clear();
+            _closingScenes.Clear();
             _waitingLoadScene.Clear();
-            // Dropping the loading argument while an async load is in flight means OnNavigated
-            // never runs for it, so that scene loads but is never cached.
+            // A load in flight cannot be called off: it is let through and unloaded once it lands.
+            if (_loadingSceneArg != null)
+            {
+                StartCoroutine(UnloadWhenLoaded(_loadingSceneArg));
+            }
             _loadingSceneArg = null;
 
             foreach (var scene in _cachedScenes)
@@ -191,6 +195,18 @@ namespace JallaRio.Framework.Manager
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(scene.Key);
             }
             _cachedScenes.Clear();
+        }
+
+        private IEnumerator UnloadWhenLoaded(LoadSceneArgs loadingSceneArg)
+        {
+            // Async is set once the scene's bundle has loaded.
+            while (loadingSceneArg.Async == null)
+            {
+                yield return null;
+            }
+            loadingSceneArg.Async.allowSceneActivation = true;
+            yield return loadingSceneArg.Async;
+            UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(loadingSceneArg.Name);
         }
 
         /// <summary>
@@ -221,13 +237,14 @@ namespace JallaRio.Framework.Manager
             }
 
             // With no name, every cached scene that is not active and not queued is unloaded,
-            // including ones still in the closing list.
+            // including ones still in the closing list, which they leave.
             var unactivatedScenes =
                 _cachedScenes.Where(s => !_activatedScenes.Contains(s.Value) && !_waitingLoadScene.ContainsKey(s.Key)).ToArray();
             foreach (var unactivatedScene in unactivatedScenes)
             {
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(unactivatedScene.Key);
                 _cachedScenes.Remove(unactivatedScene.Key);
+                _closingScenes.Remove(unactivatedScene.Value);
                 Debug.Debug("{0} scene unloaded.", unactivatedScene.Key);
             }
             Resources.UnloadUnusedAssets();
@@ -252,7 +269,7 @@ namespace JallaRio.Framework.Manager
             }
         }
 
-        private void ApplicationPause(bool pause)
+        private void OnApplicationPause(bool pause)
         {
             if(_cachedScenes.Count== 0) return;
             // Walks from last to first; ElementAt on a dictionary costs O(n) per call, so the loop
@@ -418,10 +435,10 @@ namespace JallaRio.Framework.Manager
         /// <param name="callback">Callback:precache is compelete.</param>
         public void PreLoadScene(string sceneName, System.Action<bool> callback)
         {
-            // Returns without invoking the callback, so callers waiting on it never hear back in
-            // Internal mode.
+            // Built-in scenes need no preload, so it reports success at once.
             if (Game.Current.ResourcesFile == Game.ResourcesFiles.Primary)
             {
+                callback(true);
                 return;
             }
             // Already cached, already preloading or already preloaded all report success at once;
@@ -460,9 +477,10 @@ namespace JallaRio.Framework.Manager
                         var nv = _waitingLoadScene.ElementAt(0);
                         _waitingLoadScene.Remove(nv.Key);
                         // An already cached scene is shown again with no load, taking the popup
-                        // flag from the new request.
+                        // flag from the new request; a close not handled yet is dropped.
                         if (_cachedScenes.ContainsKey(nv.Key))
                         {
+                            _closingScenes.Remove(_cachedScenes[nv.Key]);
                             _cachedScenes[nv.Key].IsPopup = nv.Value.IsPopup;
                             HandleActivatedScene(_cachedScenes[nv.Key]);
                         }
@@ -507,16 +525,18 @@ namespace JallaRio.Framework.Manager
 				                        {
 					                        // Async stays null until the callback runs, so the
 					                        // progress step is skipped and the loop just waits
-					                        // each frame.
+					                        // each frame. The callback keeps to its own load, even
+					                        // if UnloadAll has dropped it meanwhile.
+					                        var loadingSceneArg = _loadingSceneArg;
 					                        AssetManager.Instance.LoadAssetBundleAsyn(
-						                        "scenes/" + _loadingSceneArg.Name,
+						                        "scenes/" + loadingSceneArg.Name,
 						                        (ab) =>
 						                        {
-							                        _loadingSceneArg.Async =
-								                        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(_loadingSceneArg.Name,
+							                        loadingSceneArg.Async =
+								                        UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(loadingSceneArg.Name,
 									                        LoadSceneMode.Additive);
-							                        _loadingSceneArg.Async.allowSceneActivation =
-								                        _loadingSceneArg.AutoActivation;
+							                        loadingSceneArg.Async.allowSceneActivation =
+								                        loadingSceneArg.AutoActivation;
 						                        });
 				                        }
 			                        }
@@ -551,13 +571,17 @@ namespace JallaRio.Framework.Manager
                     // With allowSceneActivation false, Unity holds progress at 0.9 until
                     // activation is allowed.
                     _loadingSceneArg.IsDone = _loadingSceneArg.Async.progress.GreaterThanOrEquals(0.9f);
-                    // The top scene shows progress; with no activated scene nothing shows it, and
-                    // a load without auto activation then never finishes.
+                    // The top scene shows progress; with no activated scene the load is activated
+                    // once done, as a scene does by default.
                     var topFocusScene = _activatedScenes.Count == 0 ? null : _activatedScenes[_activatedScenes.Count-1];
                     if (topFocusScene != null)
                     {
                         topFocusScene.OnProgressChanged(_loadingSceneArg.Name, _loadingSceneArg.IsDone,
 							_loadingSceneArg.Async.progress,ProgressChangedCallback);
+                    }
+                    else
+                    {
+                        ProgressChangedCallback(_loadingSceneArg.IsDone);
                     }
                     yield return new WaitForEndOfFrame();
                     continue;

@@ -68,7 +68,7 @@ namespace Assets.Farm.Scripts.Effects
             }
             if (SettingUi.gameObject.activeSelf)
             {
-                SettingUi.DOAnchorPosX(42, 0.5f);
+                SettingUi.DOAnchorPosX(-42, 0.5f);
             }   
             if (CharmUi.gameObject.activeSelf)
             {
